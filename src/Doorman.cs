@@ -144,7 +144,7 @@ public class Doorman : MonoBehaviour {
         // Waiting for the scene to load before play can get control from the doorman.
         if (_asyncLoadMainScene != null && _asyncLoadMainScene.isDone) {
             // Set each frame after the load finishes, whether or not the doorman is done.
-            ZionSingleton<ZionMessageCenter>.Instance.DiscardUnhandledMessages = true;
+            ZionSingleton<ZionMessageCenter>.Instance.discardUnhandledMessages = true;
             if (Global.DoormanDone) {
                 ZionSingleton<ZionDeviceManager>.Instance.OnLoadingComplete();
                 _objDoormanCanvas.SetActive(false);

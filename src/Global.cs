@@ -8,6 +8,7 @@ public class Global : MonoBehaviour {
 	public static string ViewerName = string.Empty;
 	public static string ViewerVendor = string.Empty;
 	public static bool DoormanDone = false;
+	public static bool VrMode = true;
 
 	/// <summary>
 	/// Keeps this object alive through scene changes.

@@ -101,7 +101,7 @@ namespace Elbevan
                 {
                     templateDict = (Dictionary<string, object>)table["template"];
                 }
-                string templateShape = SetupShapePrototypeDisplayAsset(markupVersion, templateDict, table, out prototypeObjectName);
+                string templateShape = SetupShapePrototypeDisplayAsset(markupVersion, templateDict, table, ref prototypeObjectName);
 
                 Vector3 scale = Vector3.one;
                 // From markup 1.2 on, the template decides the scale and its position is ignored.
@@ -109,7 +109,7 @@ namespace Elbevan
                 if (isMarkupVersionAtLeast1d2 && templateDict != null)
                 {
                     Vector3 pos = Vector3.zero;
-                    GetPositionAndScale(templateDict, out pos, out scale);
+                    GetPositionAndScale(templateDict, ref pos, ref scale);
                 }
                 else if (table.ContainsKey("scale"))
                 {

@@ -59,11 +59,11 @@ namespace Elbevan
                         string prototypeObjectName = null;
                         Dictionary<string, object> templateDict = (Dictionary<string, object>)child;
                         // NOTE: this may return a thumb shape name...
-                        string templateShape = SetupShapePrototypeDisplayAsset(markupVersion, templateDict, table, out prototypeObjectName);
+                        string templateShape = SetupShapePrototypeDisplayAsset(markupVersion, templateDict, table, ref prototypeObjectName);
                         Logger.DebugLog("Child template shape " + templateShape + ", prototype: " + prototypeObjectName);
                         Vector3 scale = Vector3.one;
                         Vector3 pos = Vector3.zero;
-                        GetPositionAndScale(templateDict, out pos, out scale);
+                        GetPositionAndScale(templateDict, ref pos, ref scale);
 						
                         GameObject newEntry = InstantiateChild(prototypeObjectName, templateShape, transform, scale);
 

@@ -88,7 +88,7 @@ namespace Elbevan
 				// the indicator.
 				if (obj.type == Protocol.TypePlaylist)
 				{
-					CreateAllWorldsModal((Playlist)obj);
+					CreateAllWorldsModal((RenderableObject.Playlist)obj);
 
 				}
 				else

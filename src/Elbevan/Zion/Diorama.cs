@@ -7,7 +7,7 @@ namespace Elbevan.Zion
     /// Scene item whose child meshes all show the diorama display asset and whose child colliders
     /// follow the active state.
     /// </summary>
-    public class Diorama : ZionNavItem, IPointerClickHandler, IZionTwoStateHoverEvents
+    public class Diorama : ZionNavItem, IPointerClickHandler, IZionTwoStateHoverEvents, IPointerEnterHandler, IPointerExitHandler
     {
         private bool thumbnailLoaded = false;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Streaming;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Debug = UnityEngine.Debug;
@@ -9,6 +8,11 @@ namespace Elbevan.Zion
 {
 	public class Logger : ZionSingleton<Logger>
 	{
+		/// <summary>
+		/// Debug is 0, the value of an unassigned BuildLevel.
+		/// </summary>
+		public enum BuildLevel { Debug, Release }
+
 		public BuildLevel buildlevel;
 		static UnityEngine.Object lockObj = new UnityEngine.Object();
 		static ZionMessageCenter messageCenter = null;	

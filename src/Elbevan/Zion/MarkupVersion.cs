@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Debug = UnityEngine.Debug;
-using Stream;
 using System.Globalization;
 
 namespace Elbevan.Zion
@@ -26,8 +25,10 @@ namespace Elbevan.Zion
 		/// Shared instance. SetVersion on it changes the value for every user.
 		/// </summary>
 		public static MarkupVersion v1d2 = new MarkupVersion("1.2");
+		public static MarkupVersion BaseVersion = new MarkupVersion("1.0");
 
 		public string GetVersionString() { return markupVersionString; }
+		public override string ToString() { return markupVersionString; }
 
 		/// <summary>
 		/// The string is kept verbatim and non-numeric pieces are skipped. "1.x.3" compares as [1,

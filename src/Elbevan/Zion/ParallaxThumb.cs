@@ -7,7 +7,7 @@ namespace Elbevan.Zion
     /// <summary>
     /// Parallax tile that mirrors the diorama behaviour but reports its own asset and item type.
     /// </summary>
-    public class ParallaxThumb : ZionNavItem, IPointerClickHandler, IZionTwoStateHoverEvents
+    public class ParallaxThumb : ZionNavItem, IPointerClickHandler, IZionTwoStateHoverEvents, IPointerEnterHandler, IPointerExitHandler
     {
         private bool thumbnailLoaded = false;
 

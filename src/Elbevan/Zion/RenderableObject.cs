@@ -24,7 +24,8 @@ namespace Elbevan.Zion {
 
     public enum LayoutRotation {
         PARENT,
-        WORLD
+        WORLD,
+        ARC
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -36,8 +37,17 @@ namespace Elbevan.Zion {
             }
         }
 
+        public IEnumerator SetupWidgetElement(string layoutName, MarkupVersion markupVersion, Dictionary<string, object> styleDict, params object[] data) {
+            Setup(data);
+            yield return null;
+        }
+
         public void ClearWidget() {
 
+        }
+
+        // The panel has nothing of its own to fade; its roller is a widget element and fades itself.
+        public void Fade(float val) {
         }
 
         // Panel can only be activated by mouse hovering over it when in VR

@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.UI;
 using System.Globalization;
-using Elbevan.Api;
-using Google.ProtocolBuffers;
-using Protocol = Elbevan.Api.Protocol;
+using Protocol = Elbevan.Zion.Protocol;
 using RenderableObject;
 
 namespace Elbevan.Zion {

@@ -8,7 +8,7 @@ namespace Elbevan.Zion
     /// <summary>
     /// Flat thumbnail whose mesh, material, canvas scale and title layout follow its border shape.
     /// </summary>
-    public class Thumbnail : ZionNavItem, IPointerClickHandler, IZionTwoStateHoverEvents
+    public class Thumbnail : ZionNavItem, IPointerClickHandler, IZionTwoStateHoverEvents, IPointerEnterHandler, IPointerExitHandler
     {
         public enum BorderShape
         {

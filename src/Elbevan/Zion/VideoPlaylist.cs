@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using System.Collections;
 using System.Collections.Generic;
 
 namespace Elbevan.Zion {
@@ -51,8 +52,7 @@ namespace Elbevan.Zion {
                     t.url = item.thumb;
                     t.borderColor = borderColor;
                     t.SetTitle(item.title);
-                    t.navItem = item;
-                    t.lobby = lobby;
+                    t.playlistItem = item;
                     count++;
                     count2++;
                 }
@@ -91,6 +91,15 @@ namespace Elbevan.Zion {
 
             // Early...
             AddPlaylist();
+        }
+
+        public IEnumerator SetupWidgetElement(string layoutName, MarkupVersion markupVersion, Dictionary<string, object> styleDict, params object[] data) {
+            Setup(data);
+            yield return null;
+        }
+
+        // Nothing of its own to fade; its roller is a widget element and fades itself.
+        public void Fade(float val) {
         }
 
         public void ClearWidget() {

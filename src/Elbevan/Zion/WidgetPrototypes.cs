@@ -33,7 +33,7 @@ namespace Elbevan.Zion
 
                 foreach(var element in elements)
                 {
-                    element.Setup(data);
+                    ZionSingleton<ZionObjectPool>.Instance.StartCoroutine(element.SetupWidgetElement(string.Empty, MarkupVersion.BaseVersion, null, data));
                 }
                
                 return spawnned;

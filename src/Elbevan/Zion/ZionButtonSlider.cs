@@ -19,9 +19,7 @@ namespace Elbevan.Zion
 		public List< Elbevan.Zion.ZionButtonSliderHandler > handlers;
 		public delegate void OnValueChanged( float value, int sliders  );
 		public OnValueChanged onValueChanged;
-		public delegate void OnEnterHandler( int index, int sliders, ZionButtonSlider sender, ZionButtonSliderHandler handler );
 		public OnEnterHandler onEnterHandler;
-		public delegate void OnExitHandler( int index, int sliders, ZionButtonSlider sender, ZionButtonSliderHandler handler );
 		public OnExitHandler onExitHandler;
 		public float normalHeight = .5f;
 		public float hoverHeight = 1f;

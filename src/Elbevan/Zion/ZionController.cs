@@ -295,7 +295,7 @@ namespace Elbevan.Zion {
                 if (!_loadingPage.gameObject.activeSelf) {
                     _loadingPage.gameObject.SetActive(true);
                     _loadingPage.okButton.SetPlayAltSound(false);
-                    ZionSingleton<ZionStatusManager>.Instance.ShowLoadingStatus();
+                    ZionSingleton<ZionStatusManager>.Instance.ShowLoadingStatus(null, null);
                 }
             } else { //Remove the fake lobby texture.
                 ZionSingleton<ZionLobbyManager>.Instance.ClearLobbyTexture();
@@ -650,14 +650,14 @@ namespace Elbevan.Zion {
             if (pendingStartupTestResultMessageList.Count > 0) {
                 HandleStartupTestResult(messageType, jsonDict);
             } else {
-                ZionSingleton<ZionStatusManager>.Instance.HideLoadingStatus();
+                ZionSingleton<ZionStatusManager>.Instance.HideLoadingStatus(null, null);
 
                 //We need this additional check here for the admin update message in the event update is checked after the initial lobby is loaded.
                 if ((_loadingPage != null) && _loadingPage.gameObject.activeSelf) {
                     _loadingPage.ReadyToContinue(() => {
                         ZionSingleton<ZionMessageCenter>.Instance.SendMessageOfTypeAndParams(ZionMessageFormat.UsageEventClick,
                             ZionMessageFormat.UsageAction, ZionMessageFormat.UsageActionEnterApp);
-                        ZionSingleton<ZionLobbyManager>.Instance.EnterLobby(homeLobby, playMusic: true);
+                        ZionSingleton<ZionLobbyManager>.Instance.EnterLobby(homeLobby, doTransition: true);
                     }, () => {
                     });
                 } else {
@@ -970,7 +970,7 @@ namespace Elbevan.Zion {
         }
 
         public void NavigateHome() {
-            ZionSingleton<ZionGaze>.Instance.ShowLoading();
+            ZionSingleton<ZionGaze>.Instance.ShowLoading(true);
             RenderableObject.PlaylistItem p = new RenderableObject.PlaylistItem();
             p.url = ZionSingleton<ZionMessageCenter>.Instance.GetServer();
             deeplinkingReceiver.FetchPlaylistItem(p);
@@ -1016,7 +1016,7 @@ namespace Elbevan.Zion {
                     _transition.StartTransition(true, true, false, OnTransitionWorldToVideo);
                 } else {
                     ZionSingleton<ZionStatusManager>.Instance.ShowVideoNotAvailableNowDialog(delegate {
-                    }, onCancel: null);
+                    }, cancel: null);
                 }
             }
         }
@@ -1027,7 +1027,7 @@ namespace Elbevan.Zion {
                 ZionSingleton<ZionMessageCenter>.Instance.SendMessageOfTypeAndParams(ZionMessageFormat.PlayVideo);
             } else {
                 ZionSingleton<ZionStatusManager>.Instance.ShowVideoNotAvailableNowDialog(delegate {
-                }, onCancel: null);
+                }, cancel: null);
             }
         }
 

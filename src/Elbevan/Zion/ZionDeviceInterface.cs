@@ -148,7 +148,7 @@ namespace Elbevan.Zion
 
 		public virtual bool showDebugButton()
 		{
-			return Logger.Instance.buildlevel == BuildLevel.Debug;
+			return Logger.Instance.buildlevel == Logger.BuildLevel.Debug;
 		}
 
 		public virtual bool showReportDiagnostics()
@@ -158,7 +158,7 @@ namespace Elbevan.Zion
 
 		public virtual bool showFramerateToggle()
 		{
-			return Logger.Instance.buildlevel == BuildLevel.Debug;
+			return Logger.Instance.buildlevel == Logger.BuildLevel.Debug;
 		}
 
 		public virtual void BuildInitialize( ZionDeviceType deviceType, ZionOSType osType )

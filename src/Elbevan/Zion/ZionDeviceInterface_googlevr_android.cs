@@ -82,7 +82,7 @@ namespace Elbevan.Zion
 				float croppingFactor = d.GetFloat("croppingFactor");
 				this.formatResults.Add (new KeyValuePair<int,int>(videoWidth,videoHeight), croppingFactor);
 
-				DLog.Log("videoWidth: " + videoWidth + " videoHeight: " + videoHeight + " croppingFactor: " + croppingFactor);
+				Logger.DebugLog("videoWidth: " + videoWidth + " videoHeight: " + videoHeight + " croppingFactor: " + croppingFactor);
 			}
 		}
 		

@@ -1,10 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Protocol = RenderableObject.Protocol;
+using Protocol = Elbevan.Zion.Protocol;
 using UnityEngine;
 using UnityEngine.UI;
-using Elbevan.Extensions;
 
 namespace Elbevan.Zion {
 	/// <summary>

@@ -111,6 +111,14 @@ namespace Elbevan.Zion
 		[DllImport (PLUGIN_DLL)]
 		public static extern void RequestWritePermission();
 
+		/// <summary>
+		/// Render events the plugin handles on the render thread (see ZionRender's events).
+		/// </summary>
+		public enum PluginAPI
+		{
+			PrepareImageTexture = (int)ZionRender.ElbevanRendererEvents.ELBEVAN_EVENT_RENDER_IMAGE
+		}
+
 		static IntPtr zionRenderEventFunc = (IntPtr)0;
 
 		/// <summary>

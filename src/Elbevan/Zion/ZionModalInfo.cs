@@ -71,7 +71,7 @@ namespace Elbevan.Zion {
 		{
 			// Called by infoReceiver; hides the loading indicator whatever object type arrives.
 			ZionSingleton<ZionGaze>.Instance.ShowLoading(false);
-			if (obj.type == RenderableObject.Protocol.TypeFlatPartial) {
+			if (obj.type == Protocol.TypeFlatPartial) {
 				PopulatePanel((RenderableObject.FlatPartial)obj);
 			} else {
 				Logger.DebugLog("ZionModalInfo.OnRenderableObjectReady, object is not of type flatpartial");

@@ -19,6 +19,8 @@ namespace Elbevan.Zion
             // The handler is registered in Awake, so progress messages update the text even before
             // the dialog is shown.
             ZionSingleton<ZionMessageCenter>.Instance.AddMessageHandler(ZionMessageFormat.OnLoading, UpdateLoadingPercent);
+            ZionSingleton<ZionMessageCenter>.Instance.AddMessageHandler(ZionMessageFormat.OnPlayerStartLoading, ShowPercent);
+            ZionSingleton<ZionMessageCenter>.Instance.AddMessageHandler(ZionMessageFormat.OnPlayerEndLoading, HidePercent);
         }
 
         public void ShowLoading(string title, Texture thumbTex, GameObject positionTo, OnCancel onCancel)

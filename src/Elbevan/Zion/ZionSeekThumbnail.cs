@@ -1,5 +1,4 @@
 using UnityEngine;
-using Elbevan.JSON;
 
 
 namespace Elbevan.Zion

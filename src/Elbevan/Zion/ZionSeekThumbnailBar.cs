@@ -66,6 +66,16 @@ namespace Elbevan.Zion
 			thumbnail.gameObject.SetActive(isShown);
 		}
 
+		public void HideThumbnail()
+		{
+			Show(false);
+		}
+
+		public void PerformSeek()
+		{
+			ZionSingleton<ZionMessageCenter>.Instance.SendMessageOfTypeAndParams(ZionMessageFormat.Seek, ZionMessageFormat.SeekPercentage, thumbnail.seekPercentValue);
+		}
+
 		public virtual void SetThumbnailAtlas(Texture texture)
 		{
 			thumbnail.thumbnailAtlas = texture;

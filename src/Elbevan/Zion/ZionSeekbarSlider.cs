@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Elbevan.JSON;
 using UnityEngine.EventSystems;
 
 namespace Elbevan.Zion

@@ -571,6 +571,11 @@ namespace Elbevan.Zion
 		{
 			ShowPrompt (ZionLocalizableMessageId.startup_test_result, ok, cancel);
 		}
+
+		public void LogStartupTestResult(string name, bool result)
+		{
+			OnScreenDebugInfo.AppendMessage ("Startup test " + name + (result ? " passed" : " failed"));
+		}
 			
 		private void DeactivateStatusMessage()
 		{

@@ -337,7 +337,7 @@ namespace Elbevan.Zion
 
             if (subtitleToggleButton != null)
             {
-                subtitleToggleButton.onPointerClickCallback = null;
+                subtitleToggleButton.onStatusChanged = null;
             }
         }
 
@@ -435,7 +435,7 @@ namespace Elbevan.Zion
         private void OnQualityTriggerButtonClicked(ZionButton button)
         {
             Logger.DebugLog("Quality trigger clicked");
-            if (seekbarSlider != null)
+            if (qualityRadio != null)
             {
                 ShowSecondState(true);
                 qualityRadio.Show(true);
@@ -820,14 +820,14 @@ namespace Elbevan.Zion
         {
             if (playOrPause != null)
             {
-                // Paused maps to status A and playing to status B.
-                playOrPause.status = ZionSingleton<ZionTheaterManager>.Instance.IsPaused() ? ZionButtonDual.Status.A : ZionButtonDual.Status.B;
+                // Paused maps to Normal and playing to Pressed.
+                playOrPause.status = ZionSingleton<ZionTheaterManager>.Instance.IsPaused() ? ZionButtonDual.Status.Normal : ZionButtonDual.Status.Pressed;
                 Logger.DebugLog("TheaterVideoButtons.UpdateUI: is paused? " + ZionSingleton<ZionTheaterManager>.Instance.IsPaused() + ", playOrPause.status: " + playOrPause.status);
             }
 
             if (subtitleToggleButton != null)
             {
-                subtitleToggleButton.status = ZionSingleton<ZionTheaterManager>.Instance.IsSubtitleButtonEnabled ? ZionButtonDual.Status.B : ZionButtonDual.Status.A;
+                subtitleToggleButton.status = ZionSingleton<ZionTheaterManager>.Instance.IsSubtitleButtonEnabled ? ZionButtonDual.Status.Pressed : ZionButtonDual.Status.Normal;
             }
 
             UpdateVolumeSlider();

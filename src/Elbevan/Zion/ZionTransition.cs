@@ -37,7 +37,9 @@ public class ZionTransition : MonoBehaviour
         OnTransitionMiddle,         //4
         OnTransitionInStart,        //5
         OnTransitionIn,             //6
-        OnTransitionInEnd           //7
+        OnTransitionInEnd,          //7
+        None = -1,                  // no transition yet
+        Ready = Idle                // a transition has finished
     };
 
     private OnStatusChanged onStatusChanged;

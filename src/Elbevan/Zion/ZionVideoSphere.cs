@@ -285,7 +285,7 @@ public class ZionVideoSphere : MonoBehaviour
 
             Logger.DebugLog("did error happen? " + errorValue);
 
-            if (errorValue == ZionRender.ElbevanRenderError.NoError)
+            if (errorValue == ZionRender.ElbevanRenderError.ERROR_NO_ERROR)
             {
                 if (stereo == 1)
                 {

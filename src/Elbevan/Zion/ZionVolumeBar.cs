@@ -24,7 +24,7 @@ namespace Elbevan.Zion
             base.OnEnable();
             // Plain assignment replaces any other enter handlers, and OnDisable clears them all.
             onEnterHandler = OnEnterHandler;
-            ZionSingleton<ZionTheaterManager>.Instance.videoUI.UpdateVolumeSlider(0, 0);
+            ZionSingleton<ZionTheaterManager>.Instance.videoUI.UpdateVolumeSlider();
         }
 
         public override void OnDisable()

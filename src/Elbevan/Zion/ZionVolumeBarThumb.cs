@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Elbevan.JSON;
 using UnityEngine.EventSystems;
 
 namespace Elbevan.Zion
@@ -15,6 +14,7 @@ namespace Elbevan.Zion
 		public Sprite volLow;
 		public Sprite volMid;
 		public Sprite volHigh;
+		public float targetVolume, maxVolume;
 
 		public void UpdateIcon(float val)
 		{

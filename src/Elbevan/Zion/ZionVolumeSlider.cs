@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Elbevan.JSON;
 using UnityEngine.EventSystems;
 
 namespace Elbevan.Zion
@@ -47,7 +46,7 @@ namespace Elbevan.Zion
 
 		public void OnPointerClick(PointerEventData data)
 		{
-			if(ZionSingleton<ZionTheaterManager>.Instance.videoUI.clickOnSeekbarSeeks)
+			if(ZionSingleton<ZionTheaterManager>.Instance.videoUI.clickOnVolumeBarUpdates)
 			{
 				OnVolumeButtonClick(null);
 			}

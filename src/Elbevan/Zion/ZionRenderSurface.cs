@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace Elbevan.Fenrelor
+namespace Elbevan.Zion
 {
-	public class FenrelorRenderSurface : MonoBehaviour
+	public class ZionRenderSurface : MonoBehaviour
 	{
-		private Dictionary<FenrelorMedia.PanoramaLayout, GameObject> _layoutObjectMap = new Dictionary<FenrelorMedia.PanoramaLayout, GameObject>();
-		private FenrelorMedia.PanoramaLayout _currentLayout = FenrelorMedia.PanoramaLayout.UNSPECIFIED;
+		private Dictionary<ZionMedia.PanoramaLayout, GameObject> _layoutObjectMap = new Dictionary<ZionMedia.PanoramaLayout, GameObject>();
+		private ZionMedia.PanoramaLayout _currentLayout = ZionMedia.PanoramaLayout.UNSPECIFIED;
 		private bool _isStereoEnabled = true;
 
 		public bool doCreateSurfaceOnStart = false;
@@ -38,7 +38,7 @@ namespace Elbevan.Fenrelor
 			_screenRoot.transform.localScale = Vector3.one;
 
 			if (doCreateSurfaceOnStart) {
-				CreateVideoSphereGeometry (FenrelorMedia.PanoramaLayout.ELBEVAN5_MONO_FLAG);
+				CreateVideoSphereGeometry (ZionMedia.PanoramaLayout.ELBEVAN5_MONO_FLAG);
 			}
 		}
 
@@ -89,7 +89,7 @@ namespace Elbevan.Fenrelor
 			_isStereoEnabled = doEnable;
 		}
 
-		public void CreateVideoSphereGeometry(FenrelorMedia.PanoramaLayout layout)
+		public void CreateVideoSphereGeometry(ZionMedia.PanoramaLayout layout)
 		{
 			// Re-requesting the active layout only reassigns the material, which picks up a
 			// material replaced after creation.
@@ -144,7 +144,7 @@ namespace Elbevan.Fenrelor
 			}
 		}
 
-		private GameObject CreateCurrentVideoLayout(FenrelorMedia.PanoramaLayout layout)
+		private GameObject CreateCurrentVideoLayout(ZionMedia.PanoramaLayout layout)
 		{
 			var projectionSurfaceRoot = new GameObject ("$" + layout.ToString() + "_surface");
 			projectionSurfaceRoot.transform.parent = _screenRoot.transform;
@@ -179,7 +179,7 @@ namespace Elbevan.Fenrelor
         }
 		  
 		private GameObject CreateProjectionSurfaces(
-			FenrelorMedia.PanoramaLayout layout,
+			ZionMedia.PanoramaLayout layout,
 			GameObject parent,
 			int eyeLayer,
 			StereoEye eye)
@@ -220,30 +220,30 @@ namespace Elbevan.Fenrelor
 			var uninitializedMesh = meshFilter.mesh;
 
 			switch (layout) {
-				case FenrelorMedia.PanoramaLayout.MERCATOR_MONO:
+				case ZionMedia.PanoramaLayout.MERCATOR_MONO:
 					CreateProjectionSurfacesMercator (uninitializedMesh, eye, false);
 					break;
-				case FenrelorMedia.PanoramaLayout.MERCATOR_STEREO:
+				case ZionMedia.PanoramaLayout.MERCATOR_STEREO:
 					CreateProjectionSurfacesMercator (uninitializedMesh, eye, true);
 					break;
-				case FenrelorMedia.PanoramaLayout.ELBEVAN5_STEREO:
+				case ZionMedia.PanoramaLayout.ELBEVAN5_STEREO:
 					CreateProjectionSurfacesElbevan5 (uninitializedMesh, eye, true);
 					break;
-				case FenrelorMedia.PanoramaLayout.ELBEVAN5_MONO_FLAG:
+				case ZionMedia.PanoramaLayout.ELBEVAN5_MONO_FLAG:
 					// The flagged mono layout builds both eyes from the left half of a stereo
 					// frame, so each eye sees the same image.
 					CreateProjectionSurfacesElbevan5 (uninitializedMesh, StereoEye.Left, true);
 					break;
-				case FenrelorMedia.PanoramaLayout.ELBEVAN5_MONO:
+				case ZionMedia.PanoramaLayout.ELBEVAN5_MONO:
 					CreateProjectionSurfacesElbevan5 (uninitializedMesh, eye, false);
 					break;
-				case FenrelorMedia.PanoramaLayout.ELBEVAN5_MONO_V2:
+				case ZionMedia.PanoramaLayout.ELBEVAN5_MONO_V2:
 					CreateProjectionSurfacesElbevan5MonoV2 (uninitializedMesh);
 					break;
-				case FenrelorMedia.PanoramaLayout.JAUNTD1_STEREO:
+				case ZionMedia.PanoramaLayout.JAUNTD1_STEREO:
 					CreateProjectionSurfacesElbevanD1 (uninitializedMesh, eye, true);
 					break;
-				case FenrelorMedia.PanoramaLayout.JAUNTD1_MONO:
+				case ZionMedia.PanoramaLayout.JAUNTD1_MONO:
 					CreateProjectionSurfacesElbevanD1 (uninitializedMesh, eye, false);
 					break;
 			}
@@ -931,7 +931,7 @@ namespace Elbevan.Fenrelor
 		}
 
 		public void UpdateVideoProperties(
-			FenrelorMedia.PanoramaLayout layout,
+			ZionMedia.PanoramaLayout layout,
 			float yaw,
 			float pitch,
 			float xscale,
