@@ -84,7 +84,7 @@ public class DebugLocalization : MonoBehaviour
                     
                     debugDialog.ShowPrompt(msg, ZionSingleton<ZionGaze>.Instance.gazeReticle.transform.position,
                         ZionSingleton<ZionGaze>.Instance.GetUIOrientationNearGaze (),
-                        dialogType);
+                        dialogType, null, null);
                     debugDialog.gameObject.SetActive(true);
                     isMessageActive = true;
                 }

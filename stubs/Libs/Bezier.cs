@@ -71,7 +71,7 @@ public class BezierCurve : MonoBehaviour
         return pts[pts.Length - 1].position;
     }
 
-    public static Vector3 GetPoint(BezierPoint p1, BezierPoint p2, float t)
+    static Vector3 GetPoint(BezierPoint p1, BezierPoint p2, float t)
     {
         Vector3 a = p1.position, b = p1.globalHandle2, c = p2.globalHandle1, d = p2.position;
         float u = 1f - t;

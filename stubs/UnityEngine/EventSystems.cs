@@ -227,7 +227,7 @@ namespace UnityEngine.EventSystems
         public bool IsPointerOverGameObject() => IsPointerOverGameObject(-1);
         public bool IsPointerOverGameObject(int pointerId) => currentInputModule != null && currentInputModule.IsPointerOverGameObject(pointerId);
 
-        protected override void OnEnable() { base.OnEnable(); m_EventSystems.Add(this); }
+        protected override void OnEnable() { base.OnEnable(); m_EventSystems.Add(this); UpdateModules(); }
         protected override void OnDisable()
         {
             if (currentInputModule != null) { currentInputModule.DeactivateModule(); currentInputModule = null; }
@@ -246,7 +246,8 @@ namespace UnityEngine.EventSystems
         protected virtual void Update()
         {
             if (current != this) return;
-            foreach (var m in m_SystemInputModules) if (m != null) m.UpdateModule();
+            m_SystemInputModules.RemoveAll(m => m == null || !m.isActiveAndEnabled);
+            foreach (var m in m_SystemInputModules) m.UpdateModule();
             bool changedModule = false;
             foreach (var m in m_SystemInputModules)
                 if (m.IsModuleSupported() && m.ShouldActivateModule())
@@ -272,6 +273,7 @@ namespace UnityEngine.EventSystems
         public virtual Touch GetTouch(int index) => Input.GetTouch(index);
     }
 
+    [RequireComponent(typeof(EventSystem))]
     public abstract class BaseInputModule : UIBehaviour
     {
         protected List<RaycastResult> m_RaycastResultCache = new List<RaycastResult>();
@@ -279,7 +281,7 @@ namespace UnityEngine.EventSystems
         BaseEventData m_BaseEventData;
         BaseInput m_DefaultInput;
 
-        protected EventSystem eventSystem => m_EventSystem;
+        protected EventSystem eventSystem => m_EventSystem != null ? m_EventSystem : (m_EventSystem = GetComponent<EventSystem>());
         public BaseInput input
         {
             get
@@ -294,11 +296,11 @@ namespace UnityEngine.EventSystems
         {
             base.OnEnable();
             m_EventSystem = GetComponent<EventSystem>();
-            m_EventSystem?.UpdateModules();
+            if (m_EventSystem != null) m_EventSystem.UpdateModules();
         }
         protected override void OnDisable()
         {
-            m_EventSystem?.UpdateModules();
+            if (m_EventSystem != null) m_EventSystem.UpdateModules();
             base.OnDisable();
         }
 

@@ -266,7 +266,7 @@ namespace UnityEngine
         public Rigidbody rigidbody => collider?.GetComponent<Rigidbody>();
     }
 
-    public class Rigidbody : Component { public bool isKinematic { get; set; } public bool useGravity { get; set; } }
+    public class Rigidbody : Component { public bool isKinematic { get; set; } public bool useGravity { get; set; } public bool freezeRotation { get; set; } }
 
     public static class Physics
     {
@@ -368,7 +368,10 @@ namespace UnityEngine
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public float depth { get; set; }
-        public float aspect => (float)pixelWidth / pixelHeight;
+        float? aspectValue;
+        public float aspect { get => aspectValue ?? (float)pixelWidth / pixelHeight; set => aspectValue = value; }
+        public void ResetAspect() => aspectValue = null;
+        public float orthographicSize { get; set; } = 5f;
         public Color backgroundColor { get; set; }
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
@@ -391,5 +394,14 @@ namespace UnityEngine
         }
         public Vector3 WorldToScreenPoint(Vector3 w) { var v = WorldToViewportPoint(w); return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z); }
         public void Render() { }
+    }
+}
+
+namespace UnityEngine.Assertions
+{
+    // The app names this namespace (ZionSubtitleProvider) without calling into it.
+    public static class Assert
+    {
+        public static void IsTrue(bool condition, string message = null) { if (!condition) Debug.LogError("Assertion failed: " + message); }
     }
 }
