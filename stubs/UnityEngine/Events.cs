@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Events: UnityAction delegates and UnityEvent with runtime listeners
-// (AddListener/RemoveListener/RemoveAllListeners/Invoke). Persistent (inspector) listeners do not exist here.
+// (AddListener/RemoveAllListeners/Invoke). Persistent (inspector) listeners do not exist here.
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
@@ -18,14 +18,12 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.RemoveAll(d => d.Equals(call)); }
         public void Invoke() { foreach (UnityAction a in Snapshot()) a(); }
     }
 
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { listeners.RemoveAll(d => d.Equals(call)); }
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in Snapshot()) a(arg0); }
     }
 }

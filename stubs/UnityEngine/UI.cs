@@ -77,7 +77,6 @@ namespace UnityEngine
         public void SetColor(Color color) { m_Color = color; }
         public Color GetColor() => m_Color;
         public void SetAlpha(float alpha) { m_Color.a = alpha; }
-        public float GetAlpha() => m_Color.a;
     }
 }
 
@@ -91,12 +90,8 @@ namespace UnityEngine.UI
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public virtual Material material { get => m_Material; set => m_Material = value; }
-        public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => transform as RectTransform;
-        public CanvasRenderer canvasRenderer
-        {
-            get { var cr = GetComponent<CanvasRenderer>(); return cr != null ? cr : gameObject.AddComponent<CanvasRenderer>(); }
-        }
+        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
 
         // Rendering is not simulated: a cross-fade lands on its target at once.
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
@@ -113,21 +108,12 @@ namespace UnityEngine.UI
             => CrossFadeColor(new Color(1f, 1f, 1f, alpha), duration, ignoreTimeScale, true, false);
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-        public bool maskable { get; set; } = true;
-    }
+    public abstract class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-
         float m_FillAmount = 1f;
         public Sprite sprite { get; set; }
-        public Type type { get; set; }
-        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
-        public bool preserveAspect { get; set; }
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
     }
 
@@ -149,59 +135,39 @@ namespace UnityEngine.UI
         {
             get { int n = 0; foreach (var line in m_Text.Split('\n')) n = Mathf.Max(n, line.Length); return n * fontSize * 0.5f; }
         }
-        public virtual float preferredHeight => m_Text.Split('\n').Length * fontSize;
     }
 
-    public class Selectable : UIBehaviour
-    {
-        bool m_Interactable = true;
-        public Graphic targetGraphic { get; set; }
-        public bool interactable { get => m_Interactable; set => m_Interactable = value; }
-        public virtual bool IsInteractable() => m_Interactable;
-    }
+    public class Selectable : UIBehaviour { }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         public class ButtonClickedEvent : UnityEvent { }
 
         ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
         public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
 
-        void Press()
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            m_OnClick.Invoke();
-        }
+        // A left click on an active, enabled button runs its listeners.
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            Press();
+            if (eventData.button != PointerEventData.InputButton.Left || !IsActive()) return;
+            m_OnClick.Invoke();
         }
-        public virtual void OnSubmit(BaseEventData eventData) { Press(); }
     }
 
     public class Slider : Selectable
     {
         public class SliderEvent : UnityEvent<float> { }
 
-        float m_MinValue, m_MaxValue = 1f, m_Value;
-        bool m_WholeNumbers;
+        float m_Value;
         SliderEvent m_OnValueChanged = new SliderEvent();
 
         public RectTransform fillRect { get; set; }
-        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value); } }
-        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value); } }
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value); }
-
-        protected virtual void Set(float input, bool sendCallback = true)
+        // The value stays within the default range 0..1; a change runs onValueChanged.
+        public virtual float value
         {
-            float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            if (m_WholeNumbers) v = Mathf.Round(v);
-            if (m_Value == v) return;
-            m_Value = v;
-            if (sendCallback) m_OnValueChanged.Invoke(v);
+            get => m_Value;
+            set { float v = Mathf.Clamp01(value); if (m_Value == v) return; m_Value = v; m_OnValueChanged.Invoke(v); }
         }
     }
 

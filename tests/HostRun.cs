@@ -1,0 +1,40 @@
+using System.Diagnostics;
+
+namespace Zion.Tests;
+
+/// <summary>Runs the host program (the app on the stand-ins) with a script on its standard input.</summary>
+public static class HostRun
+{
+    public static string Run(string script, params string[] args)
+    {
+        var dir = AppContext.BaseDirectory;
+        var psi = new ProcessStartInfo("dotnet")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+            WorkingDirectory = dir,
+        };
+        psi.ArgumentList.Add(Path.Combine(dir, "ZionHost.dll"));
+        foreach (var a in args) psi.ArgumentList.Add(a);
+        using var p = Process.Start(psi)!;
+        var output = new System.Text.StringBuilder();
+        p.OutputDataReceived += (_, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
+        p.ErrorDataReceived += (_, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
+        p.BeginOutputReadLine();
+        p.BeginErrorReadLine();
+        p.StandardInput.Write(script.Replace("\r", "") + "\nquit\n");
+        p.StandardInput.Flush();
+        if (!p.WaitForExit(180_000)) p.Kill(true);
+        p.WaitForExit();
+        lock (output) return output.ToString();
+    }
+
+    /// <summary>The lines printed by the last "show" command before the given marker (or at the end).</summary>
+    public static string LastScreen(string output)
+    {
+        int i = output.LastIndexOf("== screen", StringComparison.Ordinal);
+        return i < 0 ? "" : output.Substring(i);
+    }
+}
