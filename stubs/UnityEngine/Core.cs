@@ -55,12 +55,15 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
+        // an array of the requested type, as Unity gives (callers cast it: "as Canvas[]")
         public static Object[] FindObjectsOfType(Type type)
         {
-            if (type == typeof(GameObject) || type.IsSubclassOf(typeof(GameObject)))
-                return Engine.objects.Where(g => g.activeInHierarchy && g.InScene).ToArray();
-            return Engine.objects.Where(g => g.activeInHierarchy && g.InScene)
-                .SelectMany(g => g.components).Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
+            var scene = Engine.objects.Where(g => g.activeInHierarchy && g.InScene).ToList();
+            var found = type == typeof(GameObject) ? scene.Cast<Object>().ToList()
+                : scene.SelectMany(g => g.components).Where(c => !c.destroyed && type.IsInstanceOfType(c)).Cast<Object>().ToList();
+            var array = (Object[])Array.CreateInstance(type, found.Count);
+            found.CopyTo(array);
+            return array;
         }
     }
 
