@@ -82,17 +82,16 @@ public static class Program
         Scenes.Register(options);
         EngineHost.LoadScene("Bootstrap");
 
-        var clock = Stopwatch.StartNew();
-        long frame = 0;
-        while (!quit && !EngineHost.QuitRequested)
+        var clock = new Stopwatch();
+        for (long frame = 0; !quit && !EngineHost.QuitRequested; frame++)
         {
+            clock.Restart();
             try { EngineHost.Step(FrameTime); }
             catch (Exception e) { Console.WriteLine("Exception (frame " + frame + "): " + e); }
-            frame++;
             try { BetweenFrames(); }
             catch (Exception e) { Console.WriteLine("Exception (command): " + e); }
-            long sleep = (long)(frame * FrameTime * 1000) - clock.ElapsedMilliseconds;
-            if (sleep > 0) Thread.Sleep((int)sleep);
+            int sleep = (int)(FrameTime * 1000 - clock.ElapsedMilliseconds);
+            if (sleep > 0) Thread.Sleep(sleep);
         }
 
         Console.WriteLine("== quit");
@@ -130,10 +129,7 @@ public static class Program
         ZionController.HasInstance() && ZionController.Instance.homeLobby != null && ZionLobbyManager.HasInstance()
         && ZionLobbyManager.Instance.currentLobby != null && !ZionController.Instance.UserInteractionDisabled();
 
-    static void Raise(string json)
-    {
-        if (ZionStubRaise(json) != 0) Console.WriteLine("raise: the plugin refused " + json);
-    }
+    static void Raise(string json) => ZionStubRaise(json);  // the plugin says when it refuses one
 
     static void Execute(string line)
     {

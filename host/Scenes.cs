@@ -166,7 +166,7 @@ public static partial class Scenes
     static void BuildDoorman()
     {
         // Its own event system: a press and release over a button clicks it (Unity's standalone module's part).
-        var es = Go("EventSystem", null, typeof(EventSystem), typeof(PhysicsRaycaster), typeof(HostPointerInputModule));
+        var es = Go("EventSystem", null, typeof(EventSystem), typeof(PhysicsRaycaster), typeof(StandaloneInputModule));
         es.GetComponent<PhysicsRaycaster>().eventMask = 1 << UILayer;
 
         var canvas = UICanvas("DoormanCanvas", null);
@@ -334,36 +334,4 @@ public static partial class Scenes
     // Built by LobbyScene.cs and TheaterScene.cs.
     static partial void BuildLobby(GameObject zionRoot);
     static partial void BuildTheater(GameObject zionRoot);
-}
-
-/// <summary>
-/// The part of Unity's standalone input module the Doorman screens use: a press and release of the
-/// pointer (mouse or touch) over a button clicks it, through the event system's raycasters.
-/// </summary>
-public class HostPointerInputModule : BaseInputModule
-{
-    PointerEventData data;
-    GameObject pressed;
-    readonly List<RaycastResult> hits = new List<RaycastResult>();
-
-    public override void Process()
-    {
-        data ??= new PointerEventData(eventSystem);
-        data.position = Input.mousePosition;
-        eventSystem.RaycastAll(data, hits);
-        var hit = hits.FirstOrDefault(h => h.gameObject != null);
-        data.pointerCurrentRaycast = hit;
-        HandlePointerExitAndEnter(data, hit.gameObject);
-        var handler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(hit.gameObject);
-        if (Input.GetMouseButtonDown(0)) pressed = handler;
-        if (Input.GetMouseButtonUp(0))
-        {
-            if (pressed != null && pressed == handler)
-            {
-                data.pointerPress = handler;
-                ExecuteEvents.Execute(handler, data, ExecuteEvents.pointerClickHandler);
-            }
-            pressed = null;
-        }
-    }
 }

@@ -137,7 +137,7 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var list = new List<T>();
-            Engine.Walk(transform, g => { if (includeInactive || g.activeInHierarchy) list.AddRange(g.GetComponents<T>()); });
+            Engine.Walk(transform, g => { if (includeInactive || g == this || g.activeInHierarchy) list.AddRange(g.GetComponents<T>()); });
             return list.ToArray();
         }
         public T GetComponentInParent<T>()

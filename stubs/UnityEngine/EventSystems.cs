@@ -3,6 +3,7 @@
 // enabled components of a GameObject (and up its parents), as in Unity.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.EventSystems
 {
@@ -263,6 +264,36 @@ namespace UnityEngine.EventSystems
             for (var t = root == null ? null : root.transform; t != null; t = t.parent)
                 if (CanHandleEvent<T>(t.gameObject)) return t.gameObject;
             return null;
+        }
+    }
+
+    // Unity's standalone input module, as the Doorman scene's EventSystem uses it: a press and release of
+    // the pointer (mouse or touch) over a button clicks it, through the event system's raycasters.
+    public class StandaloneInputModule : BaseInputModule
+    {
+        PointerEventData data;
+        GameObject pressed;
+        readonly List<RaycastResult> hits = new List<RaycastResult>();
+
+        public override void Process()
+        {
+            data ??= new PointerEventData(eventSystem);
+            data.position = Input.mousePosition;
+            eventSystem.RaycastAll(data, hits);
+            var hit = hits.FirstOrDefault(h => h.gameObject != null);
+            data.pointerCurrentRaycast = hit;
+            HandlePointerExitAndEnter(data, hit.gameObject);
+            var handler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(hit.gameObject);
+            if (Input.GetMouseButtonDown(0)) pressed = handler;
+            if (Input.GetMouseButtonUp(0))
+            {
+                if (pressed != null && pressed == handler)
+                {
+                    data.pointerPress = handler;
+                    ExecuteEvents.Execute(handler, data, ExecuteEvents.pointerClickHandler);
+                }
+                pressed = null;
+            }
         }
     }
 }

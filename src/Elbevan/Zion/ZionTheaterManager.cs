@@ -97,7 +97,7 @@ namespace Elbevan.Zion
             // Subtitles stay hidden until a subtitle file has parsed and the user has enabled
             // them.
             subtitles.SetActive(false);
-            subtitleText = subtitles.GetComponentInChildren<Text>();
+            subtitleText = subtitles.GetComponentInChildren<Text>(true);
 
             recenterHandler = new ZionDeviceInterface.RecenterHandler(RecenterHandler);
         }
