@@ -70,7 +70,6 @@ namespace DG.Tweening
     {
         sealed class Item { public float at; public Tween tween; public TweenCallback callback; public bool fired; }
         readonly List<Item> items = new List<Item>();
-        float lastInsertAt;
 
         internal Sequence() { ease = Ease.Linear; }
 
@@ -81,7 +80,6 @@ namespace DG.Tweening
                 if (!t.alive || t.parent != null) return this;
                 DOTween.tweens.Remove(t);
                 t.parent = this;
-                lastInsertAt = at;
                 duration = Math.Max(duration, at + t.delay + t.duration);
             }
             else duration = Math.Max(duration, at);
@@ -126,7 +124,6 @@ namespace DG.Tweening
             }
         }
 
-        internal float LastInsertAt => lastInsertAt;
     }
 
     public static class DOTween
@@ -288,8 +285,6 @@ namespace DG.Tweening
 
         public static Sequence Insert(this Sequence s, float atPosition, Tween t) => s.Add(atPosition, t, null);
         public static Sequence InsertCallback(this Sequence s, float atPosition, TweenCallback callback) => s.Add(atPosition, null, callback);
-        public static Sequence Append(this Sequence s, Tween t) => s.Add(s.duration, t, null);
-        public static Sequence Join(this Sequence s, Tween t) => s.Add(s.LastInsertAt, t, null);
         public static Sequence AppendInterval(this Sequence s, float interval) { s.duration += interval; return s; }
         public static Sequence AppendCallback(this Sequence s, TweenCallback callback) => s.Add(s.duration, null, callback);
     }
