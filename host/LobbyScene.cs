@@ -6,7 +6,6 @@
 // gallery at 16 m); an object's local +z points away from the camera, so a button sits at negative z
 // in front of what holds it, and a container's collider behind its tiles. Art is blank.
 using System.Collections.Generic;
-using Elbevan;
 using Elbevan.Zion;
 using UnityEngine;
 using UnityEngine.UI;
@@ -35,6 +34,7 @@ public static partial class Scenes
         var box = Add<ZionScrollingTextbox>("Title", selected.transform);
         box.thisRect = box.gameObject.AddComponent<RectTransform>();
         box.thisRect.sizeDelta = new Vector2(600, 60);
+        box.transform.localScale = Vector3.one * 0.001f;   // canvas units
         box.textObject = UIText("Text", box.transform);
         box.gameObject.At(0, 0.38f, 0);
         preview.titleText = box;
@@ -57,10 +57,12 @@ public static partial class Scenes
         preview.gameObject.SetActive(false);
         lm.previewDialogScript = preview;
 
-        // The more view (a playlist widget built by the gallery's WidgetRoot under its root) and
-        // the all-worlds view, which opens in it.
+        // The more view (a playlist widget built under its root by its own WidgetRoot, since the
+        // gallery's is hidden while a modal shows) and the all-worlds view, which opens in it.
         var more = Add<ZionModalPlaylistView>("MoreView", lt);
-        more.widgetRoot = lm.galleryObject.GetComponent<WidgetRoot>();
+        more.widgetRoot = more.gameObject.AddComponent<WidgetRoot>();
+        more.widgetRoot.layoutName = string.Empty;
+        more.widgetRoot.markupVersion = MarkupVersion.v1d2;
         more.playlistViewRoot = Go("PlaylistViewRoot", more.transform);
         more.playlistViewRoot.transform.localScale = Vector3.one * 0.1f;
         more.cancelButton = ZButton("MoreViewClose", more.transform, "Close", 0.3f, 0.12f);
@@ -99,7 +101,7 @@ public static partial class Scenes
         infoButton.gameObject.At(-4, -3, 10).AddComponent<ZionInfoButton>().infoButton = infoButton;
         var reset = ZButton("ResetOrientation", lt, "Reset view", 0.6f, 0.25f);
         reset.gameObject.AddComponent<ResetOrientationTarget>();
-        lm.resetOrientation = reset.gameObject.At(0, -1.5f, 6).Inactive();
+        lm.resetOrientation = reset.gameObject.At(0, 2.5f, 8);
 
         // Three hidden buttons high up; pressing them in order unlocks the debug mode.
         var secret = Add<SecretButtonsTarget>("SecretButtons", lt);
@@ -257,7 +259,12 @@ public static partial class Scenes
         }
 
         var scroll = Template("ZionScrollGrid", 2, typeof(ZionScrollGrid), typeof(BoxCollider));
-        scroll.GetComponent<ZionScrollGrid>().streamRoller = GridStream<StreamRoller>(scroll);
+        var roller = GridStream<StreamRoller>(scroll);
+        scroll.GetComponent<ZionScrollGrid>().streamRoller = roller;
+        roller.prev = ZButton("RowPrev", roller.transform.parent, "^", 0.6f, 0.6f);   // beside the stream, not in it
+        roller.prev.gameObject.At(6.2f, 0.6f, -0.2f);
+        roller.next = ZButton("RowNext", roller.transform.parent, "v", 0.6f, 0.6f);
+        roller.next.gameObject.At(6.2f, -0.6f, -0.2f);
         var grid = Template("ZionContainerGrid", 2, typeof(ZionContainerGrid), typeof(BoxCollider));
         grid.GetComponent<ZionContainerGrid>().streamContainer = GridStream<StreamContainer>(grid);
 
@@ -290,6 +297,7 @@ public static partial class Scenes
         header.title = UIText("Title", navButton.transform);
         header.title.gameObject.At(0, -0.7f, -0.01f);
         header.defaultTexture = new Texture2D(4, 4);
+        header.url = string.Empty;   // a serialized string field is empty, never null
 
         // The tile: a 1 x 1 quad the stream scales to 10 x 6 units, its title on a canvas in front.
         var tile = Template("Panel-Image", 8, typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider));
@@ -301,6 +309,7 @@ public static partial class Scenes
         thumb.rectMesh = new Mesh { name = "Rect" };
         thumb.circleMesh = new Mesh { name = "Circle" };
         thumb.showPersistentTitle = true;
+        thumb.url = string.Empty;
         thumb.thumbCanvas = UICanvas("ThumbCanvas", tile.transform);
         thumb.thumbCanvas.gameObject.At(0, 0, -0.06f);
         thumb.titleVignette = UIImage("Vignette", thumb.thumbCanvas.transform);

@@ -153,6 +153,10 @@ public static class Program
             case "pause": EngineHost.Pause(true); break;
             case "resume": EngineHost.Pause(false); break;
             case "raise": Raise(rest); break;
+            case "network":  // what Application.internetReachability reports: none, mobile or wifi
+                Application.internetReachability = rest == "none" ? NetworkReachability.NotReachable
+                    : rest == "mobile" ? NetworkReachability.ReachableViaCarrierDataNetwork : NetworkReachability.ReachableViaLocalAreaNetwork;
+                break;
             case "wait": waitUntil = DateTime.UtcNow.AddSeconds(F(0)); break;
             case "show": Show(); break;
             case "quit": quit = true; break;

@@ -187,7 +187,7 @@ public static partial class Scenes
         var dialog = UIImage("DoormanDialogPanel", ct).transform;
         UIText("HeadingText", dialog).transform.localPosition = new Vector3(0, 0.5f, 0);
         UIText("MessageText", dialog);
-        UIImage("DoormanSpinner", dialog).transform.localPosition = new Vector3(0, 0.25f, 0);
+        UIImage("DoormanSpinner", dialog).gameObject.AddComponent<DoormanSpinner>().transform.localPosition = new Vector3(0, 0.25f, 0);
         UIButton("LeftButton", dialog, "").transform.localPosition = new Vector3(-0.4f, -0.5f, -0.01f);
         UIButton("RightButton", dialog, "").transform.localPosition = new Vector3(0.4f, -0.5f, -0.01f);
         UIButton("WideButton", dialog, "").transform.localPosition = new Vector3(0, -0.5f, -0.01f);
@@ -253,6 +253,7 @@ public static partial class Scenes
         // The theater first: its video sphere is the one the lobby (and the pool's Awake) use.
         BuildTheater(root);
         BuildLobby(root);
+        BuildDebugMenu(controller);
 
         // The welcome page devices that show loading open; the others keep it hidden.
         var welcome = Add<ZionModalWelcome>("LoadingPage", rt);
@@ -329,6 +330,64 @@ public static partial class Scenes
         info.text = UIText("DebugInfoText", ui.transform);
         info.uiRoot = ui.gameObject;
         ui.gameObject.SetActive(false);
+    }
+
+    /// <summary>In the lobby: the debug menu (ZionDebugUI: lobby URL, device model, report diagnostics,
+    /// crash now, sideload world), opened by the secret buttons (which also show the debug canvas) or,
+    /// in debug builds, by the debug button beside the localization test button; the 2D-mode
+    /// stereo and mono buttons; the recenter icon at the feet.</summary>
+    static void BuildDebugMenu(ZionController controller)
+    {
+        var lm = UnityEngine.Object.FindObjectOfType<ZionLobbyManager>();
+        var lt = lm.transform;
+        var menu = Go("DebugMenu", lt);
+        var canvas = UICanvas("Canvas", menu.transform);
+        canvas.transform.localPosition = new Vector3(1.2f, -0.3f, 2.5f);
+        UIText("CurrentURL", canvas.transform);
+        UIText("DeviceModelText", canvas.transform).transform.localPosition = new Vector3(0, -0.15f, 0);
+        DebugArc("DebugMenuButtons", menu.transform, new Vector3(1.2f, -0.8f, 2.5f),
+            typeof(ReportDiagnosticsTarget), typeof(DebugCrashAppNowTarget), typeof(ShowSideloadWorldButton));
+        lm.debugUI = menu.AddComponent<ZionDebugUI>();
+        menu.SetActive(false);
+
+        var debug = DebugArc("DebugButtons", lt, new Vector3(0, 2.2f, 5f), typeof(CallDebugMenuTarget), typeof(DebugLocalization));
+        debug[0].GetComponent<CallDebugMenuTarget>().debugUi = menu;
+        debug[1].GetComponent<DebugLocalization>().debugDialog = UnityEngine.Object.FindObjectOfType<ZionStatusManager>().dialogPrompt;
+        var secret = lm.secretButtons.GetComponent<SecretButtonsTarget>();
+        secret.debugUi = menu;
+        secret.debugButton = controller.DebugCanvas.gameObject;
+
+        foreach (var (name, type, y) in new[] { ("StereoButton", typeof(StereoButton), -1.2f), ("MonoButton", typeof(MonoButton), -0.8f) })
+        {
+            var b = UIImage(name, lt);
+            b.gameObject.layer = UILayer;
+            b.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.25f, 0.25f, 0.05f);
+            b.gameObject.At(-1.6f, y, 3).AddComponent(type);
+        }
+
+        // The recenter icon at the feet: its parent turns with the gaze's yaw; looked down at, the
+        // icon shows once that yaw is 8 degrees or more off forward, and a click recenters.
+        var hotspot = Go("ReorientHotspot", lt).AddComponent<FollowGazeYaw>();
+        var icon = ZButton("ResetOrientationLobby", hotspot.transform, null, 0.6f, 0.6f).gameObject.At(0, -2.5f, 1.2f);
+        icon.transform.localEulerAngles = new Vector3(65, 0, 0);
+        hotspot.target = icon;
+        icon.AddComponent<FadeAndGrowWithGaze>();
+        icon.AddComponent<RevealWithGaze>().objectToReveal = UIText("Label", icon.transform, "Reset view").gameObject;
+        icon.AddComponent<ResetOrientationTargetLobby>();
+    }
+
+    /// <summary>An arc layout of gaze buttons (labelled by their component's name), the middle one at the given place.</summary>
+    static GameObject[] DebugArc(string name, Transform parent, Vector3 at, params Type[] targets)
+    {
+        var arc = Go(name, parent).At(at.x, at.y, at.z).AddComponent<ArcLayout>();
+        arc.radius = at.z;
+        arc.spread = 0.7f;
+        arc.steps = targets.Length;
+        arc.layoutAlignment = LayoutAlignment.CENTER;
+        var items = targets.Select((t, i) => ZButton(t.Name, arc.transform, t.Name, 0.65f, 0.25f).gameObject.At(0.7f * (i - (targets.Length - 1) / 2f), 0, 0)).ToArray();
+        foreach (var (g, t) in items.Zip(targets)) g.AddComponent(t);
+        arc.children = items.Select(g => g.transform).ToList();
+        return items;
     }
 
     // Built by LobbyScene.cs and TheaterScene.cs.

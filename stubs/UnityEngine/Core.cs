@@ -18,7 +18,9 @@ namespace UnityEngine
         static int nextId = 1;
         internal bool destroyed;
         readonly int id = nextId++;
-        public string name { get; set; } = "";
+        string nameValue = "";
+        public string name { get => Name; set => Name = value; }
+        internal virtual string Name { get => nameValue; set => nameValue = value; }
         public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID() => id;
@@ -186,6 +188,7 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject owner;
+        internal override string Name { get => owner?.name; set { if (owner != null) owner.name = value; } }
         public GameObject gameObject => owner;
         public Transform transform => owner?.transform;
         public string tag { get => owner.tag; set => owner.tag = value; }

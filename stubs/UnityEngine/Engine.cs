@@ -80,7 +80,6 @@ namespace UnityEngine
         {
             var c = (Component)Activator.CreateInstance(t, true);
             c.owner = g;
-            c.name = g.name;
             g.components.Add(c);
             return c;
         }
@@ -352,7 +351,7 @@ namespace UnityEngine
         }
 
         static bool Copyable(object v, bool engineType) =>
-            v == null || v is Object || v is string || v.GetType().IsValueType || v is Array || v is IList || engineType || v.GetType().IsSerializable;
+            v == null || v is Object || v is string || v.GetType().IsValueType || v is Array || v is IList || engineType || v.GetType().IsSerializable || v.GetType().Assembly == engineAssembly;
 
         static object CopyValue(object v, Dictionary<object, object> map)
         {

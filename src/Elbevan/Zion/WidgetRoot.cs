@@ -20,7 +20,7 @@ namespace Elbevan.Zion
         public List<GameObject> childWidgets = new List<GameObject>();
         public List<GameObject> layouts = new List<GameObject>();
 
-        Dictionary<string, object> worldChildren;
+        Dictionary<string, object> worldChildren = new Dictionary<string, object>();
 
         /// <summary>
         /// Descriptions below version 1.2 use the older "layouts" format. All others go through
