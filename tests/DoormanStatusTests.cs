@@ -66,18 +66,19 @@ public class DoormanStatusTests
         var output = HostRun.Run("wait 5\n" + Raise("\"OnInternetIsSlow\"") + "show\n"
             + Raise("\"OnNetworkFailed\"") + "show\n" + Raise("\"OnNetworkRestored\"") + "show\n"
             + Raise("\"OnFetchFailed\",\"FetchURL\":\"title/none\"") + Raise("\"OnPlayerFailed\",\"OnPlayerFailedReason\":\"OnPlayerFailedVideoDownloadTimeout\"")
-            + Raise("\"OnDiskFull\"") + Raise("\"OnUserAlert\",\"alert_type\":0,\"message_content\":\"Hello from the server.\"")
+            + Raise("\"OnDiskFull\"") + Raise("\"OnStartupTestResultReady\",\"OnStartupTestResult\":{\"name\":\"decoder\",\"result\":false,\"required\":true}")
+            + Raise("\"OnUserAlert\",\"alert_type\":0,\"message_content\":\"Hello from the server.\"")
             + Raise("\"OnAdminMessage\",\"message\":{\"message_id\":\"m1\",\"message_content\":\"Maintenance tonight.\",\"first_button_text\":\"OK\",\"first_button_action_type\":\"OK\",\"first_button_action_payload\":\"\",\"second_button_text\":\"Info\",\"second_button_action_type\":\"OpenURL\",\"second_button_action_payload\":\"https://info.example/\"}")
-            + "show\n" + Raise("\"OnStartupTestResultReady\",\"OnStartupTestResult\":{\"name\":\"decoder\",\"result\":false,\"required\":true}") + "show");
+            + "show");
         var screens = output.Split("== screen");
         Assert.Contains("StatusText [Text: Your internet connection is slow.]", screens[1]);
         Assert.Contains("Background/Message [Text: No network connection.]", screens[2]);
         Assert.DoesNotContain("Background/Message", screens[3]);
         string shown = string.Join("|", Regex.Matches(output, "\"UsageInfoMessageType\":\"([^\"]*)\",\"MessageType\":\"UsageEventShowModalPrompt\"").Select(m => m.Groups[1].Value));
         Assert.Equal("No network connection.|Could not load this content. Please try again.|The video is taking too long to load.|Your device is out of storage space."
-            + "|Hello from the server.|Maintenance tonight.|This device is not supported.", shown);
+            + "|This device is not supported.|Hello from the server.|Maintenance tonight.", shown);
+        Assert.Contains("Background/Message [Text: Maintenance tonight.]", screens[4]);
         Assert.Contains("Background/CancelButton [Button]", screens[4]);
-        Assert.Contains("Background/Message [Text: This device is not supported.]", screens[5]);
     }
 
     [Fact]

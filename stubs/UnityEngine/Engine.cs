@@ -351,7 +351,7 @@ namespace UnityEngine
         }
 
         static bool Copyable(object v, bool engineType) =>
-            v == null || v is Object || v is string || v.GetType().IsValueType || v is Array || v is IList || engineType || v.GetType().IsSerializable || v.GetType().Assembly == engineAssembly;
+            v == null || v is Object || v is string || v.GetType().IsValueType || v is Array || v is IList || engineType || v.GetType().IsDefined(typeof(SerializableAttribute), false) || v.GetType().Assembly == engineAssembly;
 
         static object CopyValue(object v, Dictionary<object, object> map)
         {
@@ -373,7 +373,7 @@ namespace UnityEngine
                     foreach (var x in l) nl.Add(CopyValue(x, map));
                 return nl;
             }
-            if (v.GetType().Assembly == engineAssembly || v.GetType().IsSerializable)
+            if (v.GetType().Assembly == engineAssembly || v.GetType().IsDefined(typeof(SerializableAttribute), false))
             {
                 if (v.GetType().GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return v;
                 var n = Activator.CreateInstance(v.GetType(), true);
