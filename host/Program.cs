@@ -255,7 +255,7 @@ public static class Program
     static Vector2? ScreenPointOf(string name)
     {
         var g = FindObject(name);
-        var cam = Camera.main;
+        var cam = ZionGaze.HasInstance() ? ZionGaze.Instance.GetEventCamera() : Camera.main;
         if (g == null || cam == null) { Console.WriteLine("tap: no active object " + name + (cam == null ? " or no main camera" : "")); return null; }
         var s = cam.WorldToScreenPoint(PointOf(g));
         if (s.z <= 0) { Console.WriteLine("tap: " + name + " is behind the camera"); return null; }

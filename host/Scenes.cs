@@ -130,6 +130,7 @@ public static partial class Scenes
     {
         var dev = root ?? Go("ZionStereoDevice", parent);
         var d = dev.AddComponent<ZionStereoDeviceInterface>();
+        d.stereoPermitted = true;
         var head = Add<ZionMouseRotator>("Head", dev.transform);
         d.mouseTracker = head;
         d.mCenterCamera = Add<Camera>("CenterCamera", head.transform);

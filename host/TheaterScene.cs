@@ -29,10 +29,10 @@ public static partial class Scenes
         return b;
     }
 
-    static T TheaterText<T>(string name, Transform parent, float x, float y, float z = -0.02f) where T : Text
+    static Text TheaterText(string name, Transform parent, float x, float y)
     {
-        var t = UIText<T>(name, parent);
-        t.gameObject.At(x, y, z);
+        var t = UIText(name, parent);
+        t.gameObject.At(x, y, -0.02f);
         return t;
     }
 
@@ -86,7 +86,7 @@ public static partial class Scenes
         ui.closeButton = TheaterButton<ZionButton>("CloseButton", row, "Close", 2.8f, 0);
         ui.toggleFramerate = TheaterButton<ZionButton>("FramerateButton", row, "Framerate", 0, -0.7f).gameObject.AddComponent<ToggleFramerateTarget>();
         ui.toggleFramerate.gameObject.SetActive(false);
-        ui.playTime = TheaterText<Text>("PlayTime", row, -1f, 0.6f);
+        ui.playTime = TheaterText("PlayTime", row, -1f, 0.6f);
         ui.miniSeekbar = UIImage("MiniSeekbar", row);
         ui.miniSeekbar.gameObject.At(0.8f, 0.6f, -0.02f);
 
@@ -101,10 +101,10 @@ public static partial class Scenes
         var bar = Add<ZionSeekThumbnailBar>("SeekThumbnailBar", seek.parent.transform);
         seek.thumbnail = bar;
         bar.seekbar = seek;
-        var thumbnail = TheaterQuad("Thumbnail", bar.transform, 0, 0.8f, -0.02f, 1f, 0.6f);
+        var thumbnail = TheaterQuad("SeekPreview", bar.transform, 0, 0.8f, -0.02f, 1f, 0.6f);
         bar.thumbnail = thumbnail.AddComponent<ZionSeekThumbnail>();
         seek.seekButton = thumbnail.AddComponent<ZionButton>();
-        bar.seekTime = TheaterText<Text>("SeekTime", thumbnail.transform, 0, 0.45f);
+        bar.seekTime = TheaterText("SeekTime", thumbnail.transform, 0, 0.45f);
         thumbnail.SetActive(false);
 
         // Volume: hovering the bar moves the level thumb there; clicking the thumb sets that
@@ -147,8 +147,8 @@ public static partial class Scenes
         var panel = UICanvas("LoadingPanel", loading.transform);
         loading.localTransform = panel.transform;
         loading.thumb = TheaterQuad("LoadingThumb", panel.transform, 0, 0.2f, 0, 1.6f, 1f, false);
-        loading.titleText = TheaterText<Text>("LoadingTitle", panel.transform, 0, 0.9f);
-        loading.percentText = TheaterText<Text>("LoadingPercent", panel.transform, 0, -0.45f);
+        loading.titleText = TheaterText("LoadingTitle", panel.transform, 0, 0.9f);
+        loading.percentText = TheaterText("LoadingPercent", panel.transform, 0, -0.45f);
         loading.spinner = UIImage("LoadingSpinner", panel.transform).gameObject;
         loading.cancelButton = TheaterButton<ZionButton>("LoadingCancel", panel.transform, "Cancel", 0, -0.9f, -0.02f);
         panel.gameObject.SetActive(false);
@@ -169,7 +169,7 @@ public static partial class Scenes
         fin.nextVideoTitle.thisRect = box.rectTransform;
         fin.nextVideoTitle.textObject = UIText("Text", box.transform);
         fin.nextVideoTitle.textObject.fontSize = 40;
-        fin.timeToPlayNextVideo = TheaterText<Text>("TimeToPlayNext", page, 1.3f, -0.2f);
+        fin.timeToPlayNextVideo = TheaterText("TimeToPlayNext", page, 1.3f, -0.2f);
         fin.playButton = TheaterButton<ZionButton>("PlayNextButton", page, "Play Next", 1.3f, -0.5f, -0.02f, 0.8f, 0.35f);
         fin.timeoutGraphic = UIImage("Countdown", fin.playButton.transform);
         fin.stopButton = TheaterButton<ZionButton>("StopButton", page, "Stop", 0, -1.2f, -0.02f, 0.8f, 0.35f);

@@ -1,5 +1,8 @@
 using System.Diagnostics;
 
+// The host runs in real time: one run at a time keeps its frames on time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Zion.Tests;
 
 /// <summary>Runs the host program (the app on the stand-ins) with a script on its standard input.</summary>
