@@ -8,7 +8,7 @@ namespace Zion.Tests;
 /// gaze's dwell does not click the same button again during the wait.</summary>
 public class LobbyTests
 {
-    const string Start = "wait 8\n";   // the lobby takes input once its entry transition has ended
+    const string Start = "wait 9\n";   // the lobby takes input once its entry transition has ended (about 7 s)
     const string Away = "look 0 60\n";
     const string Gallery = "Zion/Lobby/Gallery/ArcLayoutWidgetGroup(Clone)/";
     const string Mosaic = Gallery + "ZionContainerMosaic(Clone)/LocalTransform/";
@@ -63,7 +63,7 @@ public class LobbyTests
     [Fact]
     public void LaunchLinkToATitleOpensItsPreviewOverTheHomeLobby()
     {
-        var output = HostRun.Run("wait 10\nshow", "--link", "title/forest");
+        var output = HostRun.Run("wait 11\nshow", "--link", "title/forest");
         var screen = HostRun.LastScreen(output);
         Assert.True(output.IndexOf(EnterLobby("home")) < output.IndexOf("\"MessageType\":\"OnAppLaunchedWithDeepLink\""));
         Assert.Contains(Fetch("title/forest", null), output);
@@ -77,7 +77,7 @@ public class LobbyTests
     public void PreviewCancelReturnsAndPlayNextPreviewsTheNextTitleThatOkPlays()
     {
         var output = HostRun.Run(Start + Open("Forest Walk") + "wait 2\n" + Press("PreviewCancel", 1) + "show\n"
-            + Open("Forest Walk") + "wait 2\n" + Press("PlayNext", 2) + "show\n" + Press("PreviewPlay", 3) + "show");
+            + Open("Forest Walk") + "wait 2\n" + Press("PlayNext", 2) + "show\n" + Press("PreviewPlay", 4) + "show");
         var screens = Screens(output);
         Assert.Contains(Sent("{\"MessageType\":\"NavBack\"}"), output);
         Assert.DoesNotContain("PreviewDialog", screens[0]);
@@ -98,8 +98,8 @@ public class LobbyTests
     [Fact]
     public void TileLeadsToAnotherLobbyWhereRefreshBackNavBarAndHomeWork()
     {
-        var output = HostRun.Run(Start + "key F5\nwait 1\n" + Unlock + "wait 1\n" + Open(NatureWorldTile) + "wait 4\nshow\n"
-            + "key F5\nwait 4\nshow\nkey Escape\nwait 4\nshow\n" + Press("Nature World", 4) + GlobalNav + Press("Navhome", 4) + "show");
+        var output = HostRun.Run(Start + "key F5\nwait 1\n" + Unlock + "wait 1\n" + Open(NatureWorldTile) + "wait 5\nshow\n"
+            + "key F5\nwait 5\nshow\nkey Escape\nwait 5\nshow\n" + Press("Nature World", 5) + GlobalNav + Press("Navhome", 5) + "show");
         var screens = Screens(output);
         Assert.Contains(Fetch("lobby/nature", "playlist/Featured"), output);
         Assert.Contains("lobby: nature", screens[0]);
@@ -149,7 +149,7 @@ public class LobbyTests
     {
         var output = HostRun.Run(Start + Press("MoreButton(Clone)", 2) + "show\n" + Open("Forest Walk") + "wait 2\n"
             + Press("PreviewCancel", 1) + "show\n" + Press("MoreViewClose", 1) + "show\n" + GlobalNav + Press("Navallworlds", 3) + "show\n"
-            + Open("Nature World") + "wait 4\nshow");
+            + Open("Nature World") + "wait 5\nshow");
         var screens = Screens(output);
         Assert.Contains(Sent("{\"UsageInfoItemID\":\"Featured\",\"UsageInfoPlaylistID\":\"Featured\",\"MessageType\":\"UsageEventPlaylistViewEnter\"}"), output);
         Assert.Contains(MoreGrid + "TitleCanvas/Header [Text: Featured]", screens[0]);
@@ -194,7 +194,7 @@ public class LobbyTests
     [Fact]
     public void LaunchLinkToALobbyEntersItAndAFailingLinkShowsTheFetchError()
     {
-        var output = HostRun.Run("wait 10\nshow\nkey Escape\nwait 4\n"
+        var output = HostRun.Run("wait 13\nshow\nkey Escape\nwait 5\n"
             + "raise {\"MessageType\":\"OnAppLaunchedWithDeepLink\",\"FetchURL\":\"title/missing\"}\nwait 1\nshow\n" + Press("OkButton", 1) + "show",
             "--link", "lobby/nature");
         var screens = Screens(output);

@@ -439,7 +439,7 @@ namespace Elbevan.Zion {
                 else if (currentDevice.GetBackButtonDown()) {
                     isBackButtonDown = true;
                     keyDownTime = Time.time;
-                } else if ((currentDevice.GetBackButtonUp()) || (isBackButtonDown && (Time.time - keyDownTime >= longPressDuration))) {
+                } else if (isBackButtonDown && (currentDevice.GetBackButtonUp() || (Time.time - keyDownTime >= longPressDuration))) {
                     keyDownTime = Time.time;
                     isBackButtonDown = false;
                     
