@@ -122,7 +122,10 @@ public class DoormanStatusTests
     [Fact]
     public void LongBackPressActsWhileHeldAndBackOnAPromptThatCannotBeCancelledQuits()
     {
-        var held = HostRun.Run("wait 7\nkeydown Escape\nwait 1\nshow\nkeyup Escape");
+        var held = HostRun.Run("wait 7\nkeydown Escape\nwait 1\nshow\nkeyup Escape\nwait 0.5\nshow");
+        var whileHeld = held.Substring(0, held.LastIndexOf("== screen", StringComparison.Ordinal));
+        Assert.Contains("Background/Message [Text: Exit the app?]", HostRun.LastScreen(whileHeld));
+        // the release that ends a long press does not act again
         Assert.Contains("Background/Message [Text: Exit the app?]", HostRun.LastScreen(held));
         var empty = Directory.CreateTempSubdirectory("zion-empty-server").FullName;
         try
