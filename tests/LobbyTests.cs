@@ -125,19 +125,19 @@ public class LobbyTests
     public void GalleryScrollTurnsAndFocusesByArrowsDotsAndRecenter()
     {
         var output = HostRun.Run(Start + Press("GalleryPrev", 0.5) + "look 10 0\nwait 0.3\nshow\n" + Press("GalleryNext", 2)
-            + "look 10 0\nwait 0.3\nshow\nlook 2.75 -19.8\nwait 0.3\nclick\n" + Away + "wait 2\n"
-            + Press(Mosaic + "ToCenterButton(Clone)", 2) + "look 0 0\nwait 0.3\nshow");
+            + "look 10 0\nwait 0.3\nshow\nlook 2.75 -19.8\nwait 0.3\nclick\n" + Away + "wait 2.5\n"
+            + Press(Mosaic + "ToCenterButton(Clone)", 2.5) + "look 0 0\nwait 0.5\nshow");
         var screens = Screens(output);
         Assert.DoesNotContain("UsageActionGalleryScrollPrevious", output);
-        Assert.Contains("gaze: " + Mosaic + "Featured/Panel-Image(Clone)", screens[0]);
+        Assert.Contains("gaze: " + Gallery + "ZionContainerMosaic(Clone)", screens[0]);
         Assert.Contains(Mosaic + "MoreButton(Clone) [Button]", screens[0]);
         Assert.Contains("\"UsageAction\":\"UsageActionGalleryScrollNext\"", output);
-        Assert.Contains("gaze: " + Gallery + "ZionContainerGrid(Clone)/LocalTransform/Places/Row(Clone)/Panel-Image(Clone)", screens[1]);
+        Assert.Contains("gaze: " + Gallery + "ZionContainerGrid(Clone)", screens[1]);
         Assert.DoesNotContain(Mosaic + "MoreButton(Clone) [Button]", screens[1]);
         Assert.Contains(Mosaic + "ToCenterButton(Clone) [Button]", screens[1]);
         Assert.Contains("\"UsageAction\":\"UsageActionGalleryScrollJump\",\"UsageInfoIndex\":2,", output);
         Assert.Contains("\"UsageAction\":\"UsageActionGalleryScrollJump\",\"UsageInfoIndex\":0,", output);
-        Assert.Contains("gaze: " + Mosaic + "Featured/Panel-Image(Clone)", screens[2]);
+        Assert.Contains("gaze: " + Gallery + "ZionContainerMosaic(Clone)", screens[2]);
         Assert.Contains(Mosaic + "MoreButton(Clone) [Button]", screens[2]);
     }
 

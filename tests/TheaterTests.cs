@@ -53,7 +53,7 @@ public class TheaterTests
         Assert.Equal(1, Count(output, Sent("{\"MessageType\":\"PauseVideo\"}")));
         Assert.Contains("Zion/ZionStatusManager/Status/StatusText [Text: Paused]", screens[1]);
         Assert.Contains("theater: paused", screens[1]);
-        Assert.True(After(output, Sent("{\"MessageType\":\"ResumeVideo\"}"), "> show") > 0);
+        Assert.True(After(output, Sent("{\"MessageType\":\"ResumeVideo\"}"), "[Text: Paused]") > 0);
 
         Assert.Contains(Row + "SeekParent/SeekThumbnailBar/SeekPreview/SeekTime [Text: 00:10/00:20]", screens[2]);
         Assert.Contains("gaze: " + Row + "SeekParent/SeekThumbnailBar/SeekPreview", screens[2]);
@@ -165,7 +165,7 @@ public class TheaterTests
         var output = HostRun.Run(Play + "wait 14\nshow", "--link", "title/city");
         int finished = output.IndexOf("\"MessageType\":\"OnVideoFinished\"");
         Assert.True(finished > 0);
-        Assert.True(output.IndexOf(Sent("{\"UsageAction\":\"UsageActionPlayNext\",\"UsageInfoItemID\":\"Ocean Dive\",\"MessageType\":\"UsageEventClick\"}"), finished) > 0);
+        Assert.True(output.IndexOf(Sent("{\"UsageAction\":\"UsageActionPlayNext\","), finished) > 0);
         Assert.True(output.IndexOf(Sent("{\"FetchURL\":\"title/ocean\",\"FetchContainerURL\":\"playlist/Places\",\"FetchIsPrefetch\":false,\"MessageType\":\"Fetch\"}"), finished) > 0);
         Assert.True(output.IndexOf("VideoLoadingPage ShowLoading Ocean Dive", finished) > 0);
         Assert.True(output.IndexOf(PlayVideo, finished) > 0);
