@@ -306,7 +306,9 @@ public static class Program
             var c = ZionController.Instance;
             string lobby = ZionLobbyManager.HasInstance() && ZionLobbyManager.Instance.currentLobby != null ? ZionLobbyManager.Instance.currentLobby.lobbyId : "-";
             bool theater = ZionTheaterManager.HasInstance() && ZionTheaterManager.Instance.inTheater;
+            var surface = theater ? Active.FirstOrDefault(g => g.name.StartsWith("$") && g.name.EndsWith("_surface")) : null;
             Console.WriteLine("vr mode: " + (c.vrmode ? "on" : "off") + "; lobby: " + lobby + "; theater: " + (theater ? (ZionTheaterManager.Instance.IsPaused() ? "paused" : "playing") : "no")
+                + (surface != null ? "; sphere: " + surface.name : "")
                 + "; input: " + (c.UserInteractionDisabled() ? "disabled" : "enabled"));
         }
         Console.WriteLine("==");

@@ -151,6 +151,7 @@ public class TheaterTests
         Assert.True(After(output, PlayVideo, "> lookat Replay") > 0);
         Assert.DoesNotContain(Finished, screens[1]);
         Assert.Matches(Regex.Escape(Row + "PlayTime [Text: 00:0") + "[0-3]/00:08]", screens[1]);
+        Assert.Contains("sphere: $MERCATOR_STEREO_surface", screens[1]);
         Assert.Contains(Finished + "StopButton [Button]", screens[2]);
         Assert.Contains(Sent("{\"MessageType\":\"NavBackToLobby\"}"), output);
         Assert.Contains("lobby: home; theater: no", screens[3]);
@@ -173,5 +174,17 @@ public class TheaterTests
         Assert.DoesNotContain(Finished, screen);
         Assert.Matches(Regex.Escape(Row + "PlayTime [Text: 00:0") + "\\d/00:20]", screen);
         Assert.Contains("theater: playing", screen);
+        // the sphere takes the next title's layout (ocean: 5)
+        Assert.Contains("sphere: $" + (Elbevan.Zion.ZionMedia.PanoramaLayout)5 + "_surface", screen);
+    }
+
+    /// <summary>Job 10 in the theater: pausing the app pauses the playing video.</summary>
+    [Fact]
+    public void PausingTheAppPausesThePlayingVideo()
+    {
+        var output = HostRun.Run(Play + "pause\nwait 0.5\nshow\nresume", "--link", "title/ocean");
+        Assert.True(After(output, Sent("{\"MessageType\":\"PauseVideo\"}"), "> pause") > 0);
+        Assert.Contains(Sent("{\"MessageType\":\"PauseAppActivity\"}"), output);
+        Assert.Contains("theater: paused", HostRun.LastScreen(output));
     }
 }
