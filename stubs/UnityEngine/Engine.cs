@@ -21,7 +21,6 @@ namespace UnityEngine
         /// <summary>A template object (like a prefab asset): never receives messages, clones are live.</summary>
         public static GameObject CreatePrefab(string name) { var g = new GameObject(name); g.isAsset = true; return g; }
         public static void Pause(bool paused) => Engine.Broadcast("OnApplicationPause", paused);
-        public static void Focus(bool focused) => Engine.Broadcast("OnApplicationFocus", focused);
         public static bool QuitRequested => Engine.quit;
         public static IEnumerable<GameObject> SceneObjects => Engine.objects.Where(g => g.InScene);
         /// <summary>Destroys every object and clears the engine's state (between tests).</summary>
@@ -161,10 +160,6 @@ namespace UnityEngine
             return co;
         }
 
-        static float resumeAt;
-        static int yieldFrame;
-        static readonly Dictionary<Coroutine, (float at, int frame, bool realtime)> waits = new Dictionary<Coroutine, (float, int, bool)>();
-
         static void Advance(Coroutine co)
         {
             while (!co.done)
@@ -180,29 +175,24 @@ namespace UnityEngine
                     continue;
                 }
                 var cur = top.Current;
-                if (cur is IEnumerator e && !(cur is CustomYieldInstruction)) { co.stack.Push(e); continue; }
+                if (cur is IEnumerator e) { co.stack.Push(e); continue; }
                 co.waitFor = cur;
-                bool real = cur is WaitForSecondsRealtime;
-                float secs = cur is WaitForSeconds w ? w.seconds : cur is WaitForSecondsRealtime wr ? wr.seconds : 0f;
-                waits[co] = ((real ? Time.realtimeSinceStartup : Time.time) + secs, Time.frameCount, real);
+                co.yieldFrame = Time.frameCount;
+                co.resumeAt = cur is WaitForSeconds w ? Time.time + w.seconds : 0f;
                 break;
             }
-            if (co.done) waits.Remove(co);
         }
 
         static bool Ready(Coroutine co, bool endOfFrame)
         {
             if (co.owner == null || !co.owner.gameObject.activeInHierarchy) { co.done = true; return false; }
-            var w = waits[co];
             switch (co.waitFor)
             {
                 case WaitForEndOfFrame _: return endOfFrame;
-                case WaitForSeconds _: return !endOfFrame && Time.time >= w.at;
-                case WaitForSecondsRealtime _: return !endOfFrame && Time.realtimeSinceStartup >= w.at;
+                case WaitForSeconds _: return !endOfFrame && Time.time >= co.resumeAt;
                 case Coroutine c: return !endOfFrame && c.done;
                 case AsyncOperation op: return !endOfFrame && op.isDone;
-                case CustomYieldInstruction y: return !endOfFrame && !y.keepWaiting;
-                default: return !endOfFrame && Time.frameCount > w.frame;
+                default: return !endOfFrame && Time.frameCount > co.yieldFrame;
             }
         }
 
@@ -211,7 +201,6 @@ namespace UnityEngine
             foreach (var co in routines.ToList())
                 if (!co.done && Ready(co, endOfFrame)) Advance(co);
             routines.RemoveAll(c => c.done);
-            foreach (var k in waits.Keys.Where(k => k.done).ToList()) waits.Remove(k);
         }
 
         internal static void LoadNow(string name)

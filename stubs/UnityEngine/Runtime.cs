@@ -15,19 +15,13 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime => deltaTime;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
-        static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
         internal static void Advance(float dt)
         {
-            unscaledDeltaTime = dt; unscaledTime += dt;
             deltaTime = dt * timeScale; time += deltaTime; frameCount++;
         }
-        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0; timeScale = 1; }
+        internal static void Reset() { time = deltaTime = 0; timeScale = 1; }
     }
 
     public enum KeyCode
@@ -63,14 +57,10 @@ namespace UnityEngine
         public static bool GetMouseButton(int b) => held.Contains(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonDown(int b) => down.Contains(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonUp(int b) => up.Contains(KeyCode.Mouse0 + b);
-        public static bool anyKey => held.Count > 0;
-        public static bool anyKeyDown => down.Count > 0;
         public static float GetAxis(string name) => GetAxisRaw(name);
         public static float GetAxisRaw(string name) => axes.TryGetValue(name, out var v) ? v : 0f;
         public static Vector3 mousePosition { get; set; }
         public static Vector3 acceleration { get; set; }
-        public static bool mousePresent => true;
-        public static bool touchSupported { get; set; }
         public static int touchCount => touches.Count;
         public static Touch GetTouch(int i) => touches[i];
 
@@ -109,14 +99,9 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static string streamingAssetsPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "zion-data");
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
         public static string version { get; set; } = "1.0";
-        /// <summary>Every URL the app asked to open, for the host to show.</summary>
-        public static readonly List<string> openedURLs = new List<string>();
-        public static void OpenURL(string url) { openedURLs.Add(url); Debug.Log("OpenURL " + url); }
+        public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
         public static void Quit() { Engine.quit = true; Debug.Log("Application.Quit"); }
         public static void LoadLevelAdditive(string name) => LoadLevelAdditiveAsync(name);
         public static AsyncOperation LoadLevelAdditiveAsync(string name)
@@ -129,33 +114,13 @@ namespace UnityEngine
 
     public class YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float s) { seconds = s; } }
-    public sealed class WaitForSecondsRealtime : YieldInstruction { internal readonly float seconds; public WaitForSecondsRealtime(float s) { seconds = s; } }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
     }
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> p; public WaitUntil(Func<bool> predicate) { p = predicate; }
-        public override bool keepWaiting => !p();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> p; public WaitWhile(Func<bool> predicate) { p = predicate; }
-        public override bool keepWaiting => p();
-    }
-
     public enum LogType { Error, Assert, Warning, Log, Exception }
     public static class Debug
     {
@@ -168,16 +133,13 @@ namespace UnityEngine
         public static void LogError(object message) => Write("Error: ", message);
         public static void LogError(object message, Object context) => Write("Error: ", message);
         public static void LogException(Exception e) => Write("Exception: ", e);
-        public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));
         public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f) { }
     }
 
     public static class Gizmos
     {
         public static Color color { get; set; }
         public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawLine(Vector3 from, Vector3 to) { }
     }
 
     /// <summary>Kept in a file (path settable by the host), written on every change.</summary>
@@ -199,13 +161,9 @@ namespace UnityEngine
         }
         static void Set(string k, string v) { Data[k] = v; Save(); }
         public static void Save() => File.WriteAllLines(FilePath, Data.Select(kv => kv.Key + "\t" + kv.Value));
-        public static void Reload() => data = null;
         public static bool HasKey(string k) => Data.ContainsKey(k);
-        public static void DeleteKey(string k) { Data.Remove(k); Save(); }
-        public static void DeleteAll() { Data.Clear(); Save(); }
         public static void SetInt(string k, int v) => Set(k, v.ToString(CultureInfo.InvariantCulture));
         public static void SetFloat(string k, float v) => Set(k, v.ToString("R", CultureInfo.InvariantCulture));
-        public static void SetString(string k, string v) => Set(k, v.Replace("\n", " "));
         public static int GetInt(string k, int d = 0) => Data.TryGetValue(k, out var v) && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out var r) ? r : d;
         public static float GetFloat(string k, float d = 0f) => Data.TryGetValue(k, out var v) && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out var r) ? r : d;
         public static string GetString(string k, string d = "") => Data.TryGetValue(k, out var v) ? v : d;
@@ -237,8 +195,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        static System.Random rng = new System.Random();
-        public static void InitState(int seed) => rng = new System.Random(seed);
+        static readonly System.Random rng = new System.Random();
         public static float value => (float)rng.NextDouble();
         public static float Range(float min, float max) => min + (max - min) * value;
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
@@ -252,8 +209,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
         public static int NameToLayer(string n) { int i = Array.IndexOf(names, n); return i >= 0 ? i : -1; }
-        public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] : "";
-        public static int GetMask(params string[] layerNames) => layerNames.Select(NameToLayer).Where(i => i >= 0).Aggregate(0, (m, i) => m | (1 << i));
     }
 
     public struct RaycastHit
@@ -263,10 +218,9 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Transform transform => collider?.transform;
-        public Rigidbody rigidbody => collider?.GetComponent<Rigidbody>();
     }
 
-    public class Rigidbody : Component { public bool isKinematic { get; set; } public bool useGravity { get; set; } public bool freezeRotation { get; set; } }
+    public class Rigidbody : Component { public bool freezeRotation { get; set; } }
 
     public static class Physics
     {
