@@ -1,7 +1,7 @@
 // Stand-in for the native "ZionPlugin" library (libZionPlugin.so) that the app reaches through
 // DllImport (ZionComm, ZionMedia, ZionGeometry, SplashManager, ZionController).
 //
-// Build: gcc -shared -fPIC -O1 -o /tmp/plugin/libZionPlugin.so /work/main/stubs/ZionPlugin/*.c -lpthread
+// Build: stubs/ZionPlugin/ZionPlugin.targets compiles it with gcc into libZionPlugin.so beside the binaries.
 //
 // What it does:
 // - A thread-safe queue of JSON messages to the app (one recursive mutex guards the queue and all

@@ -5,6 +5,15 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 
 namespace Elbevan.Zion {
+    /// <summary>
+    /// Development is 0, the value of an unassigned BuildLevel.
+    /// </summary>
+    public enum BuildLevel {
+        Development,
+        Staging,
+        Production
+    }
+
     public enum DisplayType {
         Unknown,
         LCD,
