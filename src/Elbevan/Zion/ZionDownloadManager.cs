@@ -31,35 +31,39 @@ namespace Elbevan.Zion
 
 		public void DownloadTexture(string url, OnTextureReady callback, bool forceRefetch = false)
 		{
-			OnTextureReady callbacks;
-			textureRequests.TryGetValue(url, out callbacks);
-			textureRequests[url] = callbacks + callback;
+			AddRequest(textureRequests, url, callback);
 			Download(url, forceRefetch);
 		}
 
 		public void CancelDownloadTexture(string url, OnTextureReady callback)
 		{
-			OnTextureReady callbacks;
-			if (textureRequests.TryGetValue(url, out callbacks)) {
-				callbacks -= callback;
-				if (callbacks == null) textureRequests.Remove(url); else textureRequests[url] = callbacks;
-			}
+			RemoveRequest(textureRequests, url, callback);
 		}
 
 		public void DownloadImageAndLoadTexture(string url, OnTextureLoadReady callback)
 		{
-			OnTextureLoadReady callbacks;
-			imageRequests.TryGetValue(url, out callbacks);
-			imageRequests[url] = callbacks + callback;
+			AddRequest(imageRequests, url, callback);
 			Download(url, false);
 		}
 
 		public void CancelDownloadImageAndLoadTexture(string url, OnTextureLoadReady callback)
 		{
-			OnTextureLoadReady callbacks;
-			if (imageRequests.TryGetValue(url, out callbacks)) {
-				callbacks -= callback;
-				if (callbacks == null) imageRequests.Remove(url); else imageRequests[url] = callbacks;
+			RemoveRequest(imageRequests, url, callback);
+		}
+
+		private static void AddRequest<T>(Dictionary<string, T> requests, string url, T callback) where T : System.Delegate
+		{
+			T callbacks;
+			requests.TryGetValue(url, out callbacks);
+			requests[url] = (T)System.Delegate.Combine(callbacks, callback);
+		}
+
+		private static void RemoveRequest<T>(Dictionary<string, T> requests, string url, T callback) where T : System.Delegate
+		{
+			T callbacks;
+			if (requests.TryGetValue(url, out callbacks)) {
+				callbacks = (T)System.Delegate.Remove(callbacks, callback);
+				if (callbacks == null) requests.Remove(url); else requests[url] = callbacks;
 			}
 		}
 
