@@ -29,7 +29,9 @@ namespace Elbevan.Zion
 	  
 		private void Awake()
 		{
-			material = new Material(Shader.Find("Fenrelor/Cubemap Panel"));
+			if (!doUseStartMaterial) {
+				material = new Material(Shader.Find("Fenrelor/Cubemap Panel"));
+			}
 
 			_screenRoot = new GameObject ("$FenrelorScreenRoot");
 			_screenRoot.transform.parent = gameObject.transform;
@@ -92,8 +94,9 @@ namespace Elbevan.Zion
 		public void CreateVideoSphereGeometry(ZionMedia.PanoramaLayout layout)
 		{
 			// Re-requesting the active layout only reassigns the material, which picks up a
-			// material replaced after creation.
-			if (_currentLayout == layout) {
+			// material replaced after creation. A first request for UNSPECIFIED finds nothing
+			// built yet and builds it like any other layout.
+			if (_currentLayout == layout && _layoutObjectMap.ContainsKey (layout)) {
 				ApplyVideoSphereMaterial();
 				return;
 			}
@@ -114,6 +117,11 @@ namespace Elbevan.Zion
 
 			if (_layoutObjectMap.ContainsKey (layout)) {
 				_layoutObjectMap [layout].SetActive (true);
+				// The eye objects follow the shown layout, which takes the current stereo and swap
+				// state.
+				_leftEyeGameObjects = _layoutObjectMap [layout].transform.Find (StereoEye.Left.ToString ()).gameObject;
+				_rightEyeGameObjects = _layoutObjectMap [layout].transform.Find (StereoEye.Right.ToString ()).gameObject;
+				EnableStereo (_isStereoEnabled);
 			}
 
 			_currentLayout = layout;
@@ -132,9 +140,12 @@ namespace Elbevan.Zion
 
 		public void ToggleEyes()
 		{
-			// Uses the eye objects of the most recently built layout; with no layout built yet
-			// these fields are null.
+			// Uses the eye objects of the shown layout; with no layout built yet only the flag
+			// changes, and the first layout is built with it.
 			_isEyeSwapped = !_isEyeSwapped;
+			if (_leftEyeGameObjects == null || _rightEyeGameObjects == null) {
+				return;
+			}
 			if (_isEyeSwapped) {
 				_leftEyeGameObjects.SetLayerRecursively (_rightEyeLayer);
 				_rightEyeGameObjects.SetLayerRecursively (_leftEyeLayer);
