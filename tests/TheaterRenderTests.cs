@@ -33,4 +33,37 @@ public class TheaterRenderTests
         surface.CreateVideoSphereGeometry(Layout.UNSPECIFIED);
         Assert.True(surface.transform.Find("$FenrelorScreenRoot/$UNSPECIFIED_surface").gameObject.activeSelf);
     }
+
+    /// <summary>After a video played and was closed, a start whose open fails plays nothing, in the
+    /// sphere and in the render without geometry (which starts at all).</summary>
+    [Fact]
+    public void PlayersStartOnlyWhatOpens()
+    {
+        EngineHost.Reset();
+        var devices = new GameObject("ZionDeviceManager").AddComponent<ZionDeviceManager>();
+        var device = new GameObject("ZionStereoDevice").AddComponent<ZionStereoDeviceInterface>();
+        device.transform.parent = devices.transform;
+        device.mLeftCamera = new GameObject("LeftCamera").AddComponent<Camera>();
+        device.mRightCamera = new GameObject("RightCamera").AddComponent<Camera>();
+        device.Initialize();
+        var sphere = new GameObject("sphere", typeof(ZionRenderSurface)).AddComponent<ZionVideoSphere>();
+        var render = new GameObject("render").AddComponent<ZionRender>();
+        render.isGeometryNeeded = false;
+        var server = Path.Combine(AppContext.BaseDirectory, "server");
+        ZionComm.ZionCommSendMessageFromScript("{\"MessageType\":\"StartPlugin\",\"params\":{\"server\":\"" + server + "\"}}");
+        ZionComm.ZionCommSendMessageFromScript("{\"MessageType\":\"Fetch\",\"FetchURL\":\"title/city\"}");
+        ZionComm.ZionCommSendMessageFromScript("{\"MessageType\":\"PlayVideo\"}");
+
+        sphere.StartPlay("city");
+        render.StartPlay("city");
+        Assert.True(sphere.IsPlaying() && render.IsPlaying());
+        sphere.FinishPlay();
+        render.FinishPlay();
+        sphere.ShutdownMedia();
+        render.ShutdownMedia();
+        sphere.StartPlay("city");
+        render.StartPlay("city");
+        Assert.False(sphere.IsPlaying());
+        Assert.False(render.IsPlaying());
+    }
 }

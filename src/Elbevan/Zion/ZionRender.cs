@@ -156,7 +156,10 @@ namespace Elbevan.Zion
 
         public void EnableStereo(bool doEnable)
         {
-            _renderSurfaceScript.EnableStereo(doEnable);
+            if (_renderSurfaceScript != null)
+            {
+                _renderSurfaceScript.EnableStereo(doEnable);
+            }
         }
 
         public void StartPlay(string url)
@@ -187,7 +190,8 @@ namespace Elbevan.Zion
             float rightOffset = 1.0f;
             int mipCount = 0;
             // The properties are queried only after a successful open, and both calls must succeed
-            // before playback can start.
+            // before playback can start; a previous video's success does not count.
+            _isReadyToPlay = false;
             if (ZionMedia.JMOpen(url) == (int)ElbevanRenderError.ERROR_NO_ERROR &&
                 ZionMedia.JMQueryVideoProperties(Time.frameCount, ref videoMode, ref _frameRate, ref _frameWidth, ref _frameHeight,
                                                   ref _frameScale, ref _duration, ref _flags,
@@ -225,7 +229,10 @@ namespace Elbevan.Zion
         public void ShutdownMedia()
         {
             ZionMedia.JMClose();
-            _renderSurfaceScript.Enable(false);
+            if (_renderSurfaceScript != null)
+            {
+                _renderSurfaceScript.Enable(false);
+            }
         }
 
         public void SeekHasCompleted()
@@ -239,6 +246,11 @@ namespace Elbevan.Zion
         /// </summary>
         private void UpdateSurfaceMaterial()
         {
+            // Without geometry there is no surface material to bind the frames to.
+            if (_renderSurfaceScript == null)
+            {
+                return;
+            }
 
             // Modify the system material to add native textures, not managed references.
             ZionVideoMaterialFactory.FrameTextureAndMaterial textureAndMaterial = ZionVideoMaterialFactory.GetTextureAndMaterial(_renderSurfaceScript.material, (JMFlag)_flags, _frameWidth, _frameHeight);
@@ -282,8 +294,7 @@ namespace Elbevan.Zion
                     }
             }
 
-            // The material was already read from _renderSurfaceScript above, so a null script
-            // would fail earlier than this check.
+            // Always true here: a null script returned at the top.
             if (_renderSurfaceScript != null)
             {
                 // Reset the mesh geometry to match the video layout if it has been changed by a new video

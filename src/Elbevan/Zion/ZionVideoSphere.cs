@@ -274,7 +274,8 @@ public class ZionVideoSphere : MonoBehaviour
         float scaleY = 1.0f;
         int stereo = 0;
 
-        // A result of 0 is treated as success here.
+        // A result of 0 is treated as success here; a previous video's success does not count.
+        _isReadyToPlay = false;
         int success = ZionMedia.JMOpen(url);
 
         if (success == 0)
