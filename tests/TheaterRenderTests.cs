@@ -66,4 +66,20 @@ public class TheaterRenderTests
         Assert.False(sphere.IsPlaying());
         Assert.False(render.IsPlaying());
     }
+
+    /// <summary>A subtitle file that can't be read still ends the load, reported as failed.</summary>
+    [Fact]
+    public void MissingSubtitleFileIsReportedAsNotLoaded()
+    {
+        EngineHost.Reset();
+        var subtitles = new GameObject("subtitles").AddComponent<ZionSubtitleProvider>();
+        bool? loaded = null;
+        subtitles.Parse(new Uri(Path.Combine(Path.GetTempPath(), "zion-no-such.srt")), (uri, ok) => loaded = ok);
+        for (int i = 0; i < 200 && loaded == null; i++)
+        {
+            EngineHost.Step(0.02f);
+            Thread.Sleep(10);
+        }
+        Assert.False(loaded);
+    }
 }

@@ -207,7 +207,16 @@ namespace Elbevan.Zion
         {
             _subtitleParserThread = new System.Threading.Thread(() =>
             {
-                SubtitleParserThread(uri);
+                try
+                {
+                    SubtitleParserThread(uri);
+                }
+                catch (Exception)
+                {
+                    // A missing or unreadable file, or one that does not parse, leaves no entries;
+                    // the wait still ends and the callback reports the failure.
+                    _subtitleLoaded = true;
+                }
             });
             _subtitleParserThread.Name = "ZionSubtitleParser";
             _subtitleParserThread.Start();
