@@ -178,6 +178,24 @@ public class TheaterTests
         Assert.Contains("sphere: $" + (Elbevan.Zion.ZionMedia.PanoramaLayout)5 + "_surface", screen);
     }
 
+    /// <summary>A video over an hour long shows its hours in the play time, as minutes.</summary>
+    [Fact]
+    public void PlayTimeCountsTheHoursOfALongVideo()
+    {
+        string from = Path.Combine(AppContext.BaseDirectory, "server"), server = Directory.CreateTempSubdirectory().FullName;
+        foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+        {
+            var to = Path.Combine(server, Path.GetRelativePath(from, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(file, to);
+        }
+        var city = Path.Combine(server, "title", "city.json");
+        File.WriteAllText(city, File.ReadAllText(city).Replace("\"duration\": 8.0", "\"duration\": 3725.0"));
+        var output = HostRun.Run(Play + "show", "--link", "title/city", "--server", server);
+        Directory.Delete(server, true);
+        Assert.Matches(Regex.Escape(Row + "PlayTime [Text: 00:0") + "[0-4]/62:05]", HostRun.LastScreen(output));
+    }
+
     /// <summary>Job 10 in the theater: pausing the app pauses the playing video.</summary>
     [Fact]
     public void PausingTheAppPausesThePlayingVideo()

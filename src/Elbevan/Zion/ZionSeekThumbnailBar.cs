@@ -112,9 +112,8 @@ namespace Elbevan.Zion
 				
 				TimeSpan ts = TimeSpan.FromSeconds(position * videoLength);
 				TimeSpan length = TimeSpan.FromSeconds(videoLength);
-				// Minutes wrap at an hour, since only Minutes and Seconds of the TimeSpan are
-				// shown.
-				seekTime.text = string.Format("{0:D2}:{1:D2}/{2:D2}:{3:D2}",ts.Minutes, ts.Seconds, length.Minutes, length.Seconds);
+				// Whole minutes count the hours in too, so 1:02:05 shows as 62:05.
+				seekTime.text = string.Format("{0:D2}:{1:D2}/{2:D2}:{3:D2}",(int)ts.TotalMinutes, ts.Seconds, (int)length.TotalMinutes, length.Seconds);
 			}
 			
 			Show(true);

@@ -172,18 +172,19 @@ namespace Elbevan.Zion
 
                 try
                 {
-                    // TimeSpan.Minutes is only the 0–59 part, so hours are dropped. For example,
-                    // 3725 s (1:02:05) shows as "02:05".
-                    playTime.text = String.Format("{0:D2}:{1:D2}/{2:D2}:{3:D2}", timeSpan_current.Minutes,
-                        timeSpan_current.Seconds, timeSpan_total.Minutes, timeSpan_total.Seconds);
+                    // Whole minutes count the hours in too. For example, 3725 s (1:02:05) shows as
+                    // "62:05".
+                    playTime.text = String.Format("{0:D2}:{1:D2}/{2:D2}:{3:D2}", (int)timeSpan_current.TotalMinutes,
+                        timeSpan_current.Seconds, (int)timeSpan_total.TotalMinutes, timeSpan_total.Seconds);
                 }
                 catch (Exception)
                 {
                     playTime.text = "00:00/00:00";
                 }
 
-                // The fill is the fraction played. For example, 30 s of 120 s gives 0.25.
-                miniSeekbar.fillAmount = currentTime / totalTime;
+                // The fill is the fraction played. For example, 30 s of 120 s gives 0.25; before the
+                // length is known it is 0.
+                miniSeekbar.fillAmount = totalTime > 0f ? currentTime / totalTime : 0f;
             }
 
             bool shouldShowViewport = ZionSingleton<ZionDeviceManager>.Instance.GetCurrentDevice().ShouldShowHmdVideoViewOnScreen;
