@@ -23,6 +23,16 @@ namespace Elbevan.Zion
             ZionSingleton<ZionMessageCenter>.Instance.AddMessageHandler(ZionMessageFormat.OnPlayerEndLoading, HidePercent);
         }
 
+        private void OnDestroy()
+        {
+            if (ZionSingleton<ZionMessageCenter>.HasInstance())
+            {
+                ZionSingleton<ZionMessageCenter>.Instance.RemoveMessageHandler(ZionMessageFormat.OnLoading, UpdateLoadingPercent);
+                ZionSingleton<ZionMessageCenter>.Instance.RemoveMessageHandler(ZionMessageFormat.OnPlayerStartLoading, ShowPercent);
+                ZionSingleton<ZionMessageCenter>.Instance.RemoveMessageHandler(ZionMessageFormat.OnPlayerEndLoading, HidePercent);
+            }
+        }
+
         public void ShowLoading(string title, Texture thumbTex, GameObject positionTo, OnCancel onCancel)
         {
 

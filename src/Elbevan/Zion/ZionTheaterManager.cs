@@ -342,7 +342,9 @@ namespace Elbevan.Zion
         public void StartPlay(Dictionary<string,object> jsonDict) {
             // Subscribes to recenter events for the playback session. Every exit path below
             // unsubscribes, so each route back to the lobby must keep that removal to avoid
-            // leaving the handler attached.
+            // leaving the handler attached. A replay or next video in the same session is still
+            // subscribed, so the handler is taken off first and stays attached once.
+            ZionDeviceManager.Instance.GetCurrentDevice().recenterHandler -= recenterHandler;
             ZionDeviceManager.Instance.GetCurrentDevice().recenterHandler += recenterHandler;
             Logger.DebugLog("Theater startPlay");
             if (render) {
