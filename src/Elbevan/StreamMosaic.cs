@@ -171,7 +171,7 @@ namespace Elbevan
 					}
 				}
 
-				SetActive( color.grayscale );
+				SetActive( color.a );
 				SetFocus( focused );
 			}
 

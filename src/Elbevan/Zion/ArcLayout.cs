@@ -115,8 +115,8 @@ namespace Elbevan.Zion
 		public void SetRotationOffsetIndex(int index) {
 			// Spread is an arc length. Dividing it by the circumference gives the angle between
 			// slots: radius 4 gives a circumference of about 25.13, so spread 1 is about 14.32
-			// degrees. This uses this layout's radius, not parentArc's.
-			float step =  radius * 2 * Mathf.PI;
+			// degrees. Like UpdatePositions, this uses parentArc's radius when there is one.
+			float step =  (parentArc != null ? parentArc.radius : radius) * 2 * Mathf.PI;
 			float gap = spread / step * 360;
 
 			// Index is zero-based and midpoint is one-based. With 5 steps the midpoint is 3, so
@@ -243,7 +243,7 @@ namespace Elbevan.Zion
 				else
 				{
 					// World up keeps panels upright even when the layout itself is tilted.
-					helper.rotation = Quaternion.LookRotation(helper.position - origin, Vector3.up);
+					helper.rotation = Quaternion.LookRotation(trans.forward, Vector3.up);
 				}
 
 				// Slots are stored in ascending angle order. Entry 0 is the slot for children[0].
@@ -382,12 +382,12 @@ namespace Elbevan.Zion
 			if (dict.ContainsKey("alignment"))
 			{
 				// Upper-cased so "center" matches CENTER. Enum.Parse throws on unknown names.
-				layoutAlignment = (LayoutAlignment)Enum.Parse(typeof(LayoutAlignment), ((string)dict["alignment"]).ToUpper());
+				layoutAlignment = (LayoutAlignment)Enum.Parse(typeof(LayoutAlignment), ((string)dict["alignment"]).ToUpperInvariant());
 			}
 
 			if (dict.ContainsKey("arcrotation"))
 			{
-				layoutRotation = (LayoutRotation)Enum.Parse(typeof(LayoutRotation), ((string)dict["arcrotation"]).ToUpper());
+				layoutRotation = (LayoutRotation)Enum.Parse(typeof(LayoutRotation), ((string)dict["arcrotation"]).ToUpperInvariant());
 			}
 		}
 

@@ -28,7 +28,7 @@ namespace Elbevan.Zion
                 streamRoller.Focused(active);
             }
 
-            if (headerGraphics.Count > 0)
+            if (streamRoller && headerGraphics.Count > 0)
             {
                 // With a stream background shown the header graphics are hidden and no highlight
                 // fade runs.
