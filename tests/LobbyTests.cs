@@ -209,4 +209,32 @@ public class LobbyTests
         Assert.Contains(Mosaic + "Featured/Panel-Image(Clone)/ThumbCanvas/Title [Text: Forest Walk]", screens[2]);
         Assert.Contains("input: enabled", screens[2]);
     }
+
+    /// <summary>An older-format (1.0) lobby naming a widget type the pool has no template for: that
+    /// widget is skipped, and leaving the lobby clears it and builds home again.</summary>
+    [Fact]
+    public void OlderLayoutWidgetThePoolLacksIsSkippedAndBackHomeBuildsTheLobby()
+    {
+        var source = Path.Combine(AppContext.BaseDirectory, "server");
+        var server = Path.Combine(Path.GetTempPath(), "zion-server-" + Guid.NewGuid().ToString("N"));
+        foreach (var f in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(server, Path.GetRelativePath(source, f))));
+            File.Copy(f, Path.Combine(server, Path.GetRelativePath(source, f)));
+        }
+        var nature = Path.Combine(server, "lobby", "nature.json");
+        var doc = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(nature));
+        var display = (Dictionary<string, object>)doc["display"];
+        display["layout_version"] = "1.0";
+        display["layout"] = MiniJSON.Json.Deserialize("{\"layouts\":[{\"type\":\"arc\",\"widgets\":[{\"type\":\"Gone\",\"name\":\"Gone\"},{\"type\":\"NavBar\",\"name\":\"Worlds\"}]}]}");
+        File.WriteAllText(nature, MiniJSON.Json.Serialize(doc));
+        var output = HostRun.Run(Start + Open(NatureWorldTile) + "wait 5\nshow\nkey Escape\nwait 5\nshow", "--server", server);
+        Directory.Delete(server, true);
+        var screens = Screens(output);
+        Assert.Contains("lobby: nature", screens[0]);
+        Assert.DoesNotContain("Exception", output);
+        Assert.Contains("lobby: home", screens[1]);
+        Assert.Contains(Mosaic + "Featured/Panel-Image(Clone)/ThumbCanvas/Title [Text: Forest Walk]", screens[1]);
+        Assert.Contains("input: enabled", screens[1]);
+    }
 }

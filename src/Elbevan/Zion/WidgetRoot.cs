@@ -257,6 +257,10 @@ namespace Elbevan.Zion
                     CoroutineWithData processWidgetCoroutine = new CoroutineWithData(this, ProcessWidget(layout.transform, (Dictionary<string, object>)widgetData[i]));
                     yield return processWidgetCoroutine.coroutine;
                     GameObject newWidget = (GameObject) processWidgetCoroutine.result;
+                    if (newWidget == null)
+                    {
+                        continue;
+                    }
                     IWidgetGroupItem groupItem = newWidget.GetComponent<IWidgetGroupItem>();
                     if (group != null && (groupItem != null))
                     {
@@ -289,11 +293,15 @@ namespace Elbevan.Zion
             yield return spawnCoroutine.coroutine;
             GameObject go = (GameObject)spawnCoroutine.result;
 
-            childWidgets.Add(go);
-
-            foreach (Canvas c in go.GetComponentsInChildren<Canvas>(true))
+            // The pool has nothing for an unknown type id; null is handed back and nothing kept.
+            if (go != null)
             {
-                c.worldCamera = ZionSingleton<ZionGaze>.Instance.GetEventCamera();
+                childWidgets.Add(go);
+
+                foreach (Canvas c in go.GetComponentsInChildren<Canvas>(true))
+                {
+                    c.worldCamera = ZionSingleton<ZionGaze>.Instance.GetEventCamera();
+                }
             }
 
             yield return go;
