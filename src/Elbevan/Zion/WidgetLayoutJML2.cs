@@ -90,7 +90,10 @@ namespace Elbevan.Zion
                     else
                     {
                         var galleryScroll = ZionSingleton<ZionLobbyManager>.Instance.galleryScroll;
-                        galleryScroll.gameObject.SetActive(false);
+                        if (galleryScroll)
+                        {
+                            galleryScroll.gameObject.SetActive(false);
+                        }
                         ZionSingleton<ZionDeviceManager>.Instance.GetCurrentDevice().ResetClampRotationDegrees();
                     }
 

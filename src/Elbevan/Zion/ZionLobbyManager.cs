@@ -501,7 +501,7 @@ namespace Elbevan.Zion {
 			yield return null;
 
 			yield return CreateLobby(currentLobby);
-			if (galleryScroll.gameObject.activeSelf) {
+			if (galleryScroll && galleryScroll.gameObject.activeSelf) {
 				galleryScroll.ApplyHighlightColorsAndTitles ();
 				galleryScroll.TargetIndexInit (galleryScroll.GetActivePosition ());
 			}

@@ -655,7 +655,7 @@ namespace Elbevan.Zion
                 {
                     // In VR mode, with no gallery scroll shown, the preview is anchored to this
                     // tile. Otherwise it is anchored to the root's ArcLayout, which must exist.
-                    if(ZionSingleton<ZionController>.Instance.vrmode && !ZionSingleton<ZionLobbyManager>.Instance.galleryScroll.gameObject.activeSelf)
+                    if(ZionSingleton<ZionController>.Instance.vrmode && !(ZionSingleton<ZionLobbyManager>.Instance.galleryScroll && ZionSingleton<ZionLobbyManager>.Instance.galleryScroll.gameObject.activeSelf))
                         ZionSingleton<ZionLobbyManager>.Instance.PreviewVideo(gameObject, (RenderableObject.Title)obj, true);
                     else
                         ZionSingleton<ZionLobbyManager>.Instance.PreviewVideo(transform.root.GetComponentInChildren<ArcLayout>().gameObject, (RenderableObject.Title)obj, true);
