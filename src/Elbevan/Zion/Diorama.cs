@@ -49,7 +49,7 @@ namespace Elbevan.Zion
         /// </summary>
         public override void OnThumbnailReady(Texture thumb)
         {            
-            if (gameObject == null)
+            if (this == null)
             {
                 return;
             }

@@ -52,7 +52,7 @@ namespace Elbevan.Zion
         /// </summary>
         public override void OnThumbnailReady(Texture thumb)
         {            
-            if (gameObject == null)
+            if (this == null)
             {
                 return;
             }

@@ -208,7 +208,7 @@ namespace Elbevan.Zion
         //Add a check for Unity becoming null
         public override void OnThumbnailReady(Texture thumb)
         {
-            if (gameObject == null)
+            if (this == null)
             {
                 return;
             }
