@@ -69,6 +69,7 @@ namespace Elbevan.Zion {
                     navSequence.Play();
                     navbar.GetComponent<Collider>().enabled = true;
                     panels.GetComponent<Collider>().enabled = false;
+                    panels.ActivatePanels(true);
                     // Activate the header 
                     if (headerContents != null) {
                         headerContents.UpdateHeaderItemPositions(true, 1f);
