@@ -109,6 +109,10 @@ namespace Elbevan.Zion
         /// </summary>
         public void FadeToCubemap(Texture cubeMap, float time = 1f)
         {
+            // A fade still running is completed first, so the slot written below is fully hidden
+            // and only one tween writes _Blend.
+            DOTween.Complete(this);
+
             if (transitioned)
             {
                 // The main texture is hidden while _Blend is 1, so it can be replaced before the
@@ -118,7 +122,7 @@ namespace Elbevan.Zion
                 // assigned; the texture update above runs even when it does not.
                 if (leftFront && leftBack && leftLeft && leftRight && leftTop && leftBottom && rightFront && rightBack && rightLeft && rightRight && rightTop && rightBottom)
                 {
-                    DOTween.To(SetBlendValues, 1f, 0f, time);
+                    DOTween.To(SetBlendValues, 1f, 0f, time).SetId(this);
                 }
             }
             else
@@ -126,7 +130,7 @@ namespace Elbevan.Zion
                 UpdateCubemapsSingle(cubeMap, "_Texture2");
                 if (leftFront && leftBack && leftLeft && leftRight && leftTop && leftBottom && rightFront && rightBack && rightLeft && rightRight && rightTop && rightBottom)
                 {
-                    DOTween.To(SetBlendValues, 0f, 1f, time);
+                    DOTween.To(SetBlendValues, 0f, 1f, time).SetId(this);
                 }
             }
 

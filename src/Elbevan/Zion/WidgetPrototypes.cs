@@ -21,6 +21,10 @@ namespace Elbevan.Zion
             var spawnned = ZionSingleton<ZionObjectPool>.Instance.Acquire(id);
             if (spawnned != null)
             {
+                if (name != null)
+                {
+                    spawnned.name = name;
+                }
                 var trans = spawnned.transform;
                 trans.parent = parent;
                 trans.localPosition = position;

@@ -538,10 +538,19 @@ namespace Elbevan.Zion {
 			ZionDeviceInterface device = ZionSingleton<ZionDeviceManager>.Instance.GetCurrentDevice();
 			device.OnExitingTheater();
 			// Flags are reset before downloads start, so they stay false until this lobby's assets
-			// arrive.
+			// arrive. A previous lobby's download still pending is cancelled, so its late result
+			// cannot land on this lobby.
 			backgroundIsLoaded = false;
 			hasDepthTexture = false;
 			depthTexture = null;
+			if (backgroundUrl != string.Empty) {
+				ZionSingleton<ZionDownloadManager>.Instance.CancelDownloadImageAndLoadTexture(backgroundUrl, OnTextureLoadReady);
+				backgroundUrl = string.Empty;
+			}
+			if (depthTextureURL != string.Empty) {
+				ZionSingleton<ZionDownloadManager>.Instance.CancelDownloadTexture(depthTextureURL, OnDepthTextureReady);
+				depthTextureURL = string.Empty;
+			}
 
 			if (currentLobby.environmentAssets.Count > 0) {
 				foreach (RenderableObject.Asset environmentAsset in currentLobby.environmentAssets) {
