@@ -209,4 +209,39 @@ public class LobbyTests
         Assert.Contains(Mosaic + "Featured/Panel-Image(Clone)/ThumbCanvas/Title [Text: Forest Walk]", screens[2]);
         Assert.Contains("input: enabled", screens[2]);
     }
+
+    /// <summary>Nav bar tabs faded out by the debug fade key (W) take the gaze again once a container's
+    /// focus has moved them back into place (1 s, with dwell selection), not while they move.</summary>
+    [Fact]
+    public void NavBarTabsTakeTheGazeOnlyOnceBackInPlace()
+    {
+        var output = HostRun.Run(Start + Unlock + "wait 1\nkey W\nwait 1.5\nlook 0 0\nwait 0.1\nlookat Nature World\nwait 0.1\nshow\nwait 1.2\nshow");
+        var screens = Screens(output);
+        Assert.DoesNotContain("gaze: " + Gallery + "Worlds/Nature World", screens[0]);
+        Assert.Contains("gaze: " + Gallery + "Worlds/Nature World", screens[1]);
+    }
+
+    /// <summary>Nav bar tabs whose active thumbnail fails to download are laid out without an error.</summary>
+    [Fact]
+    public void NavBarTabsWhoseActiveThumbnailFailsAreShownWithoutError()
+    {
+        var from = Path.Combine(AppContext.BaseDirectory, "server");
+        var server = Directory.CreateTempSubdirectory("zion-server").FullName;
+        try
+        {
+            foreach (var f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                var to = Path.Combine(server, Path.GetRelativePath(from, f));
+                Directory.CreateDirectory(Path.GetDirectoryName(to)!);
+                File.Copy(f, to);
+            }
+            var worlds = Path.Combine(server, "playlist", "AllWorlds.json");
+            File.WriteAllText(worlds, File.ReadAllText(worlds).Replace("\"thumb_active\": \"/images/thumb-lobby.png\"", "\"thumb_active\": \"/images/missing.png\""));
+            var output = HostRun.Run(Start + "show", "--server", server);
+            Assert.Contains("download failed /images/missing.png", output);
+            Assert.DoesNotContain("Exception", output);
+            Assert.Contains(Gallery + "Worlds/Nature World [Button]", HostRun.LastScreen(output));
+        }
+        finally { Directory.Delete(server, true); }
+    }
 }

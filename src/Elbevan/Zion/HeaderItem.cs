@@ -108,8 +108,9 @@ namespace Elbevan.Zion
             // Hidden tabs stay transparent whatever alpha the caller passes.
             c.a = isActive ? val : 0; // be sure only active items show up
             rend.material.color = c;
-            // The tab is clickable only when fully opaque, so partly faded tabs ignore input.
-            gameObject.GetComponent<Collider>().enabled = val >= 1f;
+            // The tab is clickable only when shown and fully opaque, so hidden or partly faded tabs
+            // ignore input.
+            gameObject.GetComponent<Collider>().enabled = isActive && val >= 1f;
         }
 
 

@@ -12,7 +12,8 @@ namespace Elbevan.Zion
     public class NavBar : MonoBehaviour, IWidgetSubLayout
     {
         /// <summary>
-        /// Set by Setup; while false, UpdateHeaderItemPositions does nothing.
+        /// Set by Setup and cleared by ClearLayout; while false, UpdateHeaderItemPositions does
+        /// nothing.
         /// </summary>
         private bool hasActiveItem = false;
         public List<Graphic> headerGraphics = new List<Graphic>();
@@ -53,6 +54,7 @@ namespace Elbevan.Zion
             Logger.DebugLog("NavBar.Clear()");
             headerItemPositions.Clear();
             headerItemRotations.Clear();
+            hasActiveItem = false;
         }
 
         public void UpdateHeaderItemPositions(bool collapse, float time = 1.0f)
@@ -100,7 +102,7 @@ namespace Elbevan.Zion
                         headerItem.transform.DOLocalRotate(Vector3.zero, time);
 
                         // Do not need name on active category when collapsed
-                        if (!headerItemData.activeItem)
+                        if (headerItemData != null && !headerItemData.activeItem)
                         {
                             headerItemData.SetActive(false, time / 2);
                         }
@@ -119,11 +121,10 @@ namespace Elbevan.Zion
                             EnableCollider(headerItem);
                         }
 
-                        // Once uncollapsed, reinsert Collider for clickyness
-                        EnableCollider(headerItem);
                         headerItem.transform.DOLocalRotate(headerItemRotations[i], time);
 
-                        headerItemData.SetActive(true, time / 2);
+                        if (headerItemData != null)
+                            headerItemData.SetActive(true, time / 2);
                     }
                 }
             }

@@ -176,9 +176,9 @@ namespace Elbevan.Zion
             this.thumbUrl = thumbUrl;
             this.thumbActiveUrl = thumbActiveUrl;
 
-            // An empty active URL becomes an empty path, which is then looked up in the baked set
-            // instead of being parsed as a URI.
-            var thumbActivePath = thumbActiveUrl == string.Empty ? string.Empty : new System.Uri(thumbActiveUrl).AbsolutePath;
+            // A null or empty active URL becomes an empty path, which is then looked up in the baked
+            // set instead of being parsed as a URI, and is not downloaded.
+            var thumbActivePath = string.IsNullOrEmpty(thumbActiveUrl) ? string.Empty : new System.Uri(thumbActiveUrl).AbsolutePath;
 
             if (bakedNavItemsDict.ContainsKey(thumbActivePath))
             {
@@ -186,7 +186,7 @@ namespace Elbevan.Zion
                 // are.
                 OnActiveThumbnailReady(bakedNavItemsDict[thumbActivePath].GetComponent<Renderer>().material.mainTexture);
             }
-            else
+            else if (!string.IsNullOrEmpty(thumbActiveUrl))
             {
                 ZionSingleton<ZionDownloadManager>.Instance.DownloadTexture(thumbActiveUrl, OnActiveTextureReady);
             }
@@ -227,11 +227,10 @@ namespace Elbevan.Zion
 
         void OnActiveTextureReady(string url, Texture2D tex)
         {
-            // Unlike OnTextureReady, there is no null check here before GenerateMipmap.
+            if (tex == null) return;
             Texture t = tex.GenerateMipmap();
-            this.thumbUrl = null;
-            // Both URLs are cleared, which also stops CleanupWidget from cancelling a normal
-            // thumbnail download that is still in flight.
+            // Only the active URL is cleared, so CleanupWidget still cancels a normal thumbnail
+            // download that is in flight.
             this.thumbActiveUrl = null;
             OnActiveThumbnailReady(t);
         }
