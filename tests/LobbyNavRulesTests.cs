@@ -23,6 +23,22 @@ public class LobbyNavRulesTests : IDisposable
         ZionMessageCenter.isAwake = wasAwake;
     }
 
+    static RenderableObject.Tag Tag(string cls) => new RenderableObject.Tag { zionAsset = new Dictionary<string, object> { { "class", cls } } };
+    static Dictionary<string, object> Style(string json) => (Dictionary<string, object>)MiniJSON.Json.Deserialize(json);
+
+    static GameObject Baked(string name, params string[] children)
+    {
+        var root = new GameObject(name);
+        foreach (var child in children)
+        {
+            var g = new GameObject(child, typeof(RectTransform), typeof(Image), typeof(LayoutElement));
+            g.transform.SetParent(root.transform);
+            ((RectTransform)g.transform).sizeDelta = new Vector2(40, 20);
+            g.GetComponent<LayoutElement>().minHeight = 10;
+        }
+        return root;
+    }
+
     [Fact]
     public void HiddenHeaderTabTakesNoClickAtFullAlpha()
     {
@@ -33,5 +49,49 @@ public class LobbyNavRulesTests : IDisposable
         tab.SetActive(true, 0f);
         tab.SetAlpha(1f);
         Assert.True(tab.GetComponent<Collider>().enabled);
+    }
+
+    [Fact]
+    public void PlaylistStyleMoreButtonShowsItsCount()
+    {
+        var go = new GameObject("MoreButton", typeof(MeshRenderer), typeof(ZionButton));
+        go.SetActive(false);
+        var more = go.AddComponent<ZionMoreButton>();
+        more.button = go.GetComponent<ZionButton>();
+        more.textLabel = new GameObject("Label", typeof(TextMesh), typeof(MeshRenderer)).GetComponent<TextMesh>();
+        more.countLabel = new GameObject("Count", typeof(TextMesh), typeof(MeshRenderer)).GetComponent<TextMesh>();
+        more.buttonStyle = ZionMoreButton.MoreButtonStyle.playlistview;
+        Assert.True(more.countLabel.GetComponent<Renderer>().enabled);
+        more.buttonStyle = ZionMoreButton.MoreButtonStyle.world;
+        Assert.False(more.countLabel.GetComponent<Renderer>().enabled);
+    }
+
+    /// <summary>Two tags of one class give one badge; a prebuilt badge whose class has no style is not copied.</summary>
+    [Fact]
+    public void BadgesPlaceOneCopyPerImageAndNoUnusedCopy()
+    {
+        var badges = new GameObject("Badges").AddComponent<TagBadges>();
+        badges.badgePrototype = new GameObject("Badge");
+        badges.bakedBadges = Baked("BakedBadges", "hd", "vr");
+        badges.PopulateBadges(new List<RenderableObject.Tag> { Tag("hd"), Tag("vr"), Tag("hd") }, TagBadges.BadgeParentType.previewThumb,
+            MarkupVersion.v1d2, Style("{\":tag\":{\".hd\":{\"preview-thumb\":{\"src\":\"hd.png\"}}}}"), true);
+        Assert.Equal(1, badges.transform.childCount);
+        Assert.Equal("hd(Clone)", badges.transform.GetChild(0).name);
+        Assert.DoesNotContain(EngineHost.SceneObjects, g => g.name == "vr(Clone)");
+    }
+
+    /// <summary>A prebuilt icon keeps its own aspect (40 x 20 at height 10 is 20 wide); one whose class
+    /// has no preview-icon is not copied.</summary>
+    [Fact]
+    public void PrebuiltIconKeepsItsAspectAndAnUnusedOneIsNotCopied()
+    {
+        var icons = new GameObject("Icons").AddComponent<TagIcons>();
+        icons.iconPrototype = new GameObject("Icon");
+        icons.bakedIcons = Baked("BakedIcons", "hd", "vr");
+        icons.PopulateIcons(new List<RenderableObject.Tag> { Tag("hd"), Tag("vr") }, MarkupVersion.v1d2,
+            Style("{\":tag\":{\".hd\":{\"preview-icon\":{\"src\":\"hd.png\"}}}}"));
+        Assert.Equal(1, icons.transform.childCount);
+        Assert.Equal(20f, icons.transform.GetChild(0).GetComponent<LayoutElement>().minWidth);
+        Assert.DoesNotContain(EngineHost.SceneObjects, g => g.name == "vr(Clone)");
     }
 }

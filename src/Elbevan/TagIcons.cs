@@ -82,14 +82,14 @@ namespace Elbevan
                             // build tag
                             if (bakedIconsDict.ContainsKey(tagName))
                             {
-                                icon = Instantiate<GameObject>(bakedIconsDict[tagName]);
+                                icon = bakedIconsDict[tagName];
                                 isTexture = false;
                             }
                         }
 
 
                         // A tag is shown only when its world style has a preview-icon with a src,
-                        // even when a baked icon matches.
+                        // even when a baked icon matches; the icon is copied only once it is shown.
                         if (srcWorldDictionary != null && srcWorldDictionary.ContainsKey("preview-icon"))
                         {
                             Dictionary<string, object> wsJSON = (Dictionary<string, object>)srcWorldDictionary["preview-icon"];
@@ -111,19 +111,15 @@ namespace Elbevan
                                     pri = Convert.ToInt32(wsJSON["priority"], CultureInfo.InvariantCulture);
                                 }
 
-                                if (isTexture)
-                                {
-                                    icon = Instantiate<GameObject>(iconPrototype);
-                                }
+                                icon = Instantiate<GameObject>(isTexture ? iconPrototype : icon);
 
                                 icon.SetActive(true);
                                 if (!isTexture)
                                 {
                                     RectTransform rt = icon.GetComponent<RectTransform>();
-                                    // The width ratio comes from the baked icon's position, not
-                                    // its size; with position (40, 20) and minHeight 10, minWidth
-                                    // becomes 20.
-                                    float widthOver = (rt.position.x) / (rt.position.y);
+                                    // The width ratio comes from the baked icon's size; with size
+                                    // (40, 20) and minHeight 10, minWidth becomes 20.
+                                    float widthOver = rt.rect.width / rt.rect.height;
                                     LayoutElement le = icon.GetComponent<LayoutElement>();
                                     le.minWidth = widthOver * le.minHeight;
                                     le.preferredWidth = le.minWidth;
@@ -167,10 +163,11 @@ namespace Elbevan
 
             void OnTextureReady(string url, Texture tex)
             {
+                // A failed download gives a null texture and leaves the icons blank.
+                if (tex == null) return;
                 foreach (PreviewTag tag in tags)
                 {
-                    // Only the first tag with a matching URL receives the texture; later
-                    // duplicates stay blank.
+                    // Every tag with a matching URL receives the texture.
                     if (tag.URL == url)
                     {
                         LayoutElement le = tag.gameobject.GetComponent<LayoutElement>();
@@ -180,7 +177,6 @@ namespace Elbevan
                         RawImage target = tag.gameobject.GetComponent<RawImage>();
                         target.texture = tex;
                         target.enabled = true;
-                        return;
                     }
                 }
             }

@@ -94,13 +94,13 @@ namespace Elbevan.Zion
 
                         if(bakedBadgesDict.ContainsKey(asset_class))
                         {
-                            newBadge = Instantiate(bakedBadgesDict[asset_class]);
+                            newBadge = bakedBadgesDict[asset_class];
                             shouldGetImage = false;
                         }
                     }
 
                     // With no style entry for the class no badge is placed, even when a prebuilt
-                    // one matched; a prebuilt copy made above is then left unparented.
+                    // one matched; the badge is copied only once it is placed.
                     if(dict != null)
                     {
                         if (dict.ContainsKey(spotName))
@@ -108,14 +108,13 @@ namespace Elbevan.Zion
                             Dictionary<string, object> spotDict = (Dictionary<string, object>)dict[spotName];
                             if (spotDict != null)
                             {
-                                if (spotDict.ContainsKey("src"))
+                                // A tag whose image source already has a badge in this call
+                                // adds none, since badges are keyed by the source.
+                                if (spotDict.ContainsKey("src") && !badges.ContainsKey((string)spotDict["src"]))
                                 {
                                     string src = (string)spotDict["src"];
 
-                                    if (shouldGetImage)
-                                    {
-                                        newBadge = Instantiate(badgePrototype);
-                                    }
+                                    newBadge = Instantiate(shouldGetImage ? badgePrototype : newBadge);
                                     newBadge.SetActive(true);
                                     newBadge.transform.SetParent(this.transform);
                                     newBadge.transform.localRotation = Quaternion.identity;
@@ -147,7 +146,7 @@ namespace Elbevan.Zion
                                     }
 
                                     // Keyed by the image source so the download callback can find
-                                    // the badge; two tags with the same src make Add throw.
+                                    // the badge.
                                     badges.Add(src, newBadge);
                                 }
                             }
@@ -200,7 +199,8 @@ namespace Elbevan.Zion
         /// </summary>
         private void OnTextureReady(string url, Texture tex)
         {
-            if (badges.ContainsKey(url))
+            // A failed download gives a null texture and leaves the badge as it is.
+            if (tex != null && badges.ContainsKey(url))
             {
                 GameObject badge = badges[url];
                 RawImage rawImage = badge.GetComponent<RawImage>();

@@ -38,7 +38,7 @@ namespace Elbevan.Zion
 					case (MoreButtonStyle.playlistview):
 						material.mainTexture = playlistViewTex;
 						textLabel.text = "See More";
-						countLabel.GetComponent<Renderer>().enabled = false;
+						countLabel.GetComponent<Renderer>().enabled = true;
 						break;
 					case (MoreButtonStyle.world):
 						material.mainTexture = worldTex;
