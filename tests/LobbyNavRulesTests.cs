@@ -15,6 +15,8 @@ public class LobbyNavRulesTests : IDisposable
     {
         EngineHost.Reset();
         ZionMessageCenter.isAwake = true;
+        // A whitelist torn down by an earlier test would leave its Instance null for the whole process.
+        typeof(ZionSingleton<ZionWhitelist>).GetField("_IsDestroying", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.SetValue(null, false);
     }
 
     public void Dispose()
@@ -93,5 +95,42 @@ public class LobbyNavRulesTests : IDisposable
         Assert.Equal(1, icons.transform.childCount);
         Assert.Equal(20f, icons.transform.GetChild(0).GetComponent<LayoutElement>().minWidth);
         Assert.DoesNotContain(EngineHost.SceneObjects, g => g.name == "vr(Clone)");
+    }
+
+    /// <summary>The mono sideload button hides its image on a VR-mode message that comes before its
+    /// Start; the VR nav's controls, once destroyed, no longer take VR-mode messages (the message center's
+    /// test message, with no mode in it, would make a registered handler throw).</summary>
+    [Fact]
+    public void GlobalNavTakesVRModeFromAwakeUntilDestroyed()
+    {
+        var sideload = new GameObject("Sideload", typeof(Image)).AddComponent<GlobalNavButtonMono>();
+        sideload.buttonType = GlobalNavButtonMono.GlobalNavButtonType.Sideload;
+        sideload.OnVRMode(ZionMessageFormat.OnVRMode, new Dictionary<string, object> { { ZionMessageFormat.VRMode, true } });
+        Assert.False(sideload.GetComponent<Image>().enabled);
+
+        var top = new GameObject("GlobalNavControls", typeof(MeshRenderer), typeof(BoxCollider)).AddComponent<GlobalNavControls>();
+        UnityEngine.Object.DestroyImmediate(sideload.gameObject);
+        UnityEngine.Object.DestroyImmediate(top.gameObject);
+        ZionMessageCenter.Instance.ReceiveTestMessage(ZionMessageFormat.OnVRMode);
+        ZionMessageCenter.Instance.ProcessMessagesFromPlugin();
+    }
+
+    /// <summary>In positional VR a second Expand while expanded leaves one null-click handler, which
+    /// one Collapse removes.</summary>
+    [Fact]
+    public void PositionalGlobalNavExpandedTwiceCollapsesWithOneCollapse()
+    {
+        var top = new GameObject("GlobalNavControls", typeof(MeshRenderer), typeof(BoxCollider)).AddComponent<GlobalNavControls>();
+        var control = new GameObject("Navhome", typeof(MeshRenderer), typeof(BoxCollider));
+        control.transform.SetParent(top.transform);
+        top.controls.Add(control);
+        EngineHost.Step(0.02f);   // Start records the controls' places
+        var controller = new GameObject("Controller").AddComponent<ZionController>();
+        controller.zionInputModule = new GameObject("Input").AddComponent<ZionGazeInputModule>();
+        top.SetPositionalVRMode();
+        top.Expand();
+        top.Expand();
+        top.Collapse();
+        Assert.Null(controller.zionInputModule.onNullClick);
     }
 }

@@ -20,6 +20,8 @@ namespace Elbevan.Zion
         {
             // Registered in Awake so VR-mode changes arrive even if they come before Start.
             ZionSingleton<ZionMessageCenter>.Instance.AddMessageHandler(ZionMessageFormat.OnVRMode, OnVRMode);
+            //All GlobalNavButtons have the same mono, so get the image component here, before any VR-mode message, so we can manipulate it for various types of buttons
+            mImage = GetComponent<Image>();
         }
 
         private void Start()
@@ -48,13 +50,13 @@ namespace Elbevan.Zion
                     }
                     break;
             }
-
-            //All GlobalNavButtons have the same mono, so get the image component in the Start function so we can manipulate it for various types of buttons
-            mImage = GetComponent<Image>();
         }
 
         private void OnDestroy()
         {
+            if (ZionSingleton<ZionMessageCenter>.HasInstance())
+                ZionSingleton<ZionMessageCenter>.Instance.RemoveMessageHandler(ZionMessageFormat.OnVRMode, OnVRMode);
+
             if (buttonType == GlobalNavButtonType.Sideload)
             {
                 // HasInstance is checked so that tearing down the scene does not create a new

@@ -43,6 +43,10 @@ namespace Elbevan.Zion {
 			// colliders off, on the first frame.
 			Collapse(0); //Initial collapse, no animation
 		}
+		private void OnDestroy() {
+			if (ZionSingleton<ZionMessageCenter>.HasInstance())
+				ZionSingleton<ZionMessageCenter>.Instance.RemoveMessageHandler(ZionMessageFormat.OnVRMode, OnVRMode);
+		}
 		private void Update() {
 			if (!isPositionalVR && isActive) { //in non-positional VR check how far the controls have deviated from their active position
 				// Compares the gaze reticle's rotation with this object's rotation tilted by
@@ -93,7 +97,7 @@ namespace Elbevan.Zion {
 				ZionSingleton<ZionController>.Instance.zionInputModule.onNullClick -= CollapseDelegate; //we also need to stop listening for a null click so our look position resets
 			} else { //otherwise in non-positional VR
 				this.GetComponent<Renderer>().material.DOFade(1, time / 2f); //over half the time we were fading out the GlobalNavControls "top" gameObject controls window behind the buttons so the scene doesn't look weird...fade it back in
-				this.GetComponent<Collider>().enabled = true; //allow the gameObject to be interacted with again, as we just brought it back into view
+				this.GetComponent<Collider>().enabled = this.GetComponent<Renderer>().enabled; //allow the gameObject to be interacted with again, as we just brought it back into view, unless OnVRMode hid it
 			}
 			isActive = false; //we're no longer activating controls so we don't have to check for drift
 		}
@@ -119,11 +123,14 @@ namespace Elbevan.Zion {
 				raycastTargets.Add(control); //while we were iterating all the control buttons, might as well create a whitelist mask of them so we can stop the raycasts at their colliders in positional VR
 			}
 			if(isPositionalVR) { //if we're in positional VR
-				// The layer id is kept so Collapse can clear the same layer; expanding twice
-				// without a collapse overwrites the earlier id.
+				// The layer id is kept so Collapse can clear the same layer; expanding again
+				// while expanded first clears the earlier layer and handler, so one Collapse
+				// undoes both.
+				if(isActive) {
+					ZionSingleton<ZionWhitelist>.Instance.ClearWhitelistLayer(whitelistLayerId);
+					ZionSingleton<ZionController>.Instance.zionInputModule.onNullClick -= CollapseDelegate;
+				}
 				whitelistLayerId = ZionSingleton<ZionWhitelist>.Instance.AddWhitelistLayer(raycastTargets, true); //remember the whitelist layer so we can remove it later...the whitelist layer is the reason you can't move to the "top" of this gameObject in positional VR
-				// Each Expand in positional VR adds the handler once more; only one is removed per
-				// Collapse.
 				ZionSingleton<ZionController>.Instance.zionInputModule.onNullClick += CollapseDelegate; //if the player moves their gaze off all clickables, we also want to start matching our look direction to theirs again
 			} else { //otherwise in non-positional VR
 				this.GetComponent<Renderer>().material.DOFade(0, time / 2f); //over half the time we were fading in the control buttons, fade out the GlobalNavControls "top" gameObject controls window behind the buttons so the scene doesn't look weird
