@@ -34,6 +34,26 @@ public static class HostRun
         lock (output) return output.ToString();
     }
 
+    /// <summary>Runs the host on a temporary copy of the server folder in which one file (a path
+    /// inside it) is changed by the given edit.</summary>
+    public static string RunOnServerCopy(string file, Func<string, string> edit, string script, params string[] args)
+    {
+        string from = Path.Combine(AppContext.BaseDirectory, "server"), server = Directory.CreateTempSubdirectory("zion-server").FullName;
+        try
+        {
+            foreach (var f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                var to = Path.Combine(server, Path.GetRelativePath(from, f));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.Copy(f, to);
+            }
+            var changed = Path.Combine(server, file);
+            File.WriteAllText(changed, edit(File.ReadAllText(changed)));
+            return Run(script, args.Concat(new[] { "--server", server }).ToArray());
+        }
+        finally { Directory.Delete(server, true); }
+    }
+
     /// <summary>The lines printed by the last "show" command before the given marker (or at the end).</summary>
     public static string LastScreen(string output)
     {

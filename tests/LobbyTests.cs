@@ -215,26 +215,41 @@ public class LobbyTests
     [Fact]
     public void OlderLayoutWidgetThePoolLacksIsSkippedAndBackHomeBuildsTheLobby()
     {
-        var source = Path.Combine(AppContext.BaseDirectory, "server");
-        var server = Path.Combine(Path.GetTempPath(), "zion-server-" + Guid.NewGuid().ToString("N"));
-        foreach (var f in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+        var output = HostRun.RunOnServerCopy(Path.Combine("lobby", "nature.json"), json =>
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(server, Path.GetRelativePath(source, f))));
-            File.Copy(f, Path.Combine(server, Path.GetRelativePath(source, f)));
-        }
-        var nature = Path.Combine(server, "lobby", "nature.json");
-        var doc = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(nature));
-        var display = (Dictionary<string, object>)doc["display"];
-        display["layout_version"] = "1.0";
-        display["layout"] = MiniJSON.Json.Deserialize("{\"layouts\":[{\"type\":\"arc\",\"widgets\":[{\"type\":\"Gone\",\"name\":\"Gone\"},{\"type\":\"NavBar\",\"name\":\"Worlds\"}]}]}");
-        File.WriteAllText(nature, MiniJSON.Json.Serialize(doc));
-        var output = HostRun.Run(Start + Open(NatureWorldTile) + "wait 5\nshow\nkey Escape\nwait 5\nshow", "--server", server);
-        Directory.Delete(server, true);
+            var doc = (Dictionary<string, object>)MiniJSON.Json.Deserialize(json);
+            var display = (Dictionary<string, object>)doc["display"];
+            display["layout_version"] = "1.0";
+            display["layout"] = MiniJSON.Json.Deserialize("{\"layouts\":[{\"type\":\"arc\",\"widgets\":[{\"type\":\"Gone\",\"name\":\"Gone\"},{\"type\":\"NavBar\",\"name\":\"Worlds\"}]}]}");
+            return MiniJSON.Json.Serialize(doc);
+        }, Start + Open(NatureWorldTile) + "wait 5\nshow\nkey Escape\nwait 5\nshow");
         var screens = Screens(output);
         Assert.Contains("lobby: nature", screens[0]);
         Assert.DoesNotContain("Exception", output);
         Assert.Contains("lobby: home", screens[1]);
         Assert.Contains(Mosaic + "Featured/Panel-Image(Clone)/ThumbCanvas/Title [Text: Forest Walk]", screens[1]);
         Assert.Contains("input: enabled", screens[1]);
+    }
+
+    /// <summary>Nav bar tabs faded out by the debug fade key (W) take the gaze again once a container's
+    /// focus has moved them back into place (1 s, with dwell selection), not while they move.</summary>
+    [Fact]
+    public void NavBarTabsTakeTheGazeOnlyOnceBackInPlace()
+    {
+        var output = HostRun.Run(Start + Unlock + "wait 1\nkey W\nwait 1.5\nlook 0 0\nwait 0.1\nlookat Nature World\nwait 0.1\nshow\nwait 1.2\nshow");
+        var screens = Screens(output);
+        Assert.DoesNotContain("gaze: " + Gallery + "Worlds/Nature World", screens[0]);
+        Assert.Contains("gaze: " + Gallery + "Worlds/Nature World", screens[1]);
+    }
+
+    /// <summary>Nav bar tabs whose active thumbnail fails to download are laid out without an error.</summary>
+    [Fact]
+    public void NavBarTabsWhoseActiveThumbnailFailsAreShownWithoutError()
+    {
+        var output = HostRun.RunOnServerCopy(Path.Combine("playlist", "AllWorlds.json"),
+            json => json.Replace("\"thumb_active\": \"/images/thumb-lobby.png\"", "\"thumb_active\": \"/images/missing.png\""), Start + "show");
+        Assert.Contains("download failed /images/missing.png", output);
+        Assert.DoesNotContain("Exception", output);
+        Assert.Contains(Gallery + "Worlds/Nature World [Button]", HostRun.LastScreen(output));
     }
 }
