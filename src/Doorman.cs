@@ -190,8 +190,8 @@ public class Doorman : MonoBehaviour {
                     // action runs once per transition into it.
                     _btnChooseViewer.onClick.AddListener(() => {
                         ZionSingleton<ZionMessageCenter>.Instance.SendMessageOfTypeAndParams(ZionMessageFormat.UsageEventClick, ZionMessageFormat.UsageAction, ZionMessageFormat.UsageActionChooseHMD);
-                        // The headset path leaves Global.VrMode as it was, while the device path
-                        // sets it false.
+                        // The headset path sets Global.VrMode true, as the device path sets it false.
+                        Global.VrMode = true;
                         GameObject.Destroy(_objEventSystem);
                         NextState(State.GetReady3D);
                     });
