@@ -428,6 +428,11 @@ namespace Elbevan.Zion
 
 			foreach (Camera cam in cameras)
 			{
+				// An eye camera that is not assigned was logged above and is skipped here.
+				if (cam == null)
+				{
+					continue;
+				}
 				// clearflags: might as well let each device have the node with this definition separately, because it shouldn't matter.
 				if (cam.clearFlags == CameraClearFlags.Skybox)
 				{
