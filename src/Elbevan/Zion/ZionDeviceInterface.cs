@@ -752,7 +752,7 @@ namespace Elbevan.Zion
 
 			float verticalFov = leftCamera.fieldOfView;
 			float w = GetRenderTargetEyeWidth();
-			float h = UnityEngine.VR.VRSettings.eyeTextureHeight;
+			float h = UnityEngine.VR.VRSettings.eyeTextureHeight * UnityEngine.VR.VRSettings.renderViewportScale;
 			
 			return VerticalFovToHorizontalFov(verticalFov, w, h);
 		}
