@@ -18,4 +18,12 @@ public class DevicesInputTests
         Assert.Equal(CameraClearFlags.SolidColor, camera.clearFlags);
         Assert.NotNull(camera.GetComponent<BlackSmearCorrectionEffect>());
     }
+
+    [Fact]
+    public void HotspotPlacesAPointJustBelowTheXAxisNearFullCircle()
+    {
+        var hotspot = new ZionSphericalHotSpot(0, 180, 300, 360);
+        Assert.True(hotspot.IsInside(new Vector3(Mathf.Cos(0.1f), 0, -Mathf.Sin(0.1f))));
+        Assert.False(hotspot.IsInside(new Vector3(-Mathf.Cos(0.1f), 0, -Mathf.Sin(0.1f))));
+    }
 }

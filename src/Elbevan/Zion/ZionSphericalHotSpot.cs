@@ -57,9 +57,9 @@ namespace Elbevan.Zion
 			else
 				anglePair.y = Mathf.PI; // point is at the poles
 
-			// only look at half the sphere
+			// acos gives psi on the z >= 0 half only; the other half mirrors it to 2pi - psi
 			if (point.z < 0f)
-				anglePair.y += Mathf.PI; // rotate properly
+				anglePair.y = 2f * Mathf.PI - anglePair.y; // rotate properly
 
 			return anglePair;
 		}
