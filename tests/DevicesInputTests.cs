@@ -26,4 +26,15 @@ public class DevicesInputTests
         Assert.True(hotspot.IsInside(new Vector3(Mathf.Cos(0.1f), 0, -Mathf.Sin(0.1f))));
         Assert.False(hotspot.IsInside(new Vector3(-Mathf.Cos(0.1f), 0, -Mathf.Sin(0.1f))));
     }
+
+    [Fact]
+    public void LayerThatBlocksNullClicksIsPushedOverAnEqualLayerThatAllowsThem()
+    {
+        var whitelist = new GameObject("whitelist").AddComponent<ZionWhitelist>();
+        var id = whitelist.AddWhitelistLayer(new List<GameObject>(), false);
+        Assert.False(whitelist.NullClickIsWhitelisted());
+        whitelist.ClearWhitelistLayer(id);
+        Assert.True(whitelist.NullClickIsWhitelisted());
+        Assert.True(whitelist.IsWhitelistEnabled());
+    }
 }

@@ -42,15 +42,14 @@ namespace Elbevan.Zion
         //Add a layer to the whitelist.  Returns a unique entry that can be used to remove the whitelist layer later.
         public WhitelistLayerId AddWhitelistLayer( List<GameObject> whitelistObjs, bool nullClickWhitelisted )
         {
-            // Adding a list identical to the top layer returns the top layer's id instead of
-            // pushing a duplicate, so two callers may share one id and one clear removes it for
-            // both.
+            // Adding a list identical to the top layer, with the same nullClick flag, returns the
+            // top layer's id instead of pushing a duplicate, so two callers may share one id and
+            // one clear removes it for both.
             if( whitelistStack.Count > 0 )
             {
                 bool match = true;
 
-                // Order matters: the same objects in a different order count as a new layer. The
-                // nullClick flag is not compared, so a matching list keeps the old flag.
+                // Order matters: the same objects in a different order count as a new layer.
                 if( whitelistStack[ whitelistStack.Count - 1 ].objs.Count == whitelistObjs.Count ) 
                 {
                     //size match
@@ -73,7 +72,7 @@ namespace Elbevan.Zion
                 } 
 
                 //the previous layer was a match, return that layer
-                if( match )
+                if( match && whitelistStack[ whitelistStack.Count - 1 ].nullClick == nullClickWhitelisted )
                 {
                     return new WhitelistLayerId( whitelistStack[ whitelistStack.Count - 1 ].id );
                 }
