@@ -11,12 +11,34 @@ public class DevicesInputTests
     [Fact]
     public void CameraSetupGoesOnPastAMissingEyeCamera()
     {
-        var manager = new GameObject("devices").AddComponent<ZionDeviceManager>();
+        var manager = ZionDeviceManager.HasInstance() ? ZionDeviceManager.Instance : new GameObject("devices").AddComponent<ZionDeviceManager>();
         var device = Scenes.Add<ZionDeviceInterface>("device", manager.transform);
         var camera = Scenes.Add<Camera>("camera", device.transform);
         device.Initialize();
         Assert.Equal(CameraClearFlags.SolidColor, camera.clearFlags);
         Assert.NotNull(camera.GetComponent<BlackSmearCorrectionEffect>());
+    }
+
+    [Fact]
+    public void TouchModeWithNoYawRangeKeepsTheViewStillWhileThePhoneTurns()
+    {
+        var manager = ZionDeviceManager.HasInstance() ? ZionDeviceManager.Instance : new GameObject("devices").AddComponent<ZionDeviceManager>();
+        Transform parent = null;
+        manager.transformStack = new Transform[4];
+        for (int i = 0; i < 4; i++) parent = manager.transformStack[i] = Scenes.Go("stack" + i, parent).transform;
+        var device = Scenes.Go("phone", null).Inactive().AddComponent<ZionDeviceInterface_googlevr>();
+        device.Awake();
+        device.Start();
+        device.EnableStereo(false);
+        device.ClampRotation = true;
+        device.SetClampRotationDegrees(0);
+        GvrViewer.HostHeadRotation = Quaternion.Euler(0, 40, 0);
+        try
+        {
+            for (int i = 0; i < 20; i++) { EngineHost.Step(1 / 60f); device.LateUpdate(); }
+            Assert.Equal(0f, manager.transformStack[0].localEulerAngles.y, 0.01f);
+        }
+        finally { GvrViewer.HostHeadRotation = Quaternion.identity; }
     }
 
     [Fact]

@@ -96,13 +96,6 @@ namespace Elbevan.Zion
 					);
 				}
 
-				// This second call applies the yaw step regardless of the branch above, so yaw
-				// moves twice per frame with each step clamped.
-				SetYawPitchOffsetDegrees(
-					Mathf.DeltaAngle(lastEuler.y, currentEulerPitchFixed.y) * rotationScale,
-					0f
-				);
-
 				pitchTransform.localRotation = Quaternion.identity;
 				yawPitchHeadPoseTransform.localRotation = Quaternion.identity;
 				rollHeadPoseTransform.localRotation = Quaternion.identity;
