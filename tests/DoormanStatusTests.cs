@@ -120,6 +120,13 @@ public class DoormanStatusTests
     }
 
     [Fact]
+    public void BackKeyOnThePhoneViewerShowsTheExitDialog()
+    {
+        var output = HostRun.Run("wait 4\n" + Accept + "tap DoormanChooserViewerButton\nwait 7\nkey Backspace\nwait 0.3\nshow", "--device", "cardboard");
+        Assert.Contains("Background/Message [Text: Exit the app?]", HostRun.LastScreen(output));
+    }
+
+    [Fact]
     public void LongBackPressActsWhileHeldAndBackOnAPromptThatCannotBeCancelledQuits()
     {
         var held = HostRun.Run("wait 7\nkeydown Escape\nwait 1\nshow\nkeyup Escape\nwait 0.5\nshow");

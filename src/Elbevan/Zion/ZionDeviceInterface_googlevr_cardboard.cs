@@ -147,10 +147,10 @@ namespace Elbevan.Zion
         public override bool GetBackButtonDown()
         {
             // Records a press that the base class did not report, so GetBackButtonUp can report a
-            // matching release for it.
+            // matching release for it. A press is the viewer's back flag or the ordinary back key.
             _overlayBackDown = GvrViewer.Instance.BackButtonPressed && !base.GetBackButtonDown();
 
-            return GvrViewer.Instance.BackButtonPressed;
+            return GvrViewer.Instance.BackButtonPressed || base.GetBackButtonDown();
         }
 
         public override bool GetBackButtonUp()
