@@ -85,6 +85,16 @@ public class DoormanStatusTests
     }
 
     [Fact]
+    public void APromptShownOverAnotherRunsOnlyItsOwnOk()
+    {
+        // the network prompt's OK would quit; the fetch prompt shown over it only closes
+        var output = HostRun.Run("wait 7\nraise {\"MessageType\":\"OnNetworkFailed\"}\nwait 0.3\nraise {\"MessageType\":\"OnFetchFailed\",\"FetchURL\":\"title/none\"}\n"
+            + "wait 0.3\nlookat OkButton\nclick\nwait 0.5\nshow");
+        Assert.DoesNotContain("Application.Quit", output);
+        Assert.DoesNotContain("Background/Message", HostRun.LastScreen(output));
+    }
+
+    [Fact]
     public void PlayerFailedPromptFollowsTheReason()
     {
         var output = HostRun.Run("wait 5\nraise {\"MessageType\":\"OnPlayerFailed\"}\nwait 0.3\nshow\n"

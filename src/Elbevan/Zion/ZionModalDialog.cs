@@ -90,10 +90,9 @@ namespace Elbevan.Zion
     // Show the ZionModalDialog
     public void ShowDialog(GameObject gameObjectAttachTo, OnOk onOk, OnCancel onCancel, bool useWhitelist = true)
     {
-      // Handlers accumulate across repeated ShowDialog calls and are only reset to null by
-      // HideDialog.
-      this.onOk += onOk;
-      this.onCancel += onCancel;
+      // A repeated ShowDialog replaces the handlers, so one press runs only the latest ones.
+      this.onOk = onOk;
+      this.onCancel = onCancel;
 
       // Runs before activating this dialog, because FindObjectsOfType skips inactive objects; if
       // the dialog is a root object, this keeps it from hiding itself.
@@ -114,7 +113,9 @@ namespace Elbevan.Zion
           colliders.Add(c.gameObject);
         }
 
-        // Add, for now, granted that all these are colliders.
+        // Add, for now, granted that all these are colliders. The layer of a show that was not
+        // hidden yet is cleared first, so no layer of ours is left behind.
+        ZionSingleton<ZionWhitelist>.Instance.ClearWhitelistLayer(_whitelistLayerId);
         _whitelistLayerId = ZionSingleton<ZionWhitelist>.Instance.AddWhitelistLayer(colliders, false);
       }
     }
@@ -173,8 +174,8 @@ namespace Elbevan.Zion
       if (backgroundStyle == BackgroundStyle.HideAll)
       {
         // Hide any active root objects -- except for the core managers
-        // and the input module.
-        _changedList.Clear();
+        // and the input module. The list is emptied by UndoBackground, so a repeated show keeps
+        // what the first one hid.
         // Only active objects are returned; filtering to active roots means hiding a root also
         // hides its whole subtree.
         foreach (Transform t in GameObject.FindObjectsOfType<Transform>())
@@ -213,6 +214,7 @@ namespace Elbevan.Zion
         {
           go.SetActive(true);
         }
+        _changedList.Clear();
 
         // Undims only if video is still playing at hide time, mirroring the check in DoBackground.
         if (ZionSingleton<ZionTheaterManager>.Instance.IsPlaying())
