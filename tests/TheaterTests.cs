@@ -187,4 +187,14 @@ public class TheaterTests
         Assert.Contains(Sent("{\"MessageType\":\"PauseAppActivity\"}"), output);
         Assert.Contains("theater: paused", HostRun.LastScreen(output));
     }
+
+    /// <summary>The transition into the theater reports each of its steps, the end of the fade-out too.</summary>
+    [Fact]
+    public void TransitionToTheVideoReportsEveryStep()
+    {
+        var output = HostRun.Run(Play, "--link", "title/city");
+        var steps = Regex.Matches(output, "OnTransitionWorldToVideo (\\w+) Time").Select(m => m.Groups[1].Value);
+        Assert.Equal("OnTransitionOutStart OnTransitionOut OnTransitionOutEnd OnTransitionMiddle OnTransitionInStart OnTransitionIn OnTransitionInEnd",
+            string.Join(" ", steps));
+    }
 }

@@ -224,6 +224,12 @@ public class ZionTransition : MonoBehaviour
 
                 break;
             case Status.OnTransitionOutEnd:
+                // Set by the fade's callback between Updates, so it is reported here before the
+                // change check below reports the middle state.
+                if (onStatusChanged != null)
+                {
+                    onStatusChanged(_status, this);
+                }
                 _status = Status.OnTransitionMiddle;
 
                 break;
@@ -276,8 +282,8 @@ public class ZionTransition : MonoBehaviour
     }
 
     /// <summary>
-    /// Called from tween callbacks; the new status is reported on the next Update, whose
-    /// _prevStatus still holds the old value.
+    /// Called from tween callbacks; the next Update reports the new status in its own case, since
+    /// that Update first copies it into _prevStatus.
     /// </summary>
     void SetTransition(Status transition)
     {
