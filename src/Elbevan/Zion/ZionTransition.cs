@@ -181,10 +181,9 @@ public class ZionTransition : MonoBehaviour
         switch (_status)
         {
             case Status.Idle:
-                // While the in-event is disabled, only a pending fade-in can start from Idle;
-                // otherwise a pending fade-out takes priority and the in-flag waits for the middle
-                // state.
-                if ((_disabledEventMask & (uint)EventFlag.TransitionIn) != 0)
+                // With no fade-out pending, a pending fade-in starts from Idle; otherwise the
+                // fade-out goes first and the in-flag waits for the middle state.
+                if ((_eventFlags & (uint)EventFlag.TransitionOut) == 0)
                 {
                     if ((_eventFlags & (uint)EventFlag.TransitionIn) != 0)
                     {
