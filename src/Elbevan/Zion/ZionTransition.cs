@@ -156,7 +156,8 @@ public class ZionTransition : MonoBehaviour
                 }
             }
             // Restarts from Idle with both flags set, so the new transition fades out again before
-            // fading in.
+            // fading in; its out-start adds a new whitelist layer, so this one's is cleared here.
+            ZionSingleton<ZionWhitelist>.Instance.ClearWhitelistLayer(_whitelistLayerId);
             _status = Status.Idle;
             _eventFlags |= (uint)EventFlag.TransitionOut;
             _eventFlags |= (uint)EventFlag.TransitionIn;
