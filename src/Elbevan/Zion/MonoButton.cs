@@ -27,6 +27,13 @@ namespace Elbevan.Zion
             Enable(ZionSingleton<ZionDeviceManager>.Instance.GetCurrentDevice().GetVrMode());
         }
 
+        private void OnDestroy()
+        {
+            // Registered in Awake on the message center, which outlives this button.
+            if (ZionSingleton<ZionMessageCenter>.HasInstance())
+                ZionSingleton<ZionMessageCenter>.Instance.RemoveMessageHandler(ZionMessageFormat.OnVRMode, OnVRMode);
+        }
+
         public void OnPriorityTap(PointerEventData eventData)
         {
 			ZionSingleton<ZionMessageCenter>.Instance.SendMessageOfTypeAndParams(ZionMessageFormat.UsageEventClick, ZionMessageFormat.UsageAction, ZionMessageFormat.UsageActionChooseMono);
