@@ -20,6 +20,7 @@ public class ZionArrow : ZionButtonGrow, IPointerClickHandler, IPointerExitHandl
 	private Sequence animDown;
 	
 	bool isActive = true;
+	bool isShown = true;
 
 	public override float GazeTriggerTimeout (){
 		// Zero means no override, so arrows fall back to 0.5 seconds instead of the 1.5 seconds of
@@ -54,6 +55,7 @@ public class ZionArrow : ZionButtonGrow, IPointerClickHandler, IPointerExitHandl
 	}
 
 	public void Show(bool show){
+		isShown = show;
 		Color pillColor = Color.white;
 
 		if (show && isActive) {
@@ -73,7 +75,8 @@ public class ZionArrow : ZionButtonGrow, IPointerClickHandler, IPointerExitHandl
 		if (ZionController.Instance.IsGazeTimeoutSelectionActive()) {
 			if (DecoyCollider != null) {
 				// For gazeRepeatSpeed seconds the decoy stands in while the real collider is off,
-				// so a held gaze cannot trigger again until both callbacks run.
+				// so a held gaze cannot trigger again until both callbacks run. The collider comes
+				// back only if the arrow is still shown and active by then.
 				DecoyCollider.enabled = true;
 				gameObject.GetComponent<Collider>().enabled = false;
 
@@ -86,7 +89,7 @@ public class ZionArrow : ZionButtonGrow, IPointerClickHandler, IPointerExitHandl
 				DOTween.Sequence()
 					.AppendInterval(gazeRepeatSpeed)
 					.AppendCallback(delegate(){
-					gameObject.GetComponent<Collider>().enabled = true;	
+					gameObject.GetComponent<Collider>().enabled = isShown && isActive;	
 				});
 			}else {
 				gameObject.GetComponent<Collider>().enabled = false;
@@ -94,7 +97,7 @@ public class ZionArrow : ZionButtonGrow, IPointerClickHandler, IPointerExitHandl
 				DOTween.Sequence()
 					.AppendInterval(gazeRepeatSpeed)
 					.AppendCallback(delegate(){
-					gameObject.GetComponent<Collider>().enabled = true;	
+					gameObject.GetComponent<Collider>().enabled = isShown && isActive;	
 				});
 			}
 		}
