@@ -103,11 +103,13 @@ namespace Elbevan.Zion
                 }  
             }
 
-            // With no attached device, falls back to the desktop stereo prefab from Resources.
+            // With no attached device, falls back to the desktop stereo prefab from Resources. It is
+            // parented under this manager, so enumerating again adds it to the devices.
             if (_currentDevice == null)
             {
                 Debug.LogWarning("No active devices. Creating default device.");
                 CreateZionDevice();
+                _devices = gameObject.GetComponentsInChildren<ZionDeviceInterface>(true);
             }
         }
 
