@@ -36,9 +36,10 @@ public class ZionButton : ZionResponder, IPointerClickHandler, IPointerExitHandl
 		// A button holds at most one indicator, and secret buttons never get one.
 		if (ZionController.Instance.IsGazeTimeoutSelectionActive() && selectionIndicator == null && !secret){
 			selectionIndicator = ZionObjectPool.Instance.Acquire("SelectionIndicator");
-			// The pool can run out. Returning here also skips the fill tween and the enter
-			// callback.
+			// The pool can run out. Returning here skips the fill tween, but the enter callback
+			// still runs, as exit and click callbacks do.
 			if (selectionIndicator == null){
+				if (onPointerEnterCallback != null) onPointerEnterCallback (this);
 				return;
 			}
 			
