@@ -41,9 +41,10 @@ namespace Elbevan.Zion
       text.text += "\n" + message;
 
       // Post-increment compares the old count, so trimming starts only once maxLines + 2 lines are
-      // held; each later call removes one leading line.
+      // held; each later call removes one leading line, and its message from the queue.
       if (_numMessages++ > maxLines) {
         text.text = text.text.Substring(text.text.IndexOf('\n') + 1);
+        _messages.Dequeue();
       }
     }
 
