@@ -404,9 +404,11 @@ namespace Elbevan.Zion
                         }
                         else
                         {
-                            // Chooser's action runs once per entry, because UpdateState skips
-                            // repeats. The buttons are wired here only when neither a saved mode
-                            // nor a config default applies.
+                            // The buttons are wired here only when neither a saved mode nor a
+                            // config default applies. A network-restored message can bring the
+                            // flow back here, so earlier listeners are removed first.
+                            _btnChooseViewer.onClick.RemoveAllListeners();
+                            _btnChooseDevice.onClick.RemoveAllListeners();
                             _btnChooseViewer.onClick.AddListener(() => {
                                 ZionSingleton<ZionMessageCenter>.Instance.SendMessageOfTypeAndParams(ZionMessageFormat.UsageEventClick
                                         , ZionMessageFormat.UsageAction, ZionMessageFormat.UsageActionChooseHMD);
@@ -659,8 +661,8 @@ namespace Elbevan.Zion
             HideDialog();
 
             // Going back to Init replays the background fade and the network check from the start.
-            // This works because the current state is NetworkCheck or UpdateCheck at this point,
-            // so Init counts as a change.
+            // Init counts as a change from any later state, the chooser included; during Init
+            // itself the running fade just goes on.
             NextState(State.Init);
         }
 
