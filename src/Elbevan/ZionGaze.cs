@@ -265,10 +265,10 @@ public class ZionGaze : ZionSingleton<ZionGaze> {
 
 		// AddComponent a physics raycaster that we can use later when forcing events
 		_rayCaster = gameObject.AddComponent<PhysicsRaycaster>();
-		// Each iteration overwrites the mask, so only the last layer in selectionLayers takes
-		// effect.
+		// The mask is built from every layer in selectionLayers.
+		_rayCaster.eventMask = 0;
 		foreach (string layerName in selectionLayers) {
-			_rayCaster.eventMask = 1 << LayerMask.NameToLayer(layerName);
+			_rayCaster.eventMask |= 1 << LayerMask.NameToLayer(layerName);
 		}
 		
 		// Set all cameras to the same thing
