@@ -712,9 +712,9 @@ namespace Elbevan.Zion
 			ZionSingleton<ZionMessageCenter>.Instance.SendMessageOfTypeAndParams (ZionMessageFormat.UsageEventShowModalPrompt, 
 				new object[] { ZionMessageFormat.UsageInfoMessageType, engMessage });
 			
-			// forceModal true always passes false. Otherwise the prompt is modal only when it has
-			// at least one button.
-			bool forceModalPrompt = forceModal ? false : dialogType != ZionModalPrompt.DialogType.NoButton;
+			// forceModal true always makes the prompt modal. Otherwise it is modal only when it
+			// has at least one button.
+			bool forceModalPrompt = forceModal || dialogType != ZionModalPrompt.DialogType.NoButton;
 			dialogPrompt.ShowPrompt(activeMessage.message, position, rotation, dialogType, 
 				() => { 
 					ZionSingleton<ZionMessageCenter>.Instance.SendMessageOfTypeAndParams (ZionMessageFormat.UsageEventClick, 
