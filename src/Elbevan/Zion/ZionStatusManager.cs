@@ -128,6 +128,7 @@ namespace Elbevan.Zion
 			statusMessages.Add ((int)ZionDebugMessageId.debug_layoutcenter, new ZionStatus ("Debug: centered two state", false, 1f));
 			statusMessages.Add ((int)ZionDebugMessageId.debug_layoutadaptive, new ZionStatus ("Debug: adaptive two state", false, 1f));
 			statusMessages.Add ((int)ZionDebugMessageId.debug_layoutoffset, new ZionStatus ("Debug: offset two state", false, 1f));
+			statusMessages.Add ((int)ZionDebugMessageId.debug_test_dialog_prompt_message, new ZionStatus ("Debug: test dialog"));
 			statusMessages.Add ((int)ZionDebugMessageId.debug_framerate_auto, new ZionStatus ("Auto Framerate", false, 1f));
 			statusMessages.Add ((int)ZionDebugMessageId.debug_framerate_never, new ZionStatus ("No Frame Drop", false, 1f));
 			statusMessages.Add ((int)ZionDebugMessageId.debug_framerate_always, new ZionStatus ("Always Drop Frames", false, 1f));
