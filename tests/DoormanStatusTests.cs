@@ -85,6 +85,16 @@ public class DoormanStatusTests
     }
 
     [Fact]
+    public void APromptShownOverAnotherRunsOnlyItsOwnOk()
+    {
+        // the network prompt's OK would quit; the fetch prompt shown over it only closes
+        var output = HostRun.Run("wait 7\nraise {\"MessageType\":\"OnNetworkFailed\"}\nwait 0.3\nraise {\"MessageType\":\"OnFetchFailed\",\"FetchURL\":\"title/none\"}\n"
+            + "wait 0.3\nlookat OkButton\nclick\nwait 0.5\nshow");
+        Assert.DoesNotContain("Application.Quit", output);
+        Assert.DoesNotContain("Background/Message", HostRun.LastScreen(output));
+    }
+
+    [Fact]
     public void PlayerFailedPromptFollowsTheReason()
     {
         var output = HostRun.Run("wait 5\nraise {\"MessageType\":\"OnPlayerFailed\"}\nwait 0.3\nshow\n"
@@ -117,6 +127,13 @@ public class DoormanStatusTests
         Assert.Contains("<- {\"MessageType\":\"PauseAppActivity\"}", output);
         Assert.Contains("<- {\"MessageType\":\"ResumeAppActivity\"}", output);
         Assert.Contains("Application.Quit", output);
+    }
+
+    [Fact]
+    public void BackKeyOnThePhoneViewerShowsTheExitDialog()
+    {
+        var output = HostRun.Run("wait 4\n" + Accept + "tap DoormanChooserViewerButton\nwait 7\nkey Backspace\nwait 0.3\nshow", "--device", "cardboard");
+        Assert.Contains("Background/Message [Text: Exit the app?]", HostRun.LastScreen(output));
     }
 
     [Fact]

@@ -128,6 +128,7 @@ namespace Elbevan.Zion
 			statusMessages.Add ((int)ZionDebugMessageId.debug_layoutcenter, new ZionStatus ("Debug: centered two state", false, 1f));
 			statusMessages.Add ((int)ZionDebugMessageId.debug_layoutadaptive, new ZionStatus ("Debug: adaptive two state", false, 1f));
 			statusMessages.Add ((int)ZionDebugMessageId.debug_layoutoffset, new ZionStatus ("Debug: offset two state", false, 1f));
+			statusMessages.Add ((int)ZionDebugMessageId.debug_test_dialog_prompt_message, new ZionStatus ("Debug: test dialog"));
 			statusMessages.Add ((int)ZionDebugMessageId.debug_framerate_auto, new ZionStatus ("Auto Framerate", false, 1f));
 			statusMessages.Add ((int)ZionDebugMessageId.debug_framerate_never, new ZionStatus ("No Frame Drop", false, 1f));
 			statusMessages.Add ((int)ZionDebugMessageId.debug_framerate_always, new ZionStatus ("Always Drop Frames", false, 1f));
@@ -712,9 +713,9 @@ namespace Elbevan.Zion
 			ZionSingleton<ZionMessageCenter>.Instance.SendMessageOfTypeAndParams (ZionMessageFormat.UsageEventShowModalPrompt, 
 				new object[] { ZionMessageFormat.UsageInfoMessageType, engMessage });
 			
-			// forceModal true always passes false. Otherwise the prompt is modal only when it has
-			// at least one button.
-			bool forceModalPrompt = forceModal ? false : dialogType != ZionModalPrompt.DialogType.NoButton;
+			// forceModal true always makes the prompt modal. Otherwise it is modal only when it
+			// has at least one button.
+			bool forceModalPrompt = forceModal || dialogType != ZionModalPrompt.DialogType.NoButton;
 			dialogPrompt.ShowPrompt(activeMessage.message, position, rotation, dialogType, 
 				() => { 
 					ZionSingleton<ZionMessageCenter>.Instance.SendMessageOfTypeAndParams (ZionMessageFormat.UsageEventClick, 

@@ -156,7 +156,8 @@ public class ZionTransition : MonoBehaviour
                 }
             }
             // Restarts from Idle with both flags set, so the new transition fades out again before
-            // fading in.
+            // fading in; its out-start adds a new whitelist layer, so this one's is cleared here.
+            ZionSingleton<ZionWhitelist>.Instance.ClearWhitelistLayer(_whitelistLayerId);
             _status = Status.Idle;
             _eventFlags |= (uint)EventFlag.TransitionOut;
             _eventFlags |= (uint)EventFlag.TransitionIn;
@@ -181,10 +182,9 @@ public class ZionTransition : MonoBehaviour
         switch (_status)
         {
             case Status.Idle:
-                // While the in-event is disabled, only a pending fade-in can start from Idle;
-                // otherwise a pending fade-out takes priority and the in-flag waits for the middle
-                // state.
-                if ((_disabledEventMask & (uint)EventFlag.TransitionIn) != 0)
+                // With no fade-out pending, a pending fade-in starts from Idle; otherwise the
+                // fade-out goes first and the in-flag waits for the middle state.
+                if ((_eventFlags & (uint)EventFlag.TransitionOut) == 0)
                 {
                     if ((_eventFlags & (uint)EventFlag.TransitionIn) != 0)
                     {
@@ -224,6 +224,12 @@ public class ZionTransition : MonoBehaviour
 
                 break;
             case Status.OnTransitionOutEnd:
+                // Set by the fade's callback between Updates, so it is reported here before the
+                // change check below reports the middle state.
+                if (onStatusChanged != null)
+                {
+                    onStatusChanged(_status, this);
+                }
                 _status = Status.OnTransitionMiddle;
 
                 break;
@@ -276,8 +282,8 @@ public class ZionTransition : MonoBehaviour
     }
 
     /// <summary>
-    /// Called from tween callbacks; the new status is reported on the next Update, whose
-    /// _prevStatus still holds the old value.
+    /// Called from tween callbacks; the next Update reports the new status in its own case, since
+    /// that Update first copies it into _prevStatus.
     /// </summary>
     void SetTransition(Status transition)
     {
