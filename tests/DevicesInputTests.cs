@@ -8,10 +8,12 @@ namespace Zion.Tests;
 /// in process on the engine stand-in.</summary>
 public class DevicesInputTests
 {
+    public DevicesInputTests() => HostRun.ResetEngine();
+
     [Fact]
     public void CameraSetupGoesOnPastAMissingEyeCamera()
     {
-        var manager = ZionDeviceManager.HasInstance() ? ZionDeviceManager.Instance : new GameObject("devices").AddComponent<ZionDeviceManager>();
+        var manager = new GameObject("devices").AddComponent<ZionDeviceManager>();
         var device = Scenes.Add<ZionDeviceInterface>("device", manager.transform);
         var camera = Scenes.Add<Camera>("camera", device.transform);
         device.Initialize();
@@ -22,7 +24,7 @@ public class DevicesInputTests
     [Fact]
     public void TouchModeWithNoYawRangeKeepsTheViewStillWhileThePhoneTurns()
     {
-        var manager = ZionDeviceManager.HasInstance() ? ZionDeviceManager.Instance : new GameObject("devices").AddComponent<ZionDeviceManager>();
+        var manager = new GameObject("devices").AddComponent<ZionDeviceManager>();
         Transform parent = null;
         manager.transformStack = new Transform[4];
         for (int i = 0; i < 4; i++) parent = manager.transformStack[i] = Scenes.Go("stack" + i, parent).transform;

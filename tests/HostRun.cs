@@ -34,6 +34,16 @@ public static class HostRun
         lock (output) return output.ToString();
     }
 
+    /// <summary>Clears the engine stand-in for an in-process test, and the destroyed flag that a
+    /// singleton torn down by an earlier clear leaves set for the rest of the process.</summary>
+    public static void ResetEngine()
+    {
+        UnityEngine.EngineHost.Reset();
+        foreach (var t in typeof(Elbevan.Zion.ZionSingleton<>).Assembly.GetTypes())
+            if (t.BaseType is { IsGenericType: true } b && b.GetGenericTypeDefinition() == typeof(Elbevan.Zion.ZionSingleton<>))
+                b.GetField("_IsDestroying", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+    }
+
     /// <summary>Runs the host on a temporary copy of the server folder in which one file (a path
     /// inside it) is changed by the given edit.</summary>
     public static string RunOnServerCopy(string file, Func<string, string> edit, string script, params string[] args)

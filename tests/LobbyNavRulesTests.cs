@@ -13,10 +13,8 @@ public class LobbyNavRulesTests : IDisposable
 
     public LobbyNavRulesTests()
     {
-        EngineHost.Reset();
+        HostRun.ResetEngine();
         ZionMessageCenter.isAwake = true;
-        // A whitelist torn down by an earlier test would leave its Instance null for the whole process.
-        typeof(ZionSingleton<ZionWhitelist>).GetField("_IsDestroying", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.SetValue(null, false);
     }
 
     public void Dispose()

@@ -11,7 +11,7 @@ namespace Zion.Tests;
 /// scroll grid's focus and a mosaic's fade.</summary>
 public class LobbyWidgetTests
 {
-    public LobbyWidgetTests() => EngineHost.Reset();
+    public LobbyWidgetTests() => HostRun.ResetEngine();
 
     static ArcLayout Arc(int children, float radius, float spread)
     {

@@ -13,7 +13,7 @@ public class TheaterRenderTests
     [Fact]
     public void SurfaceSwitchedBackToALayoutTakesStereoChanges()
     {
-        EngineHost.Reset();
+        HostRun.ResetEngine();
         var surface = new GameObject("sphere").AddComponent<ZionRenderSurface>();
         surface.CreateVideoSphereGeometry(Layout.MERCATOR_STEREO);
         surface.CreateVideoSphereGeometry(Layout.ELBEVAN5_STEREO);
@@ -28,7 +28,7 @@ public class TheaterRenderTests
     [Fact]
     public void SurfaceShowsAnUnspecifiedLayoutFirst()
     {
-        EngineHost.Reset();
+        HostRun.ResetEngine();
         var surface = new GameObject("sphere").AddComponent<ZionRenderSurface>();
         surface.CreateVideoSphereGeometry(Layout.UNSPECIFIED);
         Assert.True(surface.transform.Find("$FenrelorScreenRoot/$UNSPECIFIED_surface").gameObject.activeSelf);
@@ -39,7 +39,7 @@ public class TheaterRenderTests
     [Fact]
     public void PlayersStartOnlyWhatOpens()
     {
-        EngineHost.Reset();
+        HostRun.ResetEngine();
         var devices = new GameObject("ZionDeviceManager").AddComponent<ZionDeviceManager>();
         var device = new GameObject("ZionStereoDevice").AddComponent<ZionStereoDeviceInterface>();
         device.transform.parent = devices.transform;
@@ -71,7 +71,7 @@ public class TheaterRenderTests
     [Fact]
     public void MissingSubtitleFileIsReportedAsNotLoaded()
     {
-        EngineHost.Reset();
+        HostRun.ResetEngine();
         var subtitles = new GameObject("subtitles").AddComponent<ZionSubtitleProvider>();
         bool? loaded = null;
         subtitles.Parse(new Uri(Path.Combine(Path.GetTempPath(), "zion-no-such.srt")), (uri, ok) => loaded = ok);
