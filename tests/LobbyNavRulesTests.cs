@@ -96,8 +96,9 @@ public class LobbyNavRulesTests : IDisposable
     }
 
     /// <summary>The mono sideload button hides its image on a VR-mode message that comes before its
-    /// Start; the VR nav's controls, once destroyed, no longer take VR-mode messages (the message center's
-    /// test message, with no mode in it, would make a registered handler throw).</summary>
+    /// Start; the VR nav's controls and the stereo and mono buttons, once destroyed, no longer take
+    /// VR-mode messages (the message center's test message, with no mode in it, would make a
+    /// registered handler throw).</summary>
     [Fact]
     public void GlobalNavTakesVRModeFromAwakeUntilDestroyed()
     {
@@ -109,6 +110,8 @@ public class LobbyNavRulesTests : IDisposable
         var top = new GameObject("GlobalNavControls", typeof(MeshRenderer), typeof(BoxCollider)).AddComponent<GlobalNavControls>();
         UnityEngine.Object.DestroyImmediate(sideload.gameObject);
         UnityEngine.Object.DestroyImmediate(top.gameObject);
+        UnityEngine.Object.DestroyImmediate(new GameObject("StereoButton", typeof(Image)).AddComponent<StereoButton>().gameObject);
+        UnityEngine.Object.DestroyImmediate(new GameObject("MonoButton", typeof(Image)).AddComponent<MonoButton>().gameObject);
         ZionMessageCenter.Instance.ReceiveTestMessage(ZionMessageFormat.OnVRMode);
         ZionMessageCenter.Instance.ProcessMessagesFromPlugin();
     }
