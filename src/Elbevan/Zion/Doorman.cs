@@ -448,8 +448,8 @@ namespace Elbevan.Zion
             // visible during the request.
             _objDoormanCanvas.GetComponent<Image>().enabled = false;
 
-            AndroidJavaClass jc = new AndroidJavaClass(ZionAndroidUtilityClass);
-            bool permissionGranted = jc.CallStatic<bool>("hasPermission", ANDROID_WRITE_PERMISSION);
+            AndroidJavaClass utility = new AndroidJavaClass(ZionAndroidUtilityClass);
+            bool permissionGranted = utility.CallStatic<bool>("hasPermission", ANDROID_WRITE_PERMISSION);
 
             if(!permissionGranted)
             {
@@ -467,16 +467,16 @@ namespace Elbevan.Zion
 
                 // The saved value is the result of showPermissionRequestRationale from the
                 // previous run, stored under a key of its own. It is not a system permission.
-                int savedNeverAskAgain = PlayerPrefs.GetInt(SAVE_NEVER_ASK_ANDROID_WRITE_PERMISSION, 0);
-                bool neverAskAgain = jc.CallStatic<bool>("showPermissionRequestRationale", ANDROID_WRITE_PERMISSION);
-                PlayerPrefs.SetInt(SAVE_NEVER_ASK_ANDROID_WRITE_PERMISSION, (neverAskAgain) ? 1 : 0);
+                int savedShowRationale = PlayerPrefs.GetInt(SAVE_NEVER_ASK_ANDROID_WRITE_PERMISSION, 0);
+                bool showRationale = utility.CallStatic<bool>("showPermissionRequestRationale", ANDROID_WRITE_PERMISSION);
+                PlayerPrefs.SetInt(SAVE_NEVER_ASK_ANDROID_WRITE_PERMISSION, (showRationale) ? 1 : 0);
 
                 // The rationale panel shows when Android reports that a rationale should be shown,
                 // or when the saved flag from the previous run was 0. The saved value is read
                 // before it is overwritten on the next lines, so a first refusal still gets the
                 // panel on the next launch. Once both the saved flag and the current result are
                 // false, the panel is skipped and the chooser opens without the permission.
-                if(neverAskAgain || savedNeverAskAgain == 0)
+                if(showRationale || savedShowRationale == 0)
                 {
                     _textRequestPermissionTitle.text = ZionSingleton<StringsManager>.Instance.GetLocalizedString(ZionStrings.request_permission_title);
                     _textRequestPermissionText.text = ZionSingleton<StringsManager>.Instance.GetLocalizedString(ZionStrings.request_permission_text);
@@ -493,7 +493,7 @@ namespace Elbevan.Zion
                     // HideDialog does not clear this listener, so it stays attached to the request
                     // button for the lifetime of this object.
                     _btnRequestPermission.onClick.AddListener(() => {
-                        jc.CallStatic("promptPermissionDialog", ANDROID_WRITE_PERMISSION);
+                        utility.CallStatic("promptPermissionDialog", ANDROID_WRITE_PERMISSION);
                     });
                 }
                 else
@@ -528,8 +528,8 @@ namespace Elbevan.Zion
                 // or not the permission was granted. SetUpViewer runs only when it was granted.
                 if(pausedForPermission)
                 {
-                    AndroidJavaClass jc = new AndroidJavaClass(ZionAndroidUtilityClass);
-                    bool permissionGranted = jc.CallStatic<bool>("hasPermission", ANDROID_WRITE_PERMISSION);
+                    AndroidJavaClass utility = new AndroidJavaClass(ZionAndroidUtilityClass);
+                    bool permissionGranted = utility.CallStatic<bool>("hasPermission", ANDROID_WRITE_PERMISSION);
                     if (permissionGranted)
                     {
                         ZionSingleton<ZionDeviceManager>.Instance.GetCurrentDevice().SetUpViewer();
@@ -685,13 +685,13 @@ namespace Elbevan.Zion
         {
             _BtnSpriteOrigin = _objDialogButtonLeft.GetComponent<Image>().sprite;
 
-            RectTransform _imageComponent = _objDialogButtonLeft.transform as RectTransform;
+            RectTransform _buttonRect = _objDialogButtonLeft.transform as RectTransform;
             RectTransform _messageComponent = _objDialogPanel.transform.Find("MessageText") as RectTransform;
 
-            if (_imageComponent != null && _messageComponent != null)
+            if (_buttonRect != null && _messageComponent != null)
             {
-                _BtnSizeOrigin = _imageComponent.sizeDelta;
-                _BtnLocationOrigin = _imageComponent.offsetMax;
+                _BtnSizeOrigin = _buttonRect.sizeDelta;
+                _BtnLocationOrigin = _buttonRect.offsetMax;
                 _MessageBoxSizeOrigin = _messageComponent.sizeDelta;
             }
         }
@@ -733,11 +733,11 @@ namespace Elbevan.Zion
 
         bool ResetLayouts()
         {
-            bool _check1 = ResetButton(_objDialogButtonLeft);
-            bool _check2 = ResetButton(_objDialogButtonRight);
-            bool _check3 = ResetMessageDialogSize();
+            bool _leftReset = ResetButton(_objDialogButtonLeft);
+            bool _rightReset = ResetButton(_objDialogButtonRight);
+            bool _messageReset = ResetMessageDialogSize();
 
-            return _check1 && _check2 && _check3;
+            return _leftReset && _rightReset && _messageReset;
         }
 
         bool ScaleMessageDialog(float xScale, float yScale)
@@ -754,16 +754,16 @@ namespace Elbevan.Zion
 
         bool ChangeButtonFormat(GameObject theButton, bool isOK)
         {
-            RectTransform _imageComponent = theButton.transform as RectTransform;
+            RectTransform _buttonRect = theButton.transform as RectTransform;
 
-            if (_imageComponent != null)
+            if (_buttonRect != null)
             {
-                Vector2 _size = _imageComponent.sizeDelta;
+                Vector2 _size = _buttonRect.sizeDelta;
                 // The policy dialog uses square 200x200 image buttons with no labels, raised
                 // through offsetMax. ResetButton undoes these changes.
                 _size.x = _size.y = 200.0f;
-                _imageComponent.offsetMax = new Vector2(0.0f, 59.0f);
-                _imageComponent.sizeDelta = _size;
+                _buttonRect.offsetMax = new Vector2(0.0f, 59.0f);
+                _buttonRect.sizeDelta = _size;
 
                 Image image = theButton.GetComponent<Image>();
                 if (image != null)
@@ -777,12 +777,12 @@ namespace Elbevan.Zion
 
         bool ChangeWholeLayOut()
         {
-            bool _check1 = ChangeButtonFormat(_objDialogButtonLeft, false);
-            bool _check2 = ChangeButtonFormat(_objDialogButtonRight, true);
+            bool _leftChanged = ChangeButtonFormat(_objDialogButtonLeft, false);
+            bool _rightChanged = ChangeButtonFormat(_objDialogButtonRight, true);
             // The policy text box is resized to 1200 wide and 500 high using the current anchors,
             // and ResetMessageDialogSize restores it.
-            bool _check3 = ScaleMessageDialog(1200, 500);
-            return _check1 && _check2 && _check3;
+            bool _messageScaled = ScaleMessageDialog(1200, 500);
+            return _leftChanged && _rightChanged && _messageScaled;
         }
 
         IEnumerator PolicyTextDialog()
