@@ -23,11 +23,11 @@ namespace Elbevan
             this.scale = null;
         }
 
-        public JSONTransform (Nullable<Vector3> p, Nullable<Vector3> r, Nullable<Vector3> s)
+        public JSONTransform (Nullable<Vector3> position, Nullable<Vector3> rotation, Nullable<Vector3> scale)
         {
-            this.position = p;
-            this.rotation = r;
-            this.scale = s;
+            this.position = position;
+            this.rotation = rotation;
+            this.scale = scale;
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace Elbevan
         public static JSONTransform SetupTransform (Dictionary<string, object> dict)
         {
 
-            JSONTransform T = new JSONTransform ();
+            JSONTransform jsonTransform = new JSONTransform ();
             // Splitting on one space yields empty tokens for doubled spaces, so "1  2 3" gives
             // four tokens and is ignored.
             char[] delimiterChars = { ' ' };
@@ -49,7 +49,7 @@ namespace Elbevan
                 string[] tokens = positionString.Split (delimiterChars);
 
                 if (tokens.Length == 3) {
-                    T.position = new Vector3 (
+                    jsonTransform.position = new Vector3 (
                         Convert.ToSingle (tokens [0], CultureInfo.InvariantCulture),
                         Convert.ToSingle (tokens [1], CultureInfo.InvariantCulture),
                         Convert.ToSingle (tokens [2], CultureInfo.InvariantCulture)
@@ -63,7 +63,7 @@ namespace Elbevan
                 string[] tokens = rotationString.Split (delimiterChars);
 
                 if (tokens.Length == 3) {
-                    T.rotation = new Vector3 (
+                    jsonTransform.rotation = new Vector3 (
                         Convert.ToSingle (tokens [0], CultureInfo.InvariantCulture),
                         Convert.ToSingle (tokens [1], CultureInfo.InvariantCulture),
                         Convert.ToSingle (tokens [2], CultureInfo.InvariantCulture)
@@ -76,7 +76,7 @@ namespace Elbevan
                 string[] tokens = scaleString.Split (delimiterChars);
 
                 if (tokens.Length == 3) {
-                    T.scale = new Vector3 (
+                    jsonTransform.scale = new Vector3 (
                         Convert.ToSingle (tokens [0], CultureInfo.InvariantCulture),
                         Convert.ToSingle (tokens [1], CultureInfo.InvariantCulture),
                         Convert.ToSingle (tokens [2], CultureInfo.InvariantCulture)
@@ -84,7 +84,7 @@ namespace Elbevan
                 }
             }
 
-            return T;
+            return jsonTransform;
         }
 
     }
