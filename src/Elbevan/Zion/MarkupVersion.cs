@@ -37,10 +37,10 @@ namespace Elbevan.Zion
 		public void SetVersion(string version)
 		{
 			markupVersionString = version;
-			string[] list = version.Split('.');
+			string[] pieces = version.Split('.');
 			this.markupVersion = new List<int>();
 			bool result = true;
-			foreach (string piece in list)
+			foreach (string piece in pieces)
 			{			 
 				int element;
 				result = Int32.TryParse(piece, System.Globalization.NumberStyles.Integer, CultureInfo.InvariantCulture, out element);
