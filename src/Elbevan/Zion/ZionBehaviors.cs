@@ -81,11 +81,11 @@ namespace Elbevan.Zion
                             }
                         }
 
-                        ZionEventHandler zeh = new ZionEventHandler();
-                        zeh.func = funcString;
-                        zeh.param = paramString;
+                        ZionEventHandler action = new ZionEventHandler();
+                        action.func = funcString;
+                        action.param = paramString;
 
-                        eventHandlerArray.Add(zeh);
+                        eventHandlerArray.Add(action);
 
                     }
                 }
@@ -124,13 +124,13 @@ namespace Elbevan.Zion
           
                 List<object> eventHandlerArray = (List<object>)behaviors[e.type];
 
-                foreach (ZionEventHandler zeh in eventHandlerArray)
+                foreach (ZionEventHandler action in eventHandlerArray)
                 {
 
-                    if (elbevanEventHandlers.ContainsKey(zeh.func))
+                    if (elbevanEventHandlers.ContainsKey(action.func))
                     {
-                        EventHandler eventHandler = elbevanEventHandlers[zeh.func];
-                        eventHandler(e, zeh.param);
+                        EventHandler eventHandler = elbevanEventHandlers[action.func];
+                        eventHandler(e, action.param);
                     }
                 }
             }
