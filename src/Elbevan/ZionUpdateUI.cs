@@ -20,28 +20,27 @@ public class ZionUpdateUI : ZionSingleton<ZionUpdateUI>
         Text[] textComps = root.GetComponentsInChildren<Text>(true);
         foreach (Text t in textComps)
         {
-            CanvasScaler c = null;
-            GameObject canvasGO = null;
+            CanvasScaler scaler = null;
             for (Transform p = t.gameObject.transform; p != null; p = p.parent)
             {
-                c = p.GetComponent<CanvasScaler>();
-                if (c != null)
+                scaler = p.GetComponent<CanvasScaler>();
+                if (scaler != null)
                 {
                     break;
                 }
             }
-            if (c != null && canvasUsed.ContainsKey(c) == false)
+            if (scaler != null && canvasUsed.ContainsKey(scaler) == false)
             {
-                canvasUsed[c] = true;
+                canvasUsed[scaler] = true;
 
-                Transform xform = c.gameObject.transform;
+                Transform xform = scaler.gameObject.transform;
                 float distance = xform.position.magnitude;
                 float ppu = ZionSingleton<ZionDeviceManager>.Instance.GetPixelsPerUnit(distance);
                 for (Transform p = xform; p != null; p = p.parent)
                 {
                     ppu *= p.localScale.x;
                 }
-                c.dynamicPixelsPerUnit = ppu;
+                scaler.dynamicPixelsPerUnit = ppu;
             }
         }
     }
