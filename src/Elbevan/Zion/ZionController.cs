@@ -153,14 +153,14 @@ namespace Elbevan.Zion {
         public bool GetKey(ZionKey key) {
             // Throws KeyNotFoundException for a ZionKey missing from InitKeyTable, and
             // NullReferenceException if called before Start has run InitKeyTable.
-            KeyData k = keysByName[key];
+            KeyData keyData = keysByName[key];
             // Debug-only bindings never fire unless DebugMode is set, whatever is pressed.
-            if (!DebugMode && k.DebugOnly) {
+            if (!DebugMode && keyData.DebugOnly) {
                 return false;
             }
 
-            for (var i = 0; i < k.Keys.Length; ++i) {
-                if (Input.GetKey(k.Keys[i])) {
+            for (var i = 0; i < keyData.Keys.Length; ++i) {
+                if (Input.GetKey(keyData.Keys[i])) {
                     return true;
                 }
             }
@@ -168,13 +168,13 @@ namespace Elbevan.Zion {
         }
         
         public bool GetKeyUp(ZionKey key) {
-            KeyData k = keysByName[key];
-            if (!DebugMode && k.DebugOnly) {
+            KeyData keyData = keysByName[key];
+            if (!DebugMode && keyData.DebugOnly) {
                 return false;
             }
             
-            for (var i = 0; i < k.Keys.Length; ++i) {
-                if (Input.GetKeyUp(k.Keys[i])) {
+            for (var i = 0; i < keyData.Keys.Length; ++i) {
+                if (Input.GetKeyUp(keyData.Keys[i])) {
                     return true;
                 }
             }
@@ -182,13 +182,13 @@ namespace Elbevan.Zion {
         }
         
         public bool GetKeyDown(ZionKey key) {
-            KeyData k = keysByName[key];
-            if (!DebugMode && k.DebugOnly) {
+            KeyData keyData = keysByName[key];
+            if (!DebugMode && keyData.DebugOnly) {
                 return false;
             }
             
-            for (var i = 0; i < k.Keys.Length; ++i) {
-                if (Input.GetKeyDown(k.Keys[i])) {
+            for (var i = 0; i < keyData.Keys.Length; ++i) {
+                if (Input.GetKeyDown(keyData.Keys[i])) {
                     return true;
                 }
             }
@@ -201,22 +201,22 @@ namespace Elbevan.Zion {
         /// per KeyCode, so any bound key can start or finish the press.
         /// </summary>
         public bool GetKeyPress(ZionKey key) {
-            KeyData k = keysByName[key];
-            if (!DebugMode && k.DebugOnly) {
+            KeyData keyData = keysByName[key];
+            if (!DebugMode && keyData.DebugOnly) {
                 return false;
             }
             
-            for (var i = 0; i < k.Keys.Length; ++i) {
+            for (var i = 0; i < keyData.Keys.Length; ++i) {
                 // KeyData is a struct, so the IsDown change lives only in the local copy until it
                 // is written back into keysByName; without that write the press would never
                 // complete.
-                if (k.IsDown && Input.GetKeyUp(k.Keys[i])) {
-                    k.IsDown = false;
-                    keysByName[key] = k;
+                if (keyData.IsDown && Input.GetKeyUp(keyData.Keys[i])) {
+                    keyData.IsDown = false;
+                    keysByName[key] = keyData;
                     return true;
-                } else if (!k.IsDown && Input.GetKeyDown(k.Keys[i])) {
-                    k.IsDown = true; 
-                    keysByName[key] = k;
+                } else if (!keyData.IsDown && Input.GetKeyDown(keyData.Keys[i])) {
+                    keyData.IsDown = true; 
+                    keysByName[key] = keyData;
                     return false;
                 }
             }
@@ -559,10 +559,10 @@ namespace Elbevan.Zion {
             // answer their dialogs.
             var hasWaitingMessages = pendingAdminMessage != null || pendingStartupTestResultMessageList.Count > 0;
             var dormanAnimation = doormanTransition && !hasWaitingMessages;
-            var playReady = _transition != null && _transition.IsTransitioning();
+            var transitioning = _transition != null && _transition.IsTransitioning();
             var awaitingFetch = ZionSingleton<ZionMessageCenter>.Instance.awaitingFetch;
             return dormanAnimation ||
-                    playReady ||
+                    transitioning ||
                     awaitingFetch ||
                     forceUserInteractionDisabled;
         }
@@ -861,9 +861,9 @@ namespace Elbevan.Zion {
                       // fetch branch because activeSelf is now false.
                       HandleDeepLinking(messageType, jsonDict);
                     } else {
-                      RenderableObject.PlaylistItem p = new RenderableObject.PlaylistItem();
-                      p.url = jsonDict[ZionMessageFormat.FetchURL].ToString();
-                      deeplinkingReceiver.FetchPlaylistItem(p);
+                      RenderableObject.PlaylistItem item = new RenderableObject.PlaylistItem();
+                      item.url = jsonDict[ZionMessageFormat.FetchURL].ToString();
+                      deeplinkingReceiver.FetchPlaylistItem(item);
                     }
                 } else if (pendingDeeplinking != null) {
                     // deeplinking with no url means we launched from the App Store directly.
@@ -971,9 +971,9 @@ namespace Elbevan.Zion {
 
         public void NavigateHome() {
             ZionSingleton<ZionGaze>.Instance.ShowLoading(true);
-            RenderableObject.PlaylistItem p = new RenderableObject.PlaylistItem();
-            p.url = ZionSingleton<ZionMessageCenter>.Instance.GetServer();
-            deeplinkingReceiver.FetchPlaylistItem(p);
+            RenderableObject.PlaylistItem item = new RenderableObject.PlaylistItem();
+            item.url = ZionSingleton<ZionMessageCenter>.Instance.GetServer();
+            deeplinkingReceiver.FetchPlaylistItem(item);
         }
 
         public void OnRenderableObjectReady(RenderableObject.RenderableObject obj) {
@@ -1121,8 +1121,8 @@ namespace Elbevan.Zion {
             SetFrameDropping(isFrameDropping);
         }
 
-        public void SetFrameDropping(bool fd) {
-            isFrameDropping = fd;
+        public void SetFrameDropping(bool frameDropping) {
+            isFrameDropping = frameDropping;
             // In manual mode the state is recorded but the indicator is left as set.
             if (isFrameDropAuto && FrameDropIndicator) {
                 FrameDropIndicator.gameObject.SetActive(isFrameDropping);
