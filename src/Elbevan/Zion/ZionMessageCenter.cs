@@ -185,16 +185,16 @@ namespace Elbevan.Zion
         
         private void SendOutstandingMessages()
         {
-            Message m;
+            Message message;
             lock (_messageAsyncQueue)
             {
                 if (_messageAsyncQueue.Count == 0)
                     return;
-                m = _messageAsyncQueue.Dequeue();
+                message = _messageAsyncQueue.Dequeue();
             }
             // One queued message is sent per call, so the async thread sends at most one about
             // every 16 ms.
-            SendMessageInternal(m.messageType, m.jsonDict);
+            SendMessageInternal(message.messageType, message.jsonDict);
         }
         
         private void SendMessageAsyncJob()
@@ -211,40 +211,40 @@ namespace Elbevan.Zion
         {
             if (async)
             {
-                Message m = new Message();
-                m.messageType = messageType;
-                m.jsonDict = jsonDict;
+                Message message = new Message();
+                message.messageType = messageType;
+                message.jsonDict = jsonDict;
                 lock (_messageAsyncQueue)
                 {
                     // The dictionary is queued by reference and serialized later on the sender
                     // thread. Changing it after this call can change what is sent.
-                    _messageAsyncQueue.Enqueue(m);
+                    _messageAsyncQueue.Enqueue(message);
                 }
             } else {
                 SendMessageInternal(messageType, jsonDict);
             }
         }
         
-        private void SendMessageOfTypeAndParamsHelper(string messageType, object[] p, bool async)
+        private void SendMessageOfTypeAndParamsHelper(string messageType, object[] parameters, bool async)
         {
             Dictionary<string, object> jsonDict = new Dictionary<string, object>();
             // Arguments are name/value pairs: ("a", 1, "b", 2) gives {a:1, b:2}. An odd count
             // throws on the missing value, and a non-string name throws on the cast.
-            for (int i = 0; i < p.Length; i += 2)
+            for (int i = 0; i < parameters.Length; i += 2)
             {
-                jsonDict[(string)p[i]] = p[i+1];
+                jsonDict[(string)parameters[i]] = parameters[i+1];
             }
             ZionMessageCenter.Instance.SendMessage(messageType, jsonDict, async);
         }
         
-        public void SendMessageOfTypeAndParamsAsync(string messageType, params object[] p)
+        public void SendMessageOfTypeAndParamsAsync(string messageType, params object[] parameters)
         {
-            SendMessageOfTypeAndParamsHelper(messageType, p, true);
+            SendMessageOfTypeAndParamsHelper(messageType, parameters, true);
         }
         
-        public void SendMessageOfTypeAndParams(string messageType, params object[] p)
+        public void SendMessageOfTypeAndParams(string messageType, params object[] parameters)
         {
-            SendMessageOfTypeAndParamsHelper(messageType, p, false);
+            SendMessageOfTypeAndParamsHelper(messageType, parameters, false);
         }
         
         private string _testMessage = string.Empty;
@@ -310,11 +310,11 @@ namespace Elbevan.Zion
                 }
                 // Every message must carry a string under MessageTypeKey. A missing key or a
                 // non-string value throws and stops this frame's loop.
-                string doubleCheckMessageType = (string)jsonDict[ZionMessageFormat.MessageTypeKey];
+                string messageType = (string)jsonDict[ZionMessageFormat.MessageTypeKey];
                 // A fetch counts as pending from the moment it is sent until either completion
                 // message is seen. This check runs whether or not a handler is registered for that
                 // type.
-                if (doubleCheckMessageType == ZionMessageFormat.OnFetchComplete || doubleCheckMessageType == ZionMessageFormat.OnFetchFailed) 
+                if (messageType == ZionMessageFormat.OnFetchComplete || messageType == ZionMessageFormat.OnFetchFailed) 
                 {
                     awaitingFetch = false;
                 }
@@ -322,10 +322,10 @@ namespace Elbevan.Zion
                 // A message with no handler stays in the list and is offered again every frame,
                 // unless discardUnhandledMessages is set. Registering a handler later still
                 // delivers messages that arrived earlier.
-                if (_messageHandlers.ContainsKey(doubleCheckMessageType))
+                if (_messageHandlers.ContainsKey(messageType))
                 {
-                    HandleMessage handlerDelegate = _messageHandlers[doubleCheckMessageType];
-                    handlerDelegate(doubleCheckMessageType, jsonDict);
+                    HandleMessage handlerDelegate = _messageHandlers[messageType];
+                    handlerDelegate(messageType, jsonDict);
                     
                     lock (_unhandledParsedMessages)
                     {
