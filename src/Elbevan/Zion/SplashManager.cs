@@ -45,10 +45,10 @@ namespace Elbevan.Zion
 
 			ZionSingleton<ZionDeviceManager>.Instance.OnConfigReceive ();
 
-			ZionDeviceInterface.SplashScreenType splash = ZionSingleton<ZionDeviceManager>.Instance.GetCurrentDevice ().GetSplashScreenType ();
+			ZionDeviceInterface.SplashScreenType splashType = ZionSingleton<ZionDeviceManager>.Instance.GetCurrentDevice ().GetSplashScreenType ();
 			// Only the VR splash type keeps the logo up while the main scene loads; otherwise the
 			// doorman scene loads straight away.
-			_splashActive = splash == ZionDeviceInterface.SplashScreenType.VR;
+			_splashActive = splashType == ZionDeviceInterface.SplashScreenType.VR;
 
 			if (_splashActive) {
 				Remove (splashCanvas);
