@@ -138,8 +138,8 @@ namespace Elbevan.Zion
         {
             if (_messageHandlers.ContainsKey(messageType))
             {
-                HandleMessage tempDelegate = _messageHandlers[messageType];
-                _messageHandlers[messageType] = tempDelegate + handlerDelegate;
+                HandleMessage handlers = _messageHandlers[messageType];
+                _messageHandlers[messageType] = handlers + handlerDelegate;
             }
             else
             {
@@ -151,13 +151,13 @@ namespace Elbevan.Zion
         {
             if (_messageHandlers.ContainsKey(messageType))
             {
-                HandleMessage tempDelegate = _messageHandlers[messageType];
+                HandleMessage handlers = _messageHandlers[messageType];
                 // When the last delegate is removed the key is dropped, so a type with no handlers
                 // falls back to the unhandled path.
-                tempDelegate -= handlerDelegate;
-                if (tempDelegate != null)
+                handlers -= handlerDelegate;
+                if (handlers != null)
                 {
-                    _messageHandlers[messageType] = tempDelegate;
+                    _messageHandlers[messageType] = handlers;
                 }
                 else
                 {
