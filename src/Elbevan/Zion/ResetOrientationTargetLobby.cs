@@ -100,10 +100,10 @@ namespace Elbevan.Zion
 			GetComponent<Renderer>().material.color = newColor;
 			// Below 0.2 alpha the icon stops taking gaze and clicks, so a faint icon cannot be
 			// triggered.
-			bool enabled = alpha > 0.2f;
-			button.enabled = enabled;
-			GetComponent<Collider>().enabled = enabled;
-			GetComponent<RevealWithGaze>().SetEnabled( enabled );
+			bool targetable = alpha > 0.2f;
+			button.enabled = targetable;
+			GetComponent<Collider>().enabled = targetable;
+			GetComponent<RevealWithGaze>().SetEnabled( targetable );
 		}
 
 		// If the icon is clicked to reset the orientation, we need this object to jump away and then come back again.
