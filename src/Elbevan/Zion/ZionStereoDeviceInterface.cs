@@ -79,11 +79,11 @@ namespace Elbevan.Zion
             base.Recenter();
         }
 
-        public override void EnableStereo(bool isEnbled)
+        public override void EnableStereo(bool isEnabled)
         {
             // Stereo needs both permission and the request; otherwise only the center camera
             // renders.
-            if (stereoPermitted && isEnbled)
+            if (stereoPermitted && isEnabled)
             {
                 mCenterCamera.enabled = false;
                 leftCamera.enabled = true;
@@ -124,8 +124,7 @@ namespace Elbevan.Zion
             float monoVFov = leftCamera.fieldOfView;
             float monoHScreenPixels = GetRenderTargetEyeWidth();
             float monoVScreenPixels = Screen.height;
-            float monoHFov = VerticalFovToHorizontalFov(monoVFov, monoHScreenPixels, monoVScreenPixels);
-            return monoHFov;
+            return VerticalFovToHorizontalFov(monoVFov, monoHScreenPixels, monoVScreenPixels);
         }
     }
 }
