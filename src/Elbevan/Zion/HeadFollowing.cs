@@ -4,10 +4,10 @@ namespace Elbevan.Zion
 {
     public class ControllerStateChangeEventArgs : System.EventArgs
     { 
-        public ControllerStateChangeEventArgs(bool willUseGaze, bool willUpdateGze)
+        public ControllerStateChangeEventArgs(bool willUseGaze, bool willUpdateGaze)
         {
             this.willUseGaze = willUseGaze;
-            this.willUpdateGaze = willUpdateGze;
+            this.willUpdateGaze = willUpdateGaze;
         }
         public bool willUseGaze
         {
