@@ -93,8 +93,8 @@ public class ZionTransition : MonoBehaviour
 
             if (transitionCover != null)
             {
-                Image[] springImages = transitionCover.GetComponentsInChildren<Image>(true);
-                foreach (Image image in springImages)
+                Image[] coverImages = transitionCover.GetComponentsInChildren<Image>(true);
+                foreach (Image image in coverImages)
                 {
                     // Stops the running fades so their OnComplete callbacks cannot move _status
                     // after the reset below.
@@ -285,9 +285,9 @@ public class ZionTransition : MonoBehaviour
     /// Called from tween callbacks; the next Update reports the new status in its own case, since
     /// that Update first copies it into _prevStatus.
     /// </summary>
-    void SetTransition(Status transition)
+    void SetTransition(Status status)
     {
-        _status = transition;
+        _status = status;
     }
 
     void UpdateBackgroundMusicVolume(float value)
@@ -310,8 +310,8 @@ public class ZionTransition : MonoBehaviour
         {
             // Fades every child Image, including inactive ones; only the last tween is returned,
             // so OnComplete follows that image alone and is null when there are no images.
-            Image[] springImages = transitionCover.GetComponentsInChildren<Image>(true);
-            foreach (Image image in springImages)
+            Image[] coverImages = transitionCover.GetComponentsInChildren<Image>(true);
+            foreach (Image image in coverImages)
             {
                 result = image.DOFade(alpha, duration);
             }
