@@ -192,16 +192,16 @@ public class ZionGaze : ZionSingleton<ZionGaze> {
 		gazeReticle.enabled = _gazeReticleEnabled && !_isCursorHidden;
 	}
 
-	public void OnHover(bool val) {
+	public void OnHover(bool isHovering) {
 		Color offColor = new Color(1f, 1f, 1f, 0.25f);
 		Color ringColor = ZionController.Instance.HighlightColor;
 		ringColor.a = 1f;
 		// Guards on cursorHover so the cross-fade and resize run only on an actual state change.
-		if (val && !cursorHover) {
+		if (isHovering && !cursorHover) {
 			gazeReticle.CrossFadeColor(ringColor, 0.25f, true,true);
 			gazeReticle.rectTransform.localScale = cursorHoverSizes[cursorSize];
 			cursorHover = true;
-		} else if (!val && cursorHover) {
+		} else if (!isHovering && cursorHover) {
 			gazeReticle.CrossFadeColor(offColor, 0.25f, true, true);
 			gazeReticle.rectTransform.localScale = cursorIdleSizes[cursorSize];
 			cursorHover = false;
@@ -227,11 +227,11 @@ public class ZionGaze : ZionSingleton<ZionGaze> {
 			gazeReticle.gameObject.SetActive(true);
 			if (e.willUpdateGaze) {
 				attachedToCamera = false;
-				cursorSize = 1;
+				cursorSize = (int)cursorReticuleSize.LaserPointer;
 				gazeReticle.rectTransform.localScale = cursorIdleSizes[cursorSize];
 			} else {
 				attachedToCamera = true;
-				cursorSize = 0;
+				cursorSize = (int)cursorReticuleSize.Gaze;
 				gazeReticle.rectTransform.localScale = cursorIdleSizes[cursorSize];
 				// A high render queue draws the head reticle after most scene geometry.
 				gazeReticle.material.renderQueue = 4005;
@@ -247,8 +247,8 @@ public class ZionGaze : ZionSingleton<ZionGaze> {
 		if (depthScalar != null) {
 			if (useDepthRelativeScale) {
 				// Scales with depth relative to the default: a depth of 3 gives a scale of 2.
-				float val = currentCursorDepth / defaultDepth;
-				depthScalar.transform.localScale = Vector3.one * val;
+				float scale = currentCursorDepth / defaultDepth;
+				depthScalar.transform.localScale = Vector3.one * scale;
 			} else {
 				depthScalar.transform.localScale = Vector3.one;
 			}
@@ -302,16 +302,16 @@ public class ZionGaze : ZionSingleton<ZionGaze> {
 		if (ZionLobbyManager.Instance == null){
 			return defaultDepth;
 		}
-		bool state = true;
+		bool inTransition = true;
 		// Depth is computed only once the lobby transition has finished or is ready; otherwise the
 		// default is used.
 		if (ZionLobbyManager.Instance.transitionStatus == ZionTransition.Status.OnTransitionInEnd){
-			state = false;
+			inTransition = false;
 		}
 		if (ZionLobbyManager.Instance.transitionStatus == ZionTransition.Status.Ready){
-			state = false;
+			inTransition = false;
 		}
-		if (state) {
+		if (inTransition) {
 			return defaultDepth;
 		}
 
@@ -345,8 +345,8 @@ public class ZionGaze : ZionSingleton<ZionGaze> {
 				// gives 1.
 				float yOffset = ((Mathf.DeltaAngle(rotation.x,0f) + 90.0f) / 180.0f);
 				
-				int x = (int)((float)depthMap.width * xOffset);
-				int y = (int)((float)depthMap.height * yOffset);
+				int x = (int)(depthMap.width * xOffset);
+				int y = (int)(depthMap.height * yOffset);
 				
 				// The texel is treated as log-encoded depth between close and far, with white as
 				// near: texel 1 gives 0.2, texel 0 gives 100.
