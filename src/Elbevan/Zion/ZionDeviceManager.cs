@@ -133,12 +133,12 @@ namespace Elbevan.Zion
                 Debug.LogError("Cannot find any active device and fails to create default device.");
                 return;
             }
-            GameObject obj = Instantiate(prefab) as GameObject;
-            _currentDevice = obj.GetComponent<ZionDeviceInterface>();
+            GameObject deviceObject = Instantiate(prefab);
+            _currentDevice = deviceObject.GetComponent<ZionDeviceInterface>();
             _currentDevice.Initialize();
             _currentDevice.DisableAudioListener();
             // Parented under the manager so later child searches find the fallback device.
-            obj.transform.parent = gameObject.transform;
+            deviceObject.transform.parent = gameObject.transform;
         }
 
         /// <summary>
@@ -168,8 +168,7 @@ namespace Elbevan.Zion
         public float GetPixelsPerUnit(float distance)
         {
             // Pixels per unit scale inversely with distance: 500 at distance 2 gives 250.
-            float pixelsPerUnit = GetPixelUnitDistance() / distance;
-            return pixelsPerUnit;
+            return GetPixelUnitDistance() / distance;
         }
 
         private float GetQuadPixelSize(float width, float distance)
