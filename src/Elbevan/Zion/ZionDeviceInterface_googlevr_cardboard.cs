@@ -34,10 +34,10 @@ namespace Elbevan.Zion
             int output = -1;
             for (int i = 0; i < QualitySettings.names.Length; i++)
             {
-                string name = QualitySettings.names[i];
+                string qualityName = QualitySettings.names[i];
                 // Matches the quality level whose name equals the AndroidCardboard enum name;
                 // returns -1 when no level has that name.
-                if (ZionQualitySettings.AndroidCardboard.ToString().Equals(name))
+                if (ZionQualitySettings.AndroidCardboard.ToString().Equals(qualityName))
                 {
                     output = i;
                     break;
