@@ -21,19 +21,19 @@ public class ViewerInfo {
 		// Reading data[0] and data[1] requires at least two bytes; an empty buffer throws here.
 		int i = (data[0] == '5' && data[1] == 'X') ? 8 : 0;  // Skip header bytes when the data starts with "5X"
 		while (i < cbData) {
-			byte b = data[i++];
-			switch (b) {
+			byte tag = data[i++];
+			switch (tag) {
 			// Tag byte is (field number << 3) | wire type; field 1 holds the vendor name.
 			case (1 << 3) | (int) WireFormat.WireType.LengthDelimited:
-				byte c = data[i++];
-				VendorName = System.Text.Encoding.UTF8.GetString(data, i, c);
-				i += c;
+				byte vendorNameLength = data[i++];
+				VendorName = System.Text.Encoding.UTF8.GetString(data, i, vendorNameLength);
+				i += vendorNameLength;
 				break;
 			// Field 2 holds the viewer name.
 			case (2 << 3) | (int) WireFormat.WireType.LengthDelimited:
-				byte c2 = data[i++];
-				ViewerName = System.Text.Encoding.UTF8.GetString(data, i, c2);
-				i += c2;
+				byte viewerNameLength = data[i++];
+				ViewerName = System.Text.Encoding.UTF8.GetString(data, i, viewerNameLength);
+				i += viewerNameLength;
 				break;
 			// Field 3 is skipped by a fixed 40 bytes rather than by its encoded length.
 			case (3 << 3) | (int) WireFormat.WireType.Fixed32:
