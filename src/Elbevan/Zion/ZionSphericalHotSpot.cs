@@ -135,11 +135,11 @@ namespace Elbevan.Zion
 			};
 
 			foreach (ZionSphericalHotSpot hs in hotspots) {
-				foreach (Vector3 npole in spherePoints) {
-					if (hs.IsInside (npole)) {
-						Logger.DebugLog ("Point " + npole + " is in side" + hs.hotspot);
+				foreach (Vector3 point in spherePoints) {
+					if (hs.IsInside (point)) {
+						Logger.DebugLog ("Point " + point + " is in side" + hs.hotspot);
 					} else {
-						Logger.DebugLog ("Point " + npole + " is NOT in side" + hs.hotspot);
+						Logger.DebugLog ("Point " + point + " is NOT in side" + hs.hotspot);
 					}
 				}
 			}
