@@ -21,12 +21,12 @@ namespace Elbevan.Zion
                 return;
             }
 
-            Vector2 mouseLocation =
+            Vector2 reticleScreenPosition =
                 ZionSingleton<ZionGaze>.Instance.GetEventCamera().WorldToScreenPoint(ZionSingleton<ZionGaze>.Instance.gazeReticle.transform.position);
 
             RaycastHit hit;
 
-            Ray ray = ZionSingleton<ZionGaze>.Instance.GetEventCamera().ScreenPointToRay(mouseLocation);
+            Ray ray = ZionSingleton<ZionGaze>.Instance.GetEventCamera().ScreenPointToRay(reticleScreenPosition);
             
             Physics.Raycast(ray, out hit);
 
