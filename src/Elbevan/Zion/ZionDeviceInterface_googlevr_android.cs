@@ -76,10 +76,10 @@ namespace Elbevan.Zion
 		{
 			foreach(object formatResult in formatResults)
 			{
-				Dictionary<string, object> d = (Dictionary<string, object>)formatResult;
-				int videoWidth = d.GetInt("videoWidth");
-				int videoHeight = d.GetInt("videoHeight");
-				float croppingFactor = d.GetFloat("croppingFactor");
+				Dictionary<string, object> format = (Dictionary<string, object>)formatResult;
+				int videoWidth = format.GetInt("videoWidth");
+				int videoHeight = format.GetInt("videoHeight");
+				float croppingFactor = format.GetFloat("croppingFactor");
 				this.formatResults.Add (new KeyValuePair<int,int>(videoWidth,videoHeight), croppingFactor);
 
 				Logger.DebugLog("videoWidth: " + videoWidth + " videoHeight: " + videoHeight + " croppingFactor: " + croppingFactor);
