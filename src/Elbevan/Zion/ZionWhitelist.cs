@@ -92,13 +92,13 @@ namespace Elbevan.Zion
             return new WhitelistLayerId( entry.id );
         }
         
-        public void ClearWhitelistLayer( WhitelistLayerId entry )
+        public void ClearWhitelistLayer( WhitelistLayerId layerId )
         {
             // Removes the first matching id wherever it sits, not only the top; an unknown id does
             // nothing.
             for( int i = 0; i < whitelistStack.Count; ++i )
             {
-                if( whitelistStack[ i ].id == entry.id )
+                if( whitelistStack[ i ].id == layerId.id )
                 {
                     whitelistStack.RemoveAt( i );
                     break;
