@@ -187,12 +187,12 @@ namespace Elbevan.Zion
         internal static bool IsWhitelisted(GameObject go)
         {
             ZionWhitelist whitelist = ZionWhitelist.Instance;
-            List<GameObject> list = whitelist.GetWhitelist();
-            if (list == null || list.Count == 0) {
+            List<GameObject> topLayer = whitelist.GetWhitelist();
+            if (topLayer == null || topLayer.Count == 0) {
                 return true;
             }
             for (Transform t = go.transform; t != null; t = t.parent) {
-                if (list.Contains(t.gameObject) || whitelist.GetWhitelistOverride().Contains(t.gameObject)) {
+                if (topLayer.Contains(t.gameObject) || whitelist.GetWhitelistOverride().Contains(t.gameObject)) {
                     return true;
                 }
             }
