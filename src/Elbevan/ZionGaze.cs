@@ -159,13 +159,13 @@ public class ZionGaze : ZionSingleton<ZionGaze> {
 		showingProgress = false;
 	}
 
-	public void UpdateProgressPercent(float val) {
+	public void UpdateProgressPercent(float fraction) {
 		if (!showingProgress) {
 			spinner.sprite = whiteBlack;
 			spinner.color = new Color(1f,1f,1f,0.5f);
 			showingProgress = true;
 		}
-		progress.fillAmount = val;
+		progress.fillAmount = fraction;
 	}
 
 	private bool _isCursorInvisible = false;
