@@ -64,7 +64,7 @@ namespace Elbevan.Zion
             ZionSingleton<ZionMessageCenter>.Instance.SendMessageOfTypeAndParams(ZionMessageFormat.DoneLoadingLobby);
             ZionSingleton<ZionLobbyManager>.Instance.PrepareLobbyImageTexture(textureFlag, imageWidth, imageHeight);
 
-            ZionMedia.IssuePluginEvent(2);
+            ZionMedia.IssuePluginEvent((int)ZionMedia.PluginAPI.PrepareImageTexture);
         }
 
         /// <summary>
