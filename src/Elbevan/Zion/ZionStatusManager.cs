@@ -640,13 +640,13 @@ namespace Elbevan.Zion
 				ok, cancel, showDim, forceModal);
 		}
 
-		private void ShowPromptForward(ZionLocalizableMessageId status,
+		private void ShowPromptForward(ZionLocalizableMessageId messageId,
 				ZionModalDialog.OnOk ok = null, ZionModalDialog.OnCancel cancel = null, bool showDim = true, bool forceModal = false)
 		{
 			// Throws KeyNotFoundException if the id isn't registered in Start, since there is no
 			// ContainsKey guard here. This overload does not defer to an active persistent status
 			// either.
-			ShowPromptAt (statusMessages[(int)status],
+			ShowPromptAt (statusMessages[(int)messageId],
 				Vector3.forward * 0.1f, // put it out in front of the face,
 				Quaternion.LookRotation (Vector3.forward),
 				ok, cancel, showDim, forceModal);
