@@ -28,7 +28,7 @@ namespace Elbevan.Zion {
 		/// <summary>
 		/// Gaze visibility before this prompt was enabled, restored in OnDisable.
 		/// </summary>
-		private bool currentGazeStatus;
+		private bool previousGazeStatus;
 		private Vector2 originalBackgroundSize;
 		private Vector3 originalTextLocalPosition;
 
@@ -160,13 +160,13 @@ namespace Elbevan.Zion {
 		public void OnEnable() {
 			// Gaze is forced visible while the prompt is up. The prior state is saved first so
 			// OnDisable can restore it.
-			currentGazeStatus = ZionSingleton<ZionGaze>.Instance.currentState;
+			previousGazeStatus = ZionSingleton<ZionGaze>.Instance.currentState;
 			ZionSingleton<ZionGaze>.Instance.Show(true);
 			base.OnEnable();
 		}
 
 		public void OnDisable() {
-			ZionSingleton<ZionGaze>.Instance.Show(currentGazeStatus);
+			ZionSingleton<ZionGaze>.Instance.Show(previousGazeStatus);
 		}
 	}
 }
