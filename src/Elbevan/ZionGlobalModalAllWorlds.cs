@@ -53,9 +53,9 @@ namespace Elbevan
 				if (filePath.Contains("://"))
                 {
 					// android
-					NativeString applicationsDDir = new NativeString();
-					ZionMedia.JMGetApplicationDataDir(ref applicationsDDir);
-					string appsDir = applicationsDDir.GetStringAndRelease();
+					NativeString nativeAppDataDir = new NativeString();
+					ZionMedia.JMGetApplicationDataDir(ref nativeAppDataDir);
+					string appsDir = nativeAppDataDir.GetStringAndRelease();
 
 					filePath = appsDir + "/CachedLayouts/" + allWorldsLayoutPath;
 					Logger.DebugLog("ZionGlobalModalAllWorlds.CreateAllWorldsModal, filePath: " + filePath);

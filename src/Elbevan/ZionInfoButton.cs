@@ -16,7 +16,7 @@ namespace Elbevan
 				infoButton.onPointerClickCallback = InfoButtonClick;
 			}
 
-			void InfoButtonClick (ZionButton b)
+			void InfoButtonClick (ZionButton button)
 			{
 				ZionSingleton<ZionLobbyManager>.Instance.InfoDialog();
 			}

@@ -56,8 +56,8 @@ namespace Elbevan.Zion {
 			}
 		}
 
-		private void PopulatePanel(RenderableObject.FlatPartial obj) {
-			textPanel.text = obj.content;
+		private void PopulatePanel(RenderableObject.FlatPartial flatPartial) {
+			textPanel.text = flatPartial.content;
 		}
 
 		public void CancelPreview()

@@ -158,8 +158,8 @@ namespace Elbevan.Zion
             // Places the panel 2.4 units from the origin toward the attach object, at height zero,
             // facing away from the origin.
             if (attachToObject != null) {
-                Vector3 pos1 = Vector3.MoveTowards(Vector3.zero, attachToObject.transform.position, 2.4f);
-                transform.position = new Vector3(pos1.x, 0f, pos1.z);
+                Vector3 pointTowardAttach = Vector3.MoveTowards(Vector3.zero, attachToObject.transform.position, 2.4f);
+                transform.position = new Vector3(pointTowardAttach.x, 0f, pointTowardAttach.z);
                 transform.rotation = Quaternion.LookRotation(this.transform.position);                
             }
             else {

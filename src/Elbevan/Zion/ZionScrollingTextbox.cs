@@ -61,10 +61,10 @@ namespace Elbevan.Zion
 		void Awake()
 		{
 			// Measures the spacer width once, then restores whatever text was set in the scene.
-			string text = textObject.text;
+			string sceneText = textObject.text;
 			textObject.text = spacer;
 			spacerWidth = textObject.preferredWidth;
-			textObject.text = text;
+			textObject.text = sceneText;
 		}
 
 		void Update ()
