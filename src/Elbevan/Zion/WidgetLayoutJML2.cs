@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System;
@@ -106,10 +105,10 @@ namespace Elbevan.Zion
                         {
                             Dictionary<string, object> transformDict = (Dictionary<string, object>) offsetDict["transform"];
                             // HACK: Reusing JSONTransform for simplicity
-                            JSONTransform t = JSONTransform.SetupTransform(transformDict);
+                            JSONTransform monoOffsetTransform = JSONTransform.SetupTransform(transformDict);
                             // Only the position of the parsed transform is used. position.Value is
                             // read without a check, so the transform must contain a position.
-                            ZionSingleton<ZionLobbyManager>.Instance.monoOffset = t.position.Value;
+                            ZionSingleton<ZionLobbyManager>.Instance.monoOffset = monoOffsetTransform.position.Value;
                         }
                     }
                     else
@@ -141,16 +140,16 @@ namespace Elbevan.Zion
 
             if (containerDict.ContainsKey("gallery-scroll"))
             {
-                Dictionary<string, object> halo = (Dictionary<string, object>)containerDict["gallery-scroll"];
-                if (halo.ContainsKey("behaviors"))
+                Dictionary<string, object> galleryScrollDict = (Dictionary<string, object>)containerDict["gallery-scroll"];
+                if (galleryScrollDict.ContainsKey("behaviors"))
                 {
                     enabled = true;
-                    ZionBehaviors behaviors = new ZionBehaviors((Dictionary<string, object>)halo["behaviors"]);
+                    ZionBehaviors behaviors = new ZionBehaviors((Dictionary<string, object>)galleryScrollDict["behaviors"]);
                     galleryScroll.AttachBehaviors(behaviors);
 
-                    if (halo.ContainsKey("target-grid"))
+                    if (galleryScrollDict.ContainsKey("target-grid"))
                     {
-                        galleryScroll.targetGrid = ZionSingleton<ZionLobbyManager>.Instance.GetWidgetObject((string) halo["target-grid"]);
+                        galleryScroll.targetGrid = ZionSingleton<ZionLobbyManager>.Instance.GetWidgetObject((string) galleryScrollDict["target-grid"]);
                     }
 
                     // Without an arc-layout target grid, five indicators are shown. Otherwise
@@ -163,18 +162,18 @@ namespace Elbevan.Zion
                         numIndicators = arcLayout.children.Count;
                     }
 
-                    if (halo.ContainsKey("active-indicator"))
+                    if (galleryScrollDict.ContainsKey("active-indicator"))
                     {
                         // Convert.ToInt32 accepts the JSON number whether it was parsed as a long
                         // or a double. Doubles are rounded, not truncated.
-                        activeIndicator = Convert.ToInt32(halo["active-indicator"], CultureInfo.InvariantCulture);
+                        activeIndicator = Convert.ToInt32(galleryScrollDict["active-indicator"], CultureInfo.InvariantCulture);
                     }
 
                     galleryScroll.SetIndicators(numIndicators, activeIndicator);
 
-                    if (halo.ContainsKey("style"))
+                    if (galleryScrollDict.ContainsKey("style"))
                     {
-                        Dictionary<string, object> styleDict = (Dictionary<string, object>) halo["style"];
+                        Dictionary<string, object> styleDict = (Dictionary<string, object>) galleryScrollDict["style"];
                         JSONTransform transform = new JSONTransform();
                         bool showHomeButton = false;
 
@@ -199,9 +198,9 @@ namespace Elbevan.Zion
                         galleryScroll.ResetVRState();
                     }
 
-                    if (halo.ContainsKey("mono-style"))
+                    if (galleryScrollDict.ContainsKey("mono-style"))
                     {
-                        Dictionary<string, object> styleDict = (Dictionary<string, object>)halo["mono-style"];
+                        Dictionary<string, object> styleDict = (Dictionary<string, object>)galleryScrollDict["mono-style"];
                         JSONTransform transform = new JSONTransform();
                         bool showHomeButton = false;
 
@@ -223,9 +222,9 @@ namespace Elbevan.Zion
                         galleryScroll.ResetMonoState();
                     }
 
-                    if (halo.ContainsKey("recenter-buttons"))
+                    if (galleryScrollDict.ContainsKey("recenter-buttons"))
                     {
-                        Dictionary<string, object> recenterDict = (Dictionary<string, object>)halo["recenter-buttons"];
+                        Dictionary<string, object> recenterDict = (Dictionary<string, object>)galleryScrollDict["recenter-buttons"];
                         // This needs "target-grid" to resolve to an object with an ArcLayout.
                         // Unlike the indicator count above, there is no null check here.
                         ArcLayout arcLayout = galleryScroll.targetGrid.GetComponent<ArcLayout>();
