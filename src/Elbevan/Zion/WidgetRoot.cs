@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
@@ -26,10 +25,10 @@ namespace Elbevan.Zion
         /// Descriptions below version 1.2 use the older "layouts" format. All others go through
         /// WidgetLayoutJML2.
         /// </summary>
-        public IEnumerator SetupLayout(string layout_name, MarkupVersion markup_verion, Dictionary<string, object> table)
+        public IEnumerator SetupLayout(string layout_name, MarkupVersion markup_version, Dictionary<string, object> table)
         {
             layoutName = layout_name;
-            markupVersion = markup_verion;
+            markupVersion = markup_version;
             // The name lookup is rebuilt for each load, so names from the previous layout cannot
             // resolve.
             worldChildren = new Dictionary<string, object>();
@@ -162,11 +161,11 @@ namespace Elbevan.Zion
 
             if (table.ContainsKey("transform"))
             {
-                ConfigurableTransform transform = layout.GetComponent<ConfigurableTransform>();
-                if (transform != null)
+                ConfigurableTransform configurableTransform = layout.GetComponent<ConfigurableTransform>();
+                if (configurableTransform != null)
                 {
                     Dictionary<string, object> transformParams = (Dictionary<string, object>)table["transform"];
-                    transform.JSONSetup(transformParams);
+                    configurableTransform.JSONSetup(transformParams);
                 }
             }
 
