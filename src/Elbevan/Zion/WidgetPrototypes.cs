@@ -18,14 +18,14 @@ namespace Elbevan.Zion
         {
             // Acquire may return null, for example when the pool has nothing for this id; the
             // caller then gets null and nothing is set up.
-            var spawnned = ZionSingleton<ZionObjectPool>.Instance.Acquire(id);
-            if (spawnned != null)
+            var spawned = ZionSingleton<ZionObjectPool>.Instance.Acquire(id);
+            if (spawned != null)
             {
                 if (name != null)
                 {
-                    spawnned.name = name;
+                    spawned.name = name;
                 }
-                var trans = spawnned.transform;
+                var trans = spawned.transform;
                 trans.parent = parent;
                 trans.localPosition = position;
                 trans.localRotation = rotation;
@@ -33,14 +33,14 @@ namespace Elbevan.Zion
 
                 // Every IWidgetElement in the hierarchy, including the root, receives the same
                 // data array.
-                var elements = spawnned.GetComponentsInChildren<IWidgetElement>();
+                var elements = spawned.GetComponentsInChildren<IWidgetElement>();
 
                 foreach(var element in elements)
                 {
                     ZionSingleton<ZionObjectPool>.Instance.StartCoroutine(element.SetupWidgetElement(string.Empty, MarkupVersion.BaseVersion, null, data));
                 }
                
-                return spawnned;
+                return spawned;
             }
             return null;
         }
