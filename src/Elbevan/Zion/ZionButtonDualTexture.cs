@@ -71,17 +71,17 @@ namespace Elbevan.Zion
 
 		protected override void OnUpdateUI(Status status)
 		{
-			MeshRenderer fon2DRenderer = this.gameObject.GetComponent<MeshRenderer>();
+			MeshRenderer meshRenderer = this.gameObject.GetComponent<MeshRenderer>();
 			// Both textures must be assigned; otherwise the texture is left as it is.
-			if(fon2DRenderer != null && normalTexture != null && pressedTexture != null){
+			if(meshRenderer != null && normalTexture != null && pressedTexture != null){
 				
 				if(status == Status.Pressed){
 					// Accessing material creates a per-renderer instance, so other objects sharing
 					// the material are not affected.
-					fon2DRenderer.material.mainTexture = pressedTexture;
+					meshRenderer.material.mainTexture = pressedTexture;
 				}
 				else{
-					fon2DRenderer.material.mainTexture = normalTexture;
+					meshRenderer.material.mainTexture = normalTexture;
 				}
 			}
 		}
