@@ -116,17 +116,17 @@ namespace Elbevan.Zion
 			// Spread is an arc length. Dividing it by the circumference gives the angle between
 			// slots: radius 4 gives a circumference of about 25.13, so spread 1 is about 14.32
 			// degrees. Like UpdatePositions, this uses parentArc's radius when there is one.
-			float step =  (parentArc != null ? parentArc.radius : radius) * 2 * Mathf.PI;
-			float gap = spread / step * 360;
+			float circumference =  (parentArc != null ? parentArc.radius : radius) * 2 * Mathf.PI;
+			float gap = spread / circumference * 360;
 
 			// Index is zero-based and midpoint is one-based. With 5 steps the midpoint is 3, so
 			// index 0 needs an offset of 2 gaps and index 2 needs 0.
 			float midpoint = (steps + 1) / 2f;
-			float normal_value = (midpoint - ( index + 1)) * gap;
+			float targetOffset = (midpoint - ( index + 1)) * gap;
 
 			// 0.3 s plus 0.01 s per degree still to travel, so a 28.6 degree move takes about 0.59
 			// s.
-			float travelTime =  (Mathf.Abs(GetRotationOffset() - normal_value) * .01f) + .3f;
+			float travelTime =  (Mathf.Abs(GetRotationOffset() - targetOffset) * .01f) + .3f;
 
 			updateEveryFrame = true;
 
@@ -139,7 +139,7 @@ namespace Elbevan.Zion
 
 			// The id ties the tween to this layout so IsTweening and Complete can find it. Update
 			// keeps re-laying out until the tween ends.
-			DOTween.To (GetRotationOffset, UpdateRotationOffset, normal_value, travelTime)
+			DOTween.To (GetRotationOffset, UpdateRotationOffset, targetOffset, travelTime)
 				.SetId(this).SetEase(Ease.OutExpo)
 				.OnComplete (() => updateEveryFrame = false);
 		}
@@ -190,8 +190,8 @@ namespace Elbevan.Zion
 			Vector3 origin = trans.TransformPoint(new Vector3(0, 0, -r));
 
 			// Same arc-length-to-degrees conversion as SetRotationOffsetIndex, using r.
-			float step =  r * 2 * Mathf.PI;
-			float gap = spread / step * 360;
+			float circumference =  r * 2 * Mathf.PI;
+			float gap = spread / circumference * 360;
 
 			// Total angle from the first slot to the last.
 			float range = gap * ( steps - 1);
