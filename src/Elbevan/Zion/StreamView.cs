@@ -234,14 +234,14 @@ public class StreamView : MonoBehaviour, ZionEventInterface, ZionShowModalEventI
    		if(templateDict.ContainsKey("style")) {
    			Dictionary<string, object> style = (Dictionary<string, object>) templateDict["style"];
     		if( style.ContainsKey( "transform" ) ) {
-    			Dictionary<string, object> transform = (Dictionary<string, object>) style[ "transform" ];
+    			Dictionary<string, object> transformDict = (Dictionary<string, object>) style[ "transform" ];
 
-    			if(transform.ContainsKey( "position" ) ) {
-    				string posStr = (string) transform[ "position" ];
+    			if(transformDict.ContainsKey( "position" ) ) {
+    				string posStr = (string) transformDict[ "position" ];
     				pos = posStr.StringToVector3();
     			}
-    			if(transform.ContainsKey( "scale" )) {
-    				string scaleStr = (string) transform[ "scale" ];
+    			if(transformDict.ContainsKey( "scale" )) {
+    				string scaleStr = (string) transformDict[ "scale" ];
     				scale = scaleStr.StringToVector3();
     			}
     		}
@@ -316,10 +316,10 @@ public class StreamView : MonoBehaviour, ZionEventInterface, ZionShowModalEventI
 	
 	public void Fade(float val) {
 		// The title shows only at full opacity. Any partial fade hides it.
-		bool showment = (val == 1.0f);
+		bool showTitle = (val == 1.0f);
 		SetFade(val);
 		if(titleCanvas != null) {
-			titleCanvas.enabled = showment;
+			titleCanvas.enabled = showTitle;
 		}
 	}
 	
