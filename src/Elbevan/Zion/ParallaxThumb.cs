@@ -57,13 +57,13 @@ namespace Elbevan.Zion
                 return;
             }
 
-            ThumbnailTwoButton two = GetComponentInChildren<ThumbnailTwoButton>();
+            ThumbnailTwoButton twoButton = GetComponentInChildren<ThumbnailTwoButton>();
 
-            MeshRenderer twoState = null;
+            MeshRenderer twoButtonRenderer = null;
 
-            if (two)
+            if (twoButton)
             {
-                twoState = two.GetComponent<MeshRenderer>();
+                twoButtonRenderer = twoButton.GetComponent<MeshRenderer>();
             }
 
             // The two-state button's mesh is skipped so it keeps its own texture.
@@ -71,7 +71,7 @@ namespace Elbevan.Zion
 
             foreach (MeshRenderer r in meshRenderers)
             {
-                if (r != twoState)
+                if (r != twoButtonRenderer)
                     r.material.mainTexture = thumb;
             }
            
