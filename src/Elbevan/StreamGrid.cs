@@ -51,14 +51,14 @@ namespace Elbevan
 		
 			public StreamRollerRow AddRow()
 			{
-				GameObject row = (GameObject)Instantiate (rowPrototype, transform.position, transform.rotation);
+				GameObject row = Instantiate (rowPrototype, transform.position, transform.rotation);
 				// Passing false keeps the prototype's local offset under this widget. The rotation
 				// is then forced to match the widget's own.
 				row.transform.SetParent (transform, false);
 				row.transform.rotation = transform.rotation;
-				StreamRollerRow c = row.GetComponent<StreamRollerRow>();
-				rows.Add (c);
-				return c;
+				StreamRollerRow newRow = row.GetComponent<StreamRollerRow>();
+				rows.Add (newRow);
+				return newRow;
 			}
 
 			public virtual void ClearRows()
@@ -138,7 +138,7 @@ namespace Elbevan
                 {
                     yield return null;
 					
-                    GameObject newEntry = InstantiateChild(prototypeObjectName, templateShape, rowProto.transform, scale);	
+                    InstantiateChild(prototypeObjectName, templateShape, rowProto.transform, scale);	
                 }
 				
                 // This must run after the loop above so the row's entry list picks up the children
@@ -265,7 +265,7 @@ namespace Elbevan
                 if (titleCanvas != null)
                     titleCanvas.enabled = true;
 				
-				StreamRollerRow rowProto = (StreamRollerRow)rowPrototype.GetComponent<StreamRollerRow>();
+				StreamRollerRow rowProto = rowPrototype.GetComponent<StreamRollerRow>();
 				ArcLayout rowLayout = rowProto.GetComponent<ArcLayout>();
 				
 				// Children at index 0 and 1 are never released by this loop, because it stops
@@ -373,7 +373,7 @@ namespace Elbevan
 						if( itemIndex >= playlist.playlistItems.Count )
 							break;
 						
-						RenderableObject.PlaylistItem pi = playlist.playlistItems[ itemIndex ];
+						RenderableObject.PlaylistItem playlistItem = playlist.playlistItems[ itemIndex ];
 						
 						// Relies on every row having at least columns entries, as built on the
 						// prototype during setup.
@@ -382,17 +382,17 @@ namespace Elbevan
 						ZionNavItem navItem = entry.GetComponent<ZionNavItem>();
 						if( navItem != null )
 						{
-                            navItem.url = navItem.GetDisplayAssetUrl(pi.displayAssets, pi.thumb);
+                            navItem.url = navItem.GetDisplayAssetUrl(playlistItem.displayAssets, playlistItem.thumb);
 							
 							navItem.borderColor = highlightColor;
 							
-							navItem.SetTitle( pi.title );
+							navItem.SetTitle( playlistItem.title );
 							
-							navItem.playlistItem = pi;
+							navItem.playlistItem = playlistItem;
 
                             if (navItem.badges != null)
                             {
-                                navItem.badges.PopulateBadges(pi.tags, TagBadges.BadgeParentType.playlist, markupVersion, worldStyle, false);
+                                navItem.badges.PopulateBadges(playlistItem.tags, TagBadges.BadgeParentType.playlist, markupVersion, worldStyle, false);
                             }
 
                             if( navItem.GetComponent<Thumbnail>() != null )
