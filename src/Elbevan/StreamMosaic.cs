@@ -160,7 +160,7 @@ namespace Elbevan
 			
 			private void UpdateMosaic()
 			{
-                Color color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
+                Color color = Color.white;
 				color.a *= fadeVal;
 				
 				if( childGameObjects != null )
@@ -205,24 +205,24 @@ namespace Elbevan
                     if (itemIndex >= playlist.playlistItems.Count)
                         break;
                     
-                    RenderableObject.PlaylistItem pi = playlist.playlistItems[itemIndex];
+                    RenderableObject.PlaylistItem playlistItem = playlist.playlistItems[itemIndex];
                     
                     GameObject entry = (GameObject)childGameObjects[i];
                     
                     ZionNavItem navItem = entry.GetComponent<ZionNavItem>();
                     if (navItem != null) {
-                        navItem.url = navItem.GetDisplayAssetUrl(pi.displayAssets, pi.thumb);
+                        navItem.url = navItem.GetDisplayAssetUrl(playlistItem.displayAssets, playlistItem.thumb);
                         Logger.DebugLog("setting thumb url: " + navItem.url);
                         
                         navItem.borderColor = highlightColor;
                         
-                        navItem.SetTitle(pi.title);
+                        navItem.SetTitle(playlistItem.title);
 
-                        navItem.playlistItem = pi;
+                        navItem.playlistItem = playlistItem;
 
                         if (navItem.badges != null)
                         {
-                            navItem.badges.PopulateBadges(pi.tags, TagBadges.BadgeParentType.playlist, markupVersion, worldStyle, false);
+                            navItem.badges.PopulateBadges(playlistItem.tags, TagBadges.BadgeParentType.playlist, markupVersion, worldStyle, false);
                         }
                     }
 
