@@ -201,18 +201,18 @@ public class GalleryScroll : MonoBehaviour, ZionEventInterface, ZionIntValueChan
         ClearIndicators();
         dotPrototype.SetActive(true);
 
-        List<BoxCollider> colls = new List<BoxCollider>();
+        List<BoxCollider> dotColliders = new List<BoxCollider>();
         for (int i = 0; i < numIndicators; i++)
         {
-            GameObject ctrl = GameObject.Instantiate(dotPrototype);
-            ctrl.transform.SetParent(dotsArc.transform);
-            ctrl.transform.localScale = dotPrototype.transform.localScale;
+            GameObject dotObject = GameObject.Instantiate(dotPrototype);
+            dotObject.transform.SetParent(dotsArc.transform);
+            dotObject.transform.localScale = dotPrototype.transform.localScale;
 
-            GalleryScrollDot gsd = ctrl.GetComponent<GalleryScrollDot>();
+            GalleryScrollDot gsd = dotObject.GetComponent<GalleryScrollDot>();
             gsd.Init(this, i);
-            colls.Add(gsd.dotButton.GetComponent<BoxCollider>());
+            dotColliders.Add(gsd.dotButton.GetComponent<BoxCollider>());
 
-            dotIndicators.Add(ctrl);
+            dotIndicators.Add(dotObject);
         }
         dotPrototype.SetActive(false);
 
@@ -222,7 +222,7 @@ public class GalleryScroll : MonoBehaviour, ZionEventInterface, ZionIntValueChan
         arrowsArc.spread = dotsArc.spread * numIndicators + 2;
         arrowsArc.UpdatePositions();
         
-        ExpandCollider(GetComponent<BoxCollider>(), colls);
+        ExpandCollider(GetComponent<BoxCollider>(), dotColliders);
 
         HighlightActiveIndicator();
     }
@@ -272,15 +272,13 @@ public class GalleryScroll : MonoBehaviour, ZionEventInterface, ZionIntValueChan
 
     public void OnPointerEnter(PointerEventData data)
     {
-        float delay = 0.0f;
-        EnableDots(true, delay);
+        EnableDots(true, 0.0f);
         onHover = true;
     }
 
     public void OnPointerExit(PointerEventData data)
     {
-        float delay = 0.0f;
-        EnableDots(false, delay);
+        EnableDots(false, 0.0f);
         onHover = false;
     }
 
