@@ -89,7 +89,6 @@ public class GalleryScrollDot : MonoBehaviour
     public void HighlightTitle(bool highlight, float delay = 0.0f)
     {
         Material titleMat = titleMesh.GetComponent<Renderer>().material;
-        float alpha = titleMat.color.a;
 
         Color newColor = (highlight ? Color.white : Color.grey);
         titleMat.DOColor(newColor, 0.5f).SetDelay(delay);
