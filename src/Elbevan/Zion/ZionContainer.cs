@@ -22,11 +22,11 @@ namespace Elbevan.Zion
         /// </summary>
         public void SetupRecenterButton(GalleryScroll galleryScroll, int index, Vector3 position)
         {
-            GameObject obj = ZionSingleton<ZionObjectPool>.Instance.Acquire("ToCenterButton");
-            obj.transform.SetParent(localTransform);
-            obj.transform.localPosition = position;
-            obj.transform.localRotation = Quaternion.identity;
-            ZionButtonRecenter recenter = obj.GetComponent<ZionButtonRecenter>();
+            GameObject buttonObject = ZionSingleton<ZionObjectPool>.Instance.Acquire("ToCenterButton");
+            buttonObject.transform.SetParent(localTransform);
+            buttonObject.transform.localPosition = position;
+            buttonObject.transform.localRotation = Quaternion.identity;
+            ZionButtonRecenter recenter = buttonObject.GetComponent<ZionButtonRecenter>();
             recenter.galleryScroll = galleryScroll;
             recenter.index = index;
             recenterButton = recenter;
