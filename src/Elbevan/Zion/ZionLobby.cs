@@ -68,12 +68,12 @@ namespace Elbevan.Zion {
             // Lobby groups whose groupClass matches no registered playlist name are skipped
             // silently.
             if (ZionSingleton<ZionLobbyManager>.Instance.allPlaylists.ContainsKey(lg.groupClass)) {
-                Playlist p = ZionSingleton<ZionLobbyManager>.Instance.allPlaylists[lg.groupClass] as Playlist;
-                if (p == null) {
+                Playlist playlist = ZionSingleton<ZionLobbyManager>.Instance.allPlaylists[lg.groupClass] as Playlist;
+                if (playlist == null) {
                     Logger.DebugLog("Playlist not found! Expecting: " + lg.groupClass);
                     return;
                 }
-                p.Setup(lg, this);
+                playlist.Setup(lg, this);
             }
         }
 
