@@ -260,12 +260,12 @@ namespace Elbevan.Zion {
 			}
 		}
 
-		private void RemoveShadersFromBundle(Dictionary<string, UnityEngine.Object> asset_objects)
+		private void RemoveShadersFromBundle(Dictionary<string, UnityEngine.Object> assetObjects)
 		{
-			foreach (string name in asset_objects.Keys) {
-				var gameObject = asset_objects!=null && asset_objects[name] is GameObject?asset_objects[name] as GameObject:null;
-				if (gameObject!=null) {
-					RemoveShadersFromGameObject(gameObject);
+			foreach (string name in assetObjects.Keys) {
+				var assetGameObject = assetObjects!=null && assetObjects[name] is GameObject?assetObjects[name] as GameObject:null;
+				if (assetGameObject!=null) {
+					RemoveShadersFromGameObject(assetGameObject);
 				}
 			}
 		}
@@ -402,11 +402,11 @@ namespace Elbevan.Zion {
 			}
 		}
 
-		public void ShowMoreViewDialog( Dictionary<string, System.Object> structDict, Dictionary<string, System.Object> styleDict, RenderableObject.Playlist pl ) {
+		public void ShowMoreViewDialog( Dictionary<string, System.Object> structDict, Dictionary<string, System.Object> styleDict, RenderableObject.Playlist playlist ) {
 			if (moreView != null) {
 				ZionSingleton<ZionMessageCenter>.Instance.SendMessageOfTypeAndParams(
 					ZionMessageFormat.UsageEventPlaylistViewEnter,
-					new object[] {ZionMessageFormat.UsageInfoItemID, pl.title, ZionMessageFormat.UsageInfoPlaylistID, pl.playlistID}
+					new object[] {ZionMessageFormat.UsageInfoItemID, playlist.title, ZionMessageFormat.UsageInfoPlaylistID, playlist.playlistID}
 				);
 
 				PushModalAndHideBelow(moreView.gameObject);
@@ -421,13 +421,13 @@ namespace Elbevan.Zion {
 					() => {
 						ZionSingleton<ZionMessageCenter>.Instance.SendMessageOfTypeAndParams(
 							ZionMessageFormat.UsageEventPlaylistViewExit,
-							new object[] {ZionMessageFormat.UsageInfoItemID, pl.title, ZionMessageFormat.UsageInfoPlaylistID, pl.playlistID}
+							new object[] {ZionMessageFormat.UsageInfoItemID, playlist.title, ZionMessageFormat.UsageInfoPlaylistID, playlist.playlistID}
 						);
 
 						moreView.HideDialog();
 						PopModalAndShowBelow ();
 					},
-					structDict, styleDict, pl,
+					structDict, styleDict, playlist,
 					worldStyleDict
 				);
 			}
