@@ -30,8 +30,7 @@ namespace Elbevan.Zion {
 			
 			
 			for (int i = 0; i < newVertices.Length; i++) {
-				Vector3 modifiedVertex = CoordOnCircle(newVertices[i]);
-				newVertices[i] = modifiedVertex;
+				newVertices[i] = CoordOnCircle(newVertices[i]);
 			}
 			
 			panelMesh.vertices = newVertices;
@@ -50,8 +49,7 @@ namespace Elbevan.Zion {
 			float x = input.x * aspectRatio * Mathf.Cos (newAngle);
 			float z = input.x * aspectRatio * Mathf.Sin (newAngle);
 			
-			Vector3 output = new Vector3(x, input.y, z);
-			return output;
+			return new Vector3(x, input.y, z);
 		}
 	}
 }
