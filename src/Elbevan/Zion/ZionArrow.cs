@@ -43,7 +43,7 @@ public class ZionArrow : ZionButtonGrow, IPointerClickHandler, IPointerExitHandl
 		// Kept paused and not auto-killed so each click can replay it with Restart. The outer
 		// arrow drops 10 units over 0.35s and returns over 0.15s, 0.5s in all.
 		animDown.SetEase(Ease.InOutQuad).SetAutoKill(false).Pause().Insert(0, OuterArrow.transform.DOLocalMove(new Vector3(0,-10,0), 0.35f))
-			.Insert(0.35f, OuterArrow.transform.DOLocalMove(new Vector3(0,0,0), 0.15f));
+			.Insert(0.35f, OuterArrow.transform.DOLocalMove(Vector3.zero, 0.15f));
 	}
 
 	public void SetActive(bool active){
