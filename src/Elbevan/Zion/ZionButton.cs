@@ -45,7 +45,7 @@ public class ZionButton : ZionResponder, IPointerClickHandler, IPointerExitHandl
 			
 			selectionIndicator.transform.SetParent (gameObject.transform);
 			
-			selectionIndicator.transform.localPosition = new Vector3 (0, 0, 0);
+			selectionIndicator.transform.localPosition = Vector3.zero;
 			selectionIndicator.transform.localRotation = Quaternion.identity;
 			selectionIndicator.GetComponent<SelectionIndicator>().indicatorShape = indicatorShape;
 			// Each shape gets its own scale relative to the button.
