@@ -223,21 +223,21 @@ namespace Elbevan
                     if (curveParams.ContainsKey("depth")) {
                         depth = Convert.ToSingle (curveParams ["depth"], CultureInfo.InvariantCulture);
                     }
-                    string asMarkupKey = isMarkupVersionLessThan1d2 ? "activespread" : "active-spread";
-                    if (curveParams.ContainsKey(asMarkupKey)) {
+                    string activeSpreadKey = isMarkupVersionLessThan1d2 ? "activespread" : "active-spread";
+                    if (curveParams.ContainsKey(activeSpreadKey)) {
 						// Markup gives the full spread; half of it is stored as the offset on each
 						// side. For example, active-spread 2 puts the inner points at y +1 and -1.
 						// The defaults above are already half-values, so default 0.5 matches
 						// markup 1.0.
-						activeSpread = Convert.ToSingle (curveParams [asMarkupKey], CultureInfo.InvariantCulture) / 2.0f;
+						activeSpread = Convert.ToSingle (curveParams [activeSpreadKey], CultureInfo.InvariantCulture) / 2.0f;
 					}
-                    string isMarkupKey = isMarkupVersionLessThan1d2 ? "inactivespread" : "inactive-spread";
-                    if (curveParams.ContainsKey(isMarkupKey)) {
-						inactiveSpread = Convert.ToSingle (curveParams [isMarkupKey], CultureInfo.InvariantCulture) / 2.0f;
+                    string inactiveSpreadKey = isMarkupVersionLessThan1d2 ? "inactivespread" : "inactive-spread";
+                    if (curveParams.ContainsKey(inactiveSpreadKey)) {
+						inactiveSpread = Convert.ToSingle (curveParams [inactiveSpreadKey], CultureInfo.InvariantCulture) / 2.0f;
 					}
-                    string irMarkupKey = isMarkupVersionLessThan1d2 ? "inactiveramp" : "inactive-ramp";
-                    if (curveParams.ContainsKey(irMarkupKey)) {
-						inactiveRamp = Convert.ToSingle (curveParams [irMarkupKey], CultureInfo.InvariantCulture) / 2.0f;
+                    string inactiveRampKey = isMarkupVersionLessThan1d2 ? "inactiveramp" : "inactive-ramp";
+                    if (curveParams.ContainsKey(inactiveRampKey)) {
+						inactiveRamp = Convert.ToSingle (curveParams [inactiveRampKey], CultureInfo.InvariantCulture) / 2.0f;
 					}
 				}
 				
