@@ -33,7 +33,7 @@ namespace Elbevan
             /// <summary>
             /// Sorts ascending, so a tag with priority 0 ends up before one with priority 5.
             /// </summary>
-            private static System.Comparison<PreviewTag> em = (PreviewTag t1, PreviewTag t2) =>
+            private static System.Comparison<PreviewTag> byPriority = (PreviewTag t1, PreviewTag t2) =>
                     {
                         return t1.priority.CompareTo(t2.priority); // lowest to highest
                     };
@@ -92,23 +92,23 @@ namespace Elbevan
                         // even when a baked icon matches; the icon is copied only once it is shown.
                         if (srcWorldDictionary != null && srcWorldDictionary.ContainsKey("preview-icon"))
                         {
-                            Dictionary<string, object> wsJSON = (Dictionary<string, object>)srcWorldDictionary["preview-icon"];
-                            if (wsJSON != null && wsJSON.ContainsKey("src"))
+                            Dictionary<string, object> previewIcon = (Dictionary<string, object>)srcWorldDictionary["preview-icon"];
+                            if (previewIcon != null && previewIcon.ContainsKey("src"))
                             {
                                 // The download starts before the PreviewTag is added, so
                                 // OnTextureReady relies on the callback arriving later to find the
                                 // entry by URL.
                                 if (isTexture)
                                 {
-                                    ZionSingleton<ZionDownloadManager>.Instance.DownloadTexture((string)wsJSON["src"], OnTextureReady, false);
+                                    ZionSingleton<ZionDownloadManager>.Instance.DownloadTexture((string)previewIcon["src"], OnTextureReady, false);
 								}
 
                                 int pri = 0;
-                                if (wsJSON.ContainsKey("priority"))
+                                if (previewIcon.ContainsKey("priority"))
                                 {
                                     // Priority defaults to 0 when absent, so unprioritised tags
                                     // sort before any positive priority.
-                                    pri = Convert.ToInt32(wsJSON["priority"], CultureInfo.InvariantCulture);
+                                    pri = Convert.ToInt32(previewIcon["priority"], CultureInfo.InvariantCulture);
                                 }
 
                                 icon = Instantiate<GameObject>(isTexture ? iconPrototype : icon);
@@ -125,8 +125,8 @@ namespace Elbevan
                                     le.preferredWidth = le.minWidth;
                                     le.preferredHeight = le.minHeight;
 
-                                    Image renderer = icon.GetComponent<Image>();
-                                    renderer.enabled = true;
+                                    Image image = icon.GetComponent<Image>();
+                                    image.enabled = true;
                                 }
                                 // Reset after reparenting so the layout group, not the copied
                                 // transform, decides placement.
@@ -135,19 +135,19 @@ namespace Elbevan
                                 icon.transform.localRotation = Quaternion.identity;
                                 icon.transform.localPosition = Vector3.zero;
 
-                                tags.Add(new PreviewTag((string)wsJSON["src"], pri, icon));
+                                tags.Add(new PreviewTag((string)previewIcon["src"], pri, icon));
                             }
                         }
                     }
 
 
-                    tags.Sort(em);
+                    tags.Sort(byPriority);
 
-                    foreach (PreviewTag p in tags)
+                    foreach (PreviewTag previewTag in tags)
                     {
                         // Moving each tag to the end in sorted order leaves siblings ordered
                         // lowest to highest priority.
-                        p.gameobject.transform.SetAsLastSibling(); // shove to end to arrange in proper order
+                        previewTag.gameobject.transform.SetAsLastSibling(); // shove to end to arrange in proper order
                     }
                 }
             }
