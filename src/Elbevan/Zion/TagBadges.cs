@@ -33,8 +33,7 @@ namespace Elbevan.Zion
             {
                 for (int i = 0; i < bakedBadges.transform.childCount; i++)
                 {
-                    var badgeTransform = bakedBadges.transform.GetChild(i);
-                    var badgeGO = badgeTransform.gameObject;
+                    var badgeGO = bakedBadges.transform.GetChild(i).gameObject;
                     bakedBadgesDict.Add(badgeGO.name, badgeGO);
                 }
             }
@@ -79,7 +78,7 @@ namespace Elbevan.Zion
                     GameObject newBadge = null;
                     bool shouldGetImage = true;
 
-                    Dictionary<string, object> dict = null;
+                    Dictionary<string, object> classStyle = null;
                     string dictKey = null;
                     if(tag.zionAsset != null && tag.zionAsset.ContainsKey("class"))
                     {
@@ -89,7 +88,7 @@ namespace Elbevan.Zion
                         dictKey = string.Format(".{0}", asset_class);
                         if(worldTags != null && worldTags.ContainsKey(dictKey))
                         {
-                            dict = (Dictionary<string, object>)worldTags[dictKey];
+                            classStyle = (Dictionary<string, object>)worldTags[dictKey];
                         }
 
                         if(bakedBadgesDict.ContainsKey(asset_class))
@@ -101,11 +100,11 @@ namespace Elbevan.Zion
 
                     // With no style entry for the class no badge is placed, even when a prebuilt
                     // one matched; the badge is copied only once it is placed.
-                    if(dict != null)
+                    if(classStyle != null)
                     {
-                        if (dict.ContainsKey(spotName))
+                        if (classStyle.ContainsKey(spotName))
                         {
-                            Dictionary<string, object> spotDict = (Dictionary<string, object>)dict[spotName];
+                            Dictionary<string, object> spotDict = (Dictionary<string, object>)classStyle[spotName];
                             if (spotDict != null)
                             {
                                 // A tag whose image source already has a badge in this call
@@ -127,10 +126,10 @@ namespace Elbevan.Zion
 
                                     if (spotDict.ContainsKey("transform"))
                                     {
-                                        Dictionary<string, object> pos = (Dictionary<string, object>)spotDict["transform"];
-                                        if (pos.ContainsKey("position"))
+                                        Dictionary<string, object> transformDict = (Dictionary<string, object>)spotDict["transform"];
+                                        if (transformDict.ContainsKey("position"))
                                         {
-                                            string posStr = (string)pos["position"];
+                                            string posStr = (string)transformDict["position"];
                                             newBadge.transform.localPosition = posStr.StringToVector3();
                                         }
                                         else
@@ -138,9 +137,9 @@ namespace Elbevan.Zion
                                             newBadge.transform.localPosition = Vector3.zero;
                                         }
 
-                                        if (pos.ContainsKey("scale"))
+                                        if (transformDict.ContainsKey("scale"))
                                         {
-                                            string scaleStr = (string)pos["scale"];
+                                            string scaleStr = (string)transformDict["scale"];
                                             newBadge.transform.localScale = scaleStr.StringToVector3();
                                         }
                                     }
