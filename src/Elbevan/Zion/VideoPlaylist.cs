@@ -38,28 +38,28 @@ namespace Elbevan.Zion {
             // Rounds up so a partial last row is kept: 7 items at 3 columns give 3 rows, the last
             // holding one item.
             rowCount = Mathf.CeilToInt((float)playlist.playlistItems.Count / columns);
-            int count = 0;
+            int itemIndex = 0;
             for (int i = 0; i < rowCount; i++) {
                 var row = menu.AddRow();
-                int count2 = 0;
-                while (count2 < columns && count < playlist.playlistItems.Count) {
-                    var item = playlist.playlistItems[count];
+                int column = 0;
+                while (column < columns && itemIndex < playlist.playlistItems.Count) {
+                    var item = playlist.playlistItems[itemIndex];
                     // Each row must hold at least columns entries, each with a Thumbnail; the
                     // items fill them left to right.
-                    Thumbnail t = row.entries[count2].GetComponent<Thumbnail>();
+                    Thumbnail thumbnail = row.entries[column].GetComponent<Thumbnail>();
                     // Logs the old url, before it is replaced by the next line.
-                    Logger.DebugLog("setting thumb url: " + t.url);
-                    t.url = item.thumb;
-                    t.borderColor = borderColor;
-                    t.SetTitle(item.title);
-                    t.playlistItem = item;
-                    count++;
-                    count2++;
+                    Logger.DebugLog("setting thumb url: " + thumbnail.url);
+                    thumbnail.url = item.thumb;
+                    thumbnail.borderColor = borderColor;
+                    thumbnail.SetTitle(item.title);
+                    thumbnail.playlistItem = item;
+                    itemIndex++;
+                    column++;
                 }
                 // Unused slots in the last row are hidden: 7 items leave two slots off.
-                while (count2 < columns) {
-                    row.entries[count2].SetActive(false);
-                    count2++;
+                while (column < columns) {
+                    row.entries[column].SetActive(false);
+                    column++;
                 }
             }
             // Enable next and previous buttons for panels with more rows
