@@ -191,15 +191,15 @@ namespace RenderableObject {
 		public static PlaylistItem Create(Dictionary<string,object> json){
 			PlaylistItem obj = new PlaylistItem ();
 			
-			Dictionary<string,object> dict = Elbevan.Zion.ZionExtension.GetDictionary<string, object> (json, Elbevan.Zion.Protocol.Display);
+			Dictionary<string,object> display = Elbevan.Zion.ZionExtension.GetDictionary<string, object> (json, Elbevan.Zion.Protocol.Display);
 			
-			if(dict == null){
+			if(display == null){
 				return obj;
 			}
 			if (Elbevan.Zion.ZionExtension.ContainsKeys (json, new string[]{ 
                     Elbevan.Zion.Protocol.URL,
                     Elbevan.Zion.Protocol.Container}
-			) && Elbevan.Zion.ZionExtension.ContainsKeys (dict, new string[]{
+			) && Elbevan.Zion.ZionExtension.ContainsKeys (display, new string[]{
                     Elbevan.Zion.Protocol.Thumb,
                     Elbevan.Zion.Protocol.Title}
 			)) {
@@ -207,9 +207,9 @@ namespace RenderableObject {
 				obj.url = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.URL, string.Empty);
 				obj.container = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.Container, string.Empty);
 				
-				obj.thumb = Elbevan.Zion.ZionExtension.GetString (dict, Elbevan.Zion.Protocol.Thumb, string.Empty);
-				obj.title = Elbevan.Zion.ZionExtension.GetString (dict, Elbevan.Zion.Protocol.Title, string.Empty);
-				obj.thumbActive = Elbevan.Zion.ZionExtension.GetString (dict, Elbevan.Zion.Protocol.ThumbActive, string.Empty);				
+				obj.thumb = Elbevan.Zion.ZionExtension.GetString (display, Elbevan.Zion.Protocol.Thumb, string.Empty);
+				obj.title = Elbevan.Zion.ZionExtension.GetString (display, Elbevan.Zion.Protocol.Title, string.Empty);
+				obj.thumbActive = Elbevan.Zion.ZionExtension.GetString (display, Elbevan.Zion.Protocol.ThumbActive, string.Empty);				
 
 				if (json.ContainsKey (Elbevan.Zion.Protocol.Tags)) {					
 
@@ -217,16 +217,16 @@ namespace RenderableObject {
 					
 					// Every list element is cast to a dictionary, so a non-object entry throws an
 					// InvalidCastException.
-					foreach( Dictionary<string,object> J in jsonTags){
-						obj.tags.Add(Tag.Create(J));
+					foreach( Dictionary<string,object> tagDict in jsonTags){
+						obj.tags.Add(Tag.Create(tagDict));
 					}
 				}
 				if (json.ContainsKey (Elbevan.Zion.Protocol.DisplayAssets)) {					
 		
 
 				var displayAssetJson = Elbevan.Zion.ZionExtension.GetList(json, Elbevan.Zion.Protocol.DisplayAssets);
-					foreach( Dictionary<string,object> J in displayAssetJson){
-						obj.displayAssets.Add(DisplayAsset.Create(J));
+					foreach( Dictionary<string,object> displayAssetDict in displayAssetJson){
+						obj.displayAssets.Add(DisplayAsset.Create(displayAssetDict));
 					}
 				}
 			}
@@ -253,25 +253,25 @@ namespace RenderableObject {
 		/// </summary>
 		public static Playlist Create(Dictionary<string,object> json){
 			Playlist obj = new Playlist ();
-			Dictionary<string,object> dict=Elbevan.Zion.ZionExtension.GetDictionary<string,object>(json, Elbevan.Zion.Protocol.Display);
-			if(dict == null){
+			Dictionary<string,object> display=Elbevan.Zion.ZionExtension.GetDictionary<string,object>(json, Elbevan.Zion.Protocol.Display);
+			if(display == null){
 				return obj;
 			}
 			if (Elbevan.Zion.ZionExtension.ContainsKeys (json, new string[]{ 
                     Elbevan.Zion.Protocol.PlaylistID,
                     Elbevan.Zion.Protocol.Display,
                     Elbevan.Zion.Protocol.Playlist}
-			)&& dict.ContainsKey(Elbevan.Zion.Protocol.Title)
+			)&& display.ContainsKey(Elbevan.Zion.Protocol.Title)
 			) {				
 				obj.playlistID = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.PlaylistID, string.Empty);
-				obj.title = Elbevan.Zion.ZionExtension.GetString (dict, Elbevan.Zion.Protocol.Title, string.Empty);
+				obj.title = Elbevan.Zion.ZionExtension.GetString (display, Elbevan.Zion.Protocol.Title, string.Empty);
 				obj.associatedLobby = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.AssociatedLobby, string.Empty);
-				obj.description = Elbevan.Zion.ZionExtension.GetString (dict, Elbevan.Zion.Protocol.Description, string.Empty);
+				obj.description = Elbevan.Zion.ZionExtension.GetString (display, Elbevan.Zion.Protocol.Description, string.Empty);
 				
 								
 				var playlist = Elbevan.Zion.ZionExtension.GetList(json, Elbevan.Zion.Protocol.Playlist);
-				foreach( Dictionary<string,object> J in playlist){	
-					obj.playlistItems.Add(PlaylistItem.Create(J));
+				foreach( Dictionary<string,object> itemDict in playlist){	
+					obj.playlistItems.Add(PlaylistItem.Create(itemDict));
 				}
 				
 				obj.Populate (json);

@@ -96,11 +96,11 @@ namespace RenderableObject
 				// Display assets are optional and only read when the key exists.
 				if (json.ContainsKey(Protocol.DisplayAssets))
 				{
-					List<object> array = json.GetList( Protocol.DisplayAssets );
+					List<object> displayAssetsArray = json.GetList( Protocol.DisplayAssets );
 
-					foreach ( Dictionary<string, object> d in array )
+					foreach ( Dictionary<string, object> displayAssetDict in displayAssetsArray )
 					{
-						instance.displayAssets.Add( DisplayAsset.Create( d ) );
+						instance.displayAssets.Add( DisplayAsset.Create( displayAssetDict ) );
 					}
 				}
 
