@@ -56,19 +56,19 @@ namespace RenderableObject {
 		/// the URLs. The object is returned either way.
 		/// </summary>
 		public static FlatPartial Create(Dictionary<string,object> json){
-			FlatPartial obj = new FlatPartial ();
+			FlatPartial flatPartial = new FlatPartial ();
 			if (Elbevan.Zion.ZionExtension.ContainsKeys (json, new string[]{ 
                     Elbevan.Zion.Protocol.Description,
                     Elbevan.Zion.Protocol.Content,
                     Elbevan.Zion.Protocol.ObjectID}
 				)) {
 				
-				obj.description = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.Description, string.Empty);
-				obj.content = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.Content, string.Empty);			
-				obj.id = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.ObjectID, string.Empty);				
-				obj.Populate (json);
+				flatPartial.description = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.Description, string.Empty);
+				flatPartial.content = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.Content, string.Empty);			
+				flatPartial.id = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.ObjectID, string.Empty);				
+				flatPartial.Populate (json);
 			}
-			return obj;
+			return flatPartial;
 		}
 	
 	}
@@ -89,20 +89,20 @@ namespace RenderableObject {
 		/// all present; otherwise an empty Tag is returned.
 		/// </summary>
 		public static Tag Create(Dictionary<string,object> json){
-			Tag obj = new Tag ();
+			Tag tag = new Tag ();
 			if (Elbevan.Zion.ZionExtension.ContainsKeys (json, new string[]{
                     Elbevan.Zion.Protocol.Description,
                     Elbevan.Zion.Protocol.Thumb,
                     Elbevan.Zion.Protocol.Title}
 				)) {
 				
-				obj.description = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.Description, string.Empty);
-				obj.thumb = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.Thumb, string.Empty);
-				obj.title = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.Title, string.Empty);
-				obj.zionAsset=Elbevan.Zion.ZionExtension.GetDictionary<string,object> (json, Elbevan.Zion.Protocol.ZionAsset);
-				obj.Populate (json);
+				tag.description = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.Description, string.Empty);
+				tag.thumb = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.Thumb, string.Empty);
+				tag.title = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.Title, string.Empty);
+				tag.zionAsset=Elbevan.Zion.ZionExtension.GetDictionary<string,object> (json, Elbevan.Zion.Protocol.ZionAsset);
+				tag.Populate (json);
 			}
-			return obj;
+			return tag;
 		}
 	}
 		
@@ -141,21 +141,21 @@ namespace RenderableObject {
 				widthMap["icon-xsmall"]=12;
 				widthMap["icon-xxsmall"]=8;
 			}
-			DisplayAsset obj = new DisplayAsset ();
+			DisplayAsset displayAsset = new DisplayAsset ();
 			if (Elbevan.Zion.ZionExtension.ContainsKeys (json, new string[]{ 
                     Elbevan.Zion.Protocol.DisplayAssetType,
 					Elbevan.Zion.Protocol.DisplayAssetVersion,
 					Elbevan.Zion.Protocol.DisplayAssetURL}
 				)) {
 				
-				obj.assetType = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.DisplayAssetType, string.Empty);
-				obj.assetType = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.DisplayAssetType, string.Empty);
+				displayAsset.assetType = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.DisplayAssetType, string.Empty);
+				displayAsset.assetType = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.DisplayAssetType, string.Empty);
 								
-				obj.assetVersion = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.DisplayAssetVersion, string.Empty);
-				obj.assetURL = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.DisplayAssetURL, string.Empty);
-				obj.Populate (json);
+				displayAsset.assetVersion = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.DisplayAssetVersion, string.Empty);
+				displayAsset.assetURL = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.DisplayAssetURL, string.Empty);
+				displayAsset.Populate (json);
 			}
-			return obj;
+			return displayAsset;
 		}
 		
 		/// <summary>
@@ -189,12 +189,12 @@ namespace RenderableObject {
 		/// empty lists.
 		/// </summary>
 		public static PlaylistItem Create(Dictionary<string,object> json){
-			PlaylistItem obj = new PlaylistItem ();
+			PlaylistItem item = new PlaylistItem ();
 			
 			Dictionary<string,object> display = Elbevan.Zion.ZionExtension.GetDictionary<string, object> (json, Elbevan.Zion.Protocol.Display);
 			
 			if(display == null){
-				return obj;
+				return item;
 			}
 			if (Elbevan.Zion.ZionExtension.ContainsKeys (json, new string[]{ 
                     Elbevan.Zion.Protocol.URL,
@@ -204,12 +204,12 @@ namespace RenderableObject {
                     Elbevan.Zion.Protocol.Title}
 			)) {
 				
-				obj.url = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.URL, string.Empty);
-				obj.container = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.Container, string.Empty);
+				item.url = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.URL, string.Empty);
+				item.container = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.Container, string.Empty);
 				
-				obj.thumb = Elbevan.Zion.ZionExtension.GetString (display, Elbevan.Zion.Protocol.Thumb, string.Empty);
-				obj.title = Elbevan.Zion.ZionExtension.GetString (display, Elbevan.Zion.Protocol.Title, string.Empty);
-				obj.thumbActive = Elbevan.Zion.ZionExtension.GetString (display, Elbevan.Zion.Protocol.ThumbActive, string.Empty);				
+				item.thumb = Elbevan.Zion.ZionExtension.GetString (display, Elbevan.Zion.Protocol.Thumb, string.Empty);
+				item.title = Elbevan.Zion.ZionExtension.GetString (display, Elbevan.Zion.Protocol.Title, string.Empty);
+				item.thumbActive = Elbevan.Zion.ZionExtension.GetString (display, Elbevan.Zion.Protocol.ThumbActive, string.Empty);				
 
 				if (json.ContainsKey (Elbevan.Zion.Protocol.Tags)) {					
 
@@ -218,7 +218,7 @@ namespace RenderableObject {
 					// Every list element is cast to a dictionary, so a non-object entry throws an
 					// InvalidCastException.
 					foreach( Dictionary<string,object> tagDict in jsonTags){
-						obj.tags.Add(Tag.Create(tagDict));
+						item.tags.Add(Tag.Create(tagDict));
 					}
 				}
 				if (json.ContainsKey (Elbevan.Zion.Protocol.DisplayAssets)) {					
@@ -226,11 +226,11 @@ namespace RenderableObject {
 
 				var displayAssetJson = Elbevan.Zion.ZionExtension.GetList(json, Elbevan.Zion.Protocol.DisplayAssets);
 					foreach( Dictionary<string,object> displayAssetDict in displayAssetJson){
-						obj.displayAssets.Add(DisplayAsset.Create(displayAssetDict));
+						item.displayAssets.Add(DisplayAsset.Create(displayAssetDict));
 					}
 				}
 			}
-			return obj;
+			return item;
 		}
 	}
 
@@ -252,10 +252,10 @@ namespace RenderableObject {
 		/// instances are created only through this method.
 		/// </summary>
 		public static Playlist Create(Dictionary<string,object> json){
-			Playlist obj = new Playlist ();
+			Playlist playlist = new Playlist ();
 			Dictionary<string,object> display=Elbevan.Zion.ZionExtension.GetDictionary<string,object>(json, Elbevan.Zion.Protocol.Display);
 			if(display == null){
-				return obj;
+				return playlist;
 			}
 			if (Elbevan.Zion.ZionExtension.ContainsKeys (json, new string[]{ 
                     Elbevan.Zion.Protocol.PlaylistID,
@@ -263,20 +263,20 @@ namespace RenderableObject {
                     Elbevan.Zion.Protocol.Playlist}
 			)&& display.ContainsKey(Elbevan.Zion.Protocol.Title)
 			) {				
-				obj.playlistID = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.PlaylistID, string.Empty);
-				obj.title = Elbevan.Zion.ZionExtension.GetString (display, Elbevan.Zion.Protocol.Title, string.Empty);
-				obj.associatedLobby = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.AssociatedLobby, string.Empty);
-				obj.description = Elbevan.Zion.ZionExtension.GetString (display, Elbevan.Zion.Protocol.Description, string.Empty);
+				playlist.playlistID = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.PlaylistID, string.Empty);
+				playlist.title = Elbevan.Zion.ZionExtension.GetString (display, Elbevan.Zion.Protocol.Title, string.Empty);
+				playlist.associatedLobby = Elbevan.Zion.ZionExtension.GetString (json, Elbevan.Zion.Protocol.AssociatedLobby, string.Empty);
+				playlist.description = Elbevan.Zion.ZionExtension.GetString (display, Elbevan.Zion.Protocol.Description, string.Empty);
 				
 								
-				var playlist = Elbevan.Zion.ZionExtension.GetList(json, Elbevan.Zion.Protocol.Playlist);
-				foreach( Dictionary<string,object> itemDict in playlist){	
-					obj.playlistItems.Add(PlaylistItem.Create(itemDict));
+				var playlistJson = Elbevan.Zion.ZionExtension.GetList(json, Elbevan.Zion.Protocol.Playlist);
+				foreach( Dictionary<string,object> itemDict in playlistJson){	
+					playlist.playlistItems.Add(PlaylistItem.Create(itemDict));
 				}
 				
-				obj.Populate (json);
+				playlist.Populate (json);
 			}
-			return obj;
+			return playlist;
 		}
 	}
 }
