@@ -16,7 +16,7 @@ namespace Elbevan.Zion
 
         public Text title;
 
-        Texture normal, active;
+        Texture normalTexture, activeTexture;
         bool showActive;
         bool isActive = true;
 
@@ -47,8 +47,8 @@ namespace Elbevan.Zion
             gameObject.GetComponent<Renderer>().material.color = Color.white;
             // Both textures are dropped so stale ones from a previous item are not shown before
             // new ones arrive.
-            normal = null;
-            active = null;
+            normalTexture = null;
+            activeTexture = null;
             Resources.UnloadUnusedAssets();
         }
 
@@ -75,16 +75,16 @@ namespace Elbevan.Zion
         /// </summary>
         public override void OnThumbnailReady(Texture thumb)
         {
-            normal = thumb;
+            normalTexture = thumb;
             if(!activeItem)
-                gameObject.GetComponent<Renderer>().material.mainTexture = normal;
+                gameObject.GetComponent<Renderer>().material.mainTexture = normalTexture;
         }
 
         public override void OnActiveThumbnailReady(Texture thumb)
         {
-            active = thumb;
+            activeTexture = thumb;
             if(activeItem)
-                gameObject.GetComponent<Renderer>().material.mainTexture = active;
+                gameObject.GetComponent<Renderer>().material.mainTexture = activeTexture;
         }
 
         /// <summary>
@@ -93,11 +93,11 @@ namespace Elbevan.Zion
         /// </summary>
         public void SetActive(bool active, float fadeTime)
         {
-            Material m = gameObject.GetComponent<Renderer>().material;
-            if(DOTween.IsTweening(m))
-                DOTween.Kill(m);
+            Material material = gameObject.GetComponent<Renderer>().material;
+            if(DOTween.IsTweening(material))
+                DOTween.Kill(material);
 
-            m.DOFade(active ? 1 : 0, fadeTime);
+            material.DOFade(active ? 1 : 0, fadeTime);
             isActive = active;
         }
 
@@ -117,8 +117,8 @@ namespace Elbevan.Zion
 
         public void OnPointerEnter(ZionButton button)
         {
-            if (active != null)
-                gameObject.GetComponent<Renderer>().material.mainTexture = active;
+            if (activeTexture != null)
+                gameObject.GetComponent<Renderer>().material.mainTexture = activeTexture;
             
             if (ZionSingleton<ZionController>.Instance.vrmode)
             {
@@ -130,8 +130,8 @@ namespace Elbevan.Zion
         public void OnPointerExit(ZionButton button)
         {
             // After a click showActive keeps the active texture on exit.
-            if (normal != null && !showActive)
-                gameObject.GetComponent<Renderer>().material.mainTexture = normal;
+            if (normalTexture != null && !showActive)
+                gameObject.GetComponent<Renderer>().material.mainTexture = normalTexture;
             
             if (ZionSingleton<ZionController>.Instance.vrmode)
             {
