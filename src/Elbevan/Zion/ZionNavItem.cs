@@ -218,21 +218,21 @@ namespace Elbevan.Zion
         void OnTextureReady(string url, Texture2D tex)
         {
             if (tex == null) return;
-            Texture t = tex.GenerateMipmap();
+            Texture mipmapped = tex.GenerateMipmap();
             // The URL is cleared so that CleanupWidget no longer tries to cancel a download that
             // has finished.
             this.thumbUrl = null;
-            OnThumbnailReady(t);
+            OnThumbnailReady(mipmapped);
         }
 
         void OnActiveTextureReady(string url, Texture2D tex)
         {
             if (tex == null) return;
-            Texture t = tex.GenerateMipmap();
+            Texture mipmapped = tex.GenerateMipmap();
             // Only the active URL is cleared, so CleanupWidget still cancels a normal thumbnail
             // download that is in flight.
             this.thumbActiveUrl = null;
-            OnActiveThumbnailReady(t);
+            OnActiveThumbnailReady(mipmapped);
         }
 
         public virtual void SetActive(bool active)
@@ -431,25 +431,25 @@ namespace Elbevan.Zion
             infoButtonAbortDeactivation = false;
         }
 
-        void PlayButtonOnClick(ThumbnailTwoButton b)
+        void PlayButtonOnClick(ThumbnailTwoButton button)
         {
             // Both buttons set preview, so neither path reaches the play branch in
             // OnRenderableObjectReady.
             buttonAction = ButtonAction.preview;
-            SecondButtonOnClick(b);
+            SecondButtonOnClick(button);
         }
 
-        void InfoButtonOnClick(ThumbnailTwoButton b)
+        void InfoButtonOnClick(ThumbnailTwoButton button)
         {
             buttonAction = ButtonAction.preview;
-            SecondButtonOnClick(b);
+            SecondButtonOnClick(button);
         }
 
-        void SecondButtonOnClick(ThumbnailTwoButton b)
+        void SecondButtonOnClick(ThumbnailTwoButton button)
         {
             // active becomes true only once the entry tween has completed, so clicks during the
             // fade-in are ignored.
-            if (b.active)
+            if (button.active)
             {
                 ZionSingleton<ZionMessageCenter>.Instance.SendMessageOfTypeAndParams(ZionMessageFormat.UsageEventClick, ZionMessageFormat.UsageAction, ZionMessageFormat.UsageActionPlaylistItemTwoStateSelect, ZionMessageFormat.UsageInfoItemID, playlistItem.title);
 
