@@ -11,9 +11,9 @@ namespace Elbevan.Zion
 	{
 		public RenderableObjectReceiver receiver;
 
-		public ZionPlaylistItemReceiver(RenderableObjectReceiver r)
+		public ZionPlaylistItemReceiver(RenderableObjectReceiver receiver)
 		{
-			receiver = r;
+			this.receiver = receiver;
 		}
 
 		/// <summary>
@@ -58,8 +58,8 @@ namespace Elbevan.Zion
 			}
 			else if (type == Elbevan.Zion.Protocol.TypeFlatPartial)
 			{
-				RenderableObject.FlatPartial flat = RenderableObject.FlatPartial.Create(jsonDict);
-				receiver.OnRenderableObjectReady(flat);
+				RenderableObject.FlatPartial flatPartial = RenderableObject.FlatPartial.Create(jsonDict);
+				receiver.OnRenderableObjectReady(flatPartial);
 			}
 		}
 	}
