@@ -73,9 +73,9 @@ public class GlobalNavButton : MonoBehaviour
 
                 break;
             case GlobalNavButtonType.recenter:
-                ZionDeviceInterface di = ZionSingleton<ZionDeviceManager>.Instance.GetCurrentDevice();
-                di.Recenter();
-                di.SetYawOffsetAbsolute(0);
+                ZionDeviceInterface device = ZionSingleton<ZionDeviceManager>.Instance.GetCurrentDevice();
+                device.Recenter();
+                device.SetYawOffsetAbsolute(0);
                 break;
             default:
                 break;

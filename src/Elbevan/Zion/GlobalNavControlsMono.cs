@@ -71,10 +71,10 @@ namespace Elbevan.Zion
 
         public void CollapseControls()
         {
-            float targetX = globalNavControlsPanel.rectTransform.rect.width;
+            float panelWidth = globalNavControlsPanel.rectTransform.rect.width;
             // Moves the panel to 1.5 panel widths left of x = 0 so it is fully off screen; for a
             // 200-wide panel that is -300.
-            globalNavControlsPanel.rectTransform.DOMoveX((-targetX * 1.5f), 0.25f).SetEase(Ease.OutExpo);
+            globalNavControlsPanel.rectTransform.DOMoveX((-panelWidth * 1.5f), 0.25f).SetEase(Ease.OutExpo);
             panelOpen = false;
         }
 
