@@ -427,10 +427,10 @@ namespace Elbevan.Zion
 					// Distance is 0 at the pole and reaches 0.5 just past the cap edge: at pitch
 					// 59 it is (90-59)/(90-58.5)*0.5 = 31/31.5*0.5, about 0.492, so the cap circle
 					// stays inside its square.
-					float Distance = (90f-Mathf.Abs(pitch))/(90f-(latBound-overlap))*(float)0.5;
+					float Distance = (90f-Mathf.Abs(pitch))/(90f-(latBound-overlap))*0.5f;
 					float RadYaw = DegToRad(yaw);
-					float UVOffset_X =(float)(Distance*Mathf.Sin(RadYaw)+0.5f-0.00069444446f);
-					float UVOffset_Y =(float)(Distance*Mathf.Cos(RadYaw)+0.5f-0.00069444446f);
+					float UVOffset_X =Distance*Mathf.Sin(RadYaw)+0.5f-0.00069444446f;
+					float UVOffset_Y =Distance*Mathf.Cos(RadYaw)+0.5f-0.00069444446f;
 
 					// northern cap
 					if (pitch <= -latBound && i+1 < lats.Count && lats[i+1] <= -latBound)
@@ -520,22 +520,22 @@ namespace Elbevan.Zion
 			float yaw,
 			float pitch)
 		{
-			float xxx = DegToRad (pitch);
-			float yyy = DegToRad (yaw);
-			float cos = Mathf.Cos (xxx);
+			float pitchRad = DegToRad (pitch);
+			float yawRad = DegToRad (yaw);
+			float cos = Mathf.Cos (pitchRad);
 			Vector3 vec;
-			vec.x = -cos * Mathf.Sin(yyy);
-			vec.y = Mathf.Sin(xxx);
-			vec.z = cos * Mathf.Cos(yyy);
+			vec.x = -cos * Mathf.Sin(yawRad);
+			vec.y = Mathf.Sin(pitchRad);
+			vec.z = cos * Mathf.Cos(yawRad);
 			return vec;
 		}
 
 		float rescale01(float x, float min, float max, float buffer) {
-			// The names are crossed but the result is (x - (min - buffer)) / ((max + buffer) -
+			// The result is (x - (min - buffer)) / ((max + buffer) -
 			// (min - buffer)); for min -59, max 59, buffer 0.5, x 0 gives 59.5/119 = 0.5.
-			float tempMin = max + buffer;
-			float tempMax = min - buffer;
-			return (x - tempMax) / (tempMin - tempMax);
+			float paddedMax = max + buffer;
+			float paddedMin = min - buffer;
+			return (x - paddedMin) / (paddedMax - paddedMin);
 		}
 
 		private void CreateProjectionSurfacesElbevan5MonoV2(
@@ -648,10 +648,10 @@ namespace Elbevan.Zion
 						side[1].width,
 						side[1].height);
 
-					float Distance = (90f-Mathf.Abs(pitch))/(90f-(latBound-overlap))*(float)0.5;
+					float Distance = (90f-Mathf.Abs(pitch))/(90f-(latBound-overlap))*0.5f;
 					float RadYaw = DegToRad(yaw);
-					float UVOffset_X =(float)(Distance*Mathf.Sin(RadYaw)+0.5f-0.00069444446f);
-					float UVOffset_Y =(float)(Distance*Mathf.Cos(RadYaw)+0.5f-0.00069444446f);
+					float UVOffset_X =Distance*Mathf.Sin(RadYaw)+0.5f-0.00069444446f;
+					float UVOffset_Y =Distance*Mathf.Cos(RadYaw)+0.5f-0.00069444446f;
 
 					// northern cap
 					if (pitch <= -latBound && i+1 < lats.Count && lats[i+1] <= -latBound)
@@ -839,10 +839,10 @@ namespace Elbevan.Zion
 					float eq_xoffs  = top_height;
 					float eq_yoffs  = side_width;
 
-					float Distance = (90f-Mathf.Abs(pitch))/(90f-(latBound-overlap))*(float)0.5;
+					float Distance = (90f-Mathf.Abs(pitch))/(90f-(latBound-overlap))*0.5f;
 					float RadYaw = DegToRad(yaw);
-					float UVOffset_X =(float)(Distance*Mathf.Sin(RadYaw)+0.5f-0.00069444446f);
-					float UVOffset_Y =(float)(Distance*Mathf.Cos(RadYaw)+0.5f-0.00069444446f);
+					float UVOffset_X =Distance*Mathf.Sin(RadYaw)+0.5f-0.00069444446f;
+					float UVOffset_Y =Distance*Mathf.Cos(RadYaw)+0.5f-0.00069444446f;
 
 					// northern cap
 					if (pitch <= -latBound && i+1 < lats.Count && lats[i+1] <= -latBound)
@@ -865,16 +865,16 @@ namespace Elbevan.Zion
 						// Fitted quadratics in yaw and pitch map angle to panel position with a
 						// separate branch for negative values; they give about 0.5 at 0 degrees,
 						// the panel centre.
-						float Distance2 = (float)(-4.960575823641608e-05*yaw*yaw+0.01058061059727813*yaw+0.49999714226187384);
+						float PanelOffset_X = (float)(-4.960575823641608e-05*yaw*yaw+0.01058061059727813*yaw+0.49999714226187384);
 						if (yaw < 0f)
-							Distance2 = (float)(4.960575823641608e-05*yaw*yaw+0.01058061059727813*yaw+0.50000186562296158);
+							PanelOffset_X = (float)(4.960575823641608e-05*yaw*yaw+0.01058061059727813*yaw+0.50000186562296158);
 
-						float Distance3 = (float)(-6.725403853028704e-05*pitch*pitch+0.01232183657926232*pitch+0.5);
+						float PanelOffset_Y = (float)(-6.725403853028704e-05*pitch*pitch+0.01232183657926232*pitch+0.5);
 						if (pitch < 0f)
-							Distance3 = (float)(6.725403853028704e-05*pitch*pitch+0.01232183657926232*pitch+0.5);
+							PanelOffset_Y = (float)(6.725403853028704e-05*pitch*pitch+0.01232183657926232*pitch+0.5);
 
-						uvs[index].x = Distance2 * half;
-						uvs[index].y = Distance3 * side_width;
+						uvs[index].x = PanelOffset_X * half;
+						uvs[index].y = PanelOffset_Y * side_width;
 					}
 
 					// otherwise, do the normal stuff
