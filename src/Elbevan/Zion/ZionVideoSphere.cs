@@ -141,8 +141,8 @@ public class ZionVideoSphere : MonoBehaviour
 
     private void LateUpdate()
     {
-        int texHandleHint = 0;
-        int flag = 0;
+        int layout = 0;
+        int textureFlag = 0;
         int frameRate = 0;
         int width = 0;
         int height = 0;
@@ -152,7 +152,7 @@ public class ZionVideoSphere : MonoBehaviour
         float startY = 0.0f;
         float scaleX = 1.0f;
         float scaleY = 1.0f;
-        int newFrameArrived = 0;
+        int streaming = 0;
         // Properties are polled each frame only while streaming, and while paused only once a seek
         // has finished, so the material keeps up with size or format changes.
         if (_isStreaming && _isPlaying)
@@ -161,10 +161,10 @@ public class ZionVideoSphere : MonoBehaviour
             {
                 // Time.frameCount is passed as the first argument in both calls to
                 // JMQueryVideoProperties.
-                int success = ZionMedia.JMQueryVideoProperties(Time.frameCount, ref texHandleHint, ref frameRate, ref width, ref height, ref frameScale, ref duration, ref flag, ref startX, ref startY, ref scaleX, ref scaleY, ref newFrameArrived);
-                if( success == 0 )
+                int queryError = ZionMedia.JMQueryVideoProperties(Time.frameCount, ref layout, ref frameRate, ref width, ref height, ref frameScale, ref duration, ref textureFlag, ref startX, ref startY, ref scaleX, ref scaleY, ref streaming);
+                if( queryError == (int)ZionRender.ElbevanRenderError.ERROR_NO_ERROR )
                 {
-                    ZionVideoMaterialFactory.ANDROIDHACK(_renderSurfaceScript.material, (ZionRender.JMFlag)flag, width, height);
+                    ZionVideoMaterialFactory.ANDROIDHACK(_renderSurfaceScript.material, (ZionRender.JMFlag)textureFlag, width, height);
                 }
                 
             }
@@ -255,7 +255,7 @@ public class ZionVideoSphere : MonoBehaviour
         // black.
         if (!ZionSingleton<ZionDeviceManager>.Instance.GetCurrentDevice().isUseGLES3)
         {
-            ZionMedia.IssuePluginEvent(1);
+            ZionMedia.IssuePluginEvent((int)ZionRender.ElbevanRendererEvents.ELBEVAN_EVENT_CLEAR_FRAME);
         }
         else
         {
@@ -267,28 +267,28 @@ public class ZionVideoSphere : MonoBehaviour
         currentDevice.SetCameraProperties(leftEyeSceneLayer, rightEyeSceneLayer, nearClippingPlane, farClippingPlane);
 
         int layout = 0;
-        int flag = 0;
+        int textureFlag = 0;
         float startX = 0.0f;
         float startY = 0.0f;
         float scaleX = 1.0f;
         float scaleY = 1.0f;
-        int stereo = 0;
+        int streaming = 0;
 
         // A result of 0 is treated as success here; a previous video's success does not count.
         _isReadyToPlay = false;
-        int success = ZionMedia.JMOpen(url);
+        int openError = ZionMedia.JMOpen(url);
 
-        if (success == 0)
+        if (openError == (int)ZionRender.ElbevanRenderError.ERROR_NO_ERROR)
         {
-            // The stereo result decides _isStreaming, which enables the per-frame polling in
+            // The streaming result decides _isStreaming, which enables the per-frame polling in
             // LateUpdate.
-            ZionRender.ElbevanRenderError errorValue = (ZionRender.ElbevanRenderError)ZionMedia.JMQueryVideoProperties(Time.frameCount, ref layout, ref _frameRate, ref _frameWidth, ref _frameHeight, ref _frameScale, ref _duration, ref flag, ref startX, ref startY, ref scaleX, ref scaleY, ref stereo);
+            ZionRender.ElbevanRenderError errorValue = (ZionRender.ElbevanRenderError)ZionMedia.JMQueryVideoProperties(Time.frameCount, ref layout, ref _frameRate, ref _frameWidth, ref _frameHeight, ref _frameScale, ref _duration, ref textureFlag, ref startX, ref startY, ref scaleX, ref scaleY, ref streaming);
 
             Logger.DebugLog("did error happen? " + errorValue);
 
             if (errorValue == ZionRender.ElbevanRenderError.ERROR_NO_ERROR)
             {
-                if (stereo == 1)
+                if (streaming == 1)
                 {
                     _isStreaming = true;
                 }
@@ -305,7 +305,7 @@ public class ZionVideoSphere : MonoBehaviour
 
         // The material is rebuilt even when opening failed, using whatever flag and size were
         // returned.
-        VideoUpdateSurfaceMaterial((ZionRender.JMFlag)flag);
+        VideoUpdateSurfaceMaterial((ZionRender.JMFlag)textureFlag);
 
         if (_isReadyToPlay)
         {
@@ -335,7 +335,7 @@ public class ZionVideoSphere : MonoBehaviour
 
         if (!ZionSingleton<ZionDeviceManager>.Instance.GetCurrentDevice().isUseGLES3)
         {
-            GL.IssuePluginEvent(1);
+            GL.IssuePluginEvent((int)ZionRender.ElbevanRendererEvents.ELBEVAN_EVENT_CLEAR_FRAME);
         }
         else
         {
@@ -363,8 +363,7 @@ public class ZionVideoSphere : MonoBehaviour
         Logger.DebugLog("ImageUpdateSurfaceMaterial w,h " + _frameWidth + "," + _frameHeight);
         // Must be set before the factory call, which receives this material.
         _renderSurfaceScript.material = imageMaterial;
-        ZionVideoMaterialFactory.FrameTextureAndMaterial textureAndMaterial = ZionVideoMaterialFactory.GetImageTextureAndMaterial(_renderSurfaceScript.material, _sphereImageUrl, _sphereImageTex, texFormat, _frameWidth, _frameHeight);
-        _currentFrameTextureAndMaterial = textureAndMaterial;
+        _currentFrameTextureAndMaterial = ZionVideoMaterialFactory.GetImageTextureAndMaterial(_renderSurfaceScript.material, _sphereImageUrl, _sphereImageTex, texFormat, _frameWidth, _frameHeight);
 
         if (_renderSurfaceScript != null)
         {
@@ -424,7 +423,7 @@ public class ZionVideoSphere : MonoBehaviour
             {
                 // Plugin event 0 is issued each frame while playing, and while paused only after a
                 // seek, so the seek target frame can still be shown.
-                ZionMedia.IssuePluginEvent(0);
+                ZionMedia.IssuePluginEvent((int)ZionRender.ElbevanRendererEvents.ELBEVAN_EVENT_NEXT_FRAME);
 
                 if (_seekHasCompleted == true)
                 {
