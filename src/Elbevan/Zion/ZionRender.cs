@@ -183,25 +183,25 @@ namespace Elbevan.Zion
             device.SetCameraProperties(leftEyeSceneLayer, rightEyeSceneLayer, nearClippingPlane, farClippigPlane);
 
 
-            int videoMode = 0;
-            float topOffest = 0.0f;
-            float bottomOffest = 0.0f;
-            float leftOffset = 1.0f;
-            float rightOffset = 1.0f;
-            int mipCount = 0;
+            int layout = 0;
+            float yaw = 0.0f;
+            float pitch = 0.0f;
+            float xScale = 1.0f;
+            float yScale = 1.0f;
+            int streaming = 0;
             // The properties are queried only after a successful open, and both calls must succeed
             // before playback can start; a previous video's success does not count.
             _isReadyToPlay = false;
             if (ZionMedia.JMOpen(url) == (int)ElbevanRenderError.ERROR_NO_ERROR &&
-                ZionMedia.JMQueryVideoProperties(Time.frameCount, ref videoMode, ref _frameRate, ref _frameWidth, ref _frameHeight,
+                ZionMedia.JMQueryVideoProperties(Time.frameCount, ref layout, ref _frameRate, ref _frameWidth, ref _frameHeight,
                                                   ref _frameScale, ref _duration, ref _flags,
-                                                  ref topOffest, ref bottomOffest, ref leftOffset, ref rightOffset, ref mipCount) == (int)ElbevanRenderError.ERROR_NO_ERROR)
+                                                  ref yaw, ref pitch, ref xScale, ref yScale, ref streaming) == (int)ElbevanRenderError.ERROR_NO_ERROR)
             {
                 _isReadyToPlay = true;
             }
             // The layout and material are set even if opening failed, using whatever values the
             // refs hold.
-            _mediaLayout = (ZionMedia.PanoramaLayout)videoMode;
+            _mediaLayout = (ZionMedia.PanoramaLayout)layout;
 
             UpdateSurfaceMaterial();
 
