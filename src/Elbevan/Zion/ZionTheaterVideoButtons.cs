@@ -551,10 +551,10 @@ namespace Elbevan.Zion
 
             if (toggleFramerate != null)
             {
-                bool isDeviceArmada = ZionSingleton<ZionDeviceManager>.Instance.GetCurrentDevice().showFramerateToggle();
+                bool deviceShowsFramerateToggle = ZionSingleton<ZionDeviceManager>.Instance.GetCurrentDevice().showFramerateToggle();
                 // The framerate toggle shows only in the main row, and only on devices that offer
                 // it.
-                toggleFramerate.gameObject.SetActive(!show && isDeviceArmada);
+                toggleFramerate.gameObject.SetActive(!show && deviceShowsFramerateToggle);
             }
 
             if (seekbarSlider != null)
@@ -627,11 +627,10 @@ namespace Elbevan.Zion
 
                     if (ZionSingleton<ZionController>.Instance.IsGazeTimeoutSelectionActive())
                     {
-                        var obj = childRenderer;
                         // With gaze-timeout selection, colliders are only turned on once the fade
                         // ends. This keeps a half-faded button from being selected by dwelling.
                         // Otherwise they are turned on immediately.
-                        childRenderer.material.DOFade(colorAlpha[i], time).OnComplete(() => OnObjectRestoreFinish(obj.gameObject)).OnKill(() => { });
+                        childRenderer.material.DOFade(colorAlpha[i], time).OnComplete(() => OnObjectRestoreFinish(childRenderer.gameObject)).OnKill(() => { });
                     }
                     else
                     {
@@ -665,18 +664,18 @@ namespace Elbevan.Zion
             StartCoroutine(OnRestoreFinish(time));
         }
 
-        private void OnObjectRestoreFinish(GameObject o)
+        private void OnObjectRestoreFinish(GameObject childObject)
         {
-            if (o.GetComponent<Collider>() != null)
+            if (childObject.GetComponent<Collider>() != null)
             {
-                o.GetComponent<Collider>().enabled = true;
+                childObject.GetComponent<Collider>().enabled = true;
                 // While buffering, play/pause and seek stay unclickable even after a restore. All
                 // other colliders are enabled as usual.
                 if (buffering)
                 {
-                    if ((playOrPause != null && o == playOrPause.gameObject) || (seekTrigger != null && o == seekTrigger.gameObject))
+                    if ((playOrPause != null && childObject == playOrPause.gameObject) || (seekTrigger != null && childObject == seekTrigger.gameObject))
                     {
-                        o.GetComponent<Collider>().enabled = false;
+                        childObject.GetComponent<Collider>().enabled = false;
                     }
                 }
             }
@@ -727,8 +726,7 @@ namespace Elbevan.Zion
                             DOTween.Kill(childRenderer.GetComponent<Renderer>().material);
                             if (ZionSingleton<ZionController>.Instance.IsGazeTimeoutSelectionActive())
                             {
-                                var obj = childRenderer;
-                                childRenderer.material.DOFade(0.0f, time).OnComplete(() => OnObjectCollapseFinish(obj.gameObject)).OnKill(() => { });
+                                childRenderer.material.DOFade(0.0f, time).OnComplete(() => OnObjectCollapseFinish(childRenderer.gameObject)).OnKill(() => { });
                             }
                             else
                             {
@@ -786,9 +784,9 @@ namespace Elbevan.Zion
         /// <summary>
         /// Hides the renderer once the fade to 0 is done, so it cannot be hit or drawn.
         /// </summary>
-        private void OnObjectCollapseFinish(GameObject o)
+        private void OnObjectCollapseFinish(GameObject childObject)
         {
-            o.GetComponent<Renderer>().enabled = false;
+            childObject.GetComponent<Renderer>().enabled = false;
         }
 
         private IEnumerator OnCollapseFinish(float time)
