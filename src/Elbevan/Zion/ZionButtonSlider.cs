@@ -91,11 +91,11 @@ namespace Elbevan.Zion
 		{
 			// Maps a 0 to 1 range onto segments; with 10 handlers, 0.2 to 0.5 sets indices 2, 3
 			// and 4, end excluded. An end of 1 covers the last one.
-			int indexStart = (int)(normalizedTimeStart * (float)handlers.Count);
-			int indexEnd = (int)(normalizedTimeEnd * (float)handlers.Count);
-			for (int distance = indexStart; distance < indexEnd; ++distance )
+			int indexStart = (int)(normalizedTimeStart * handlers.Count);
+			int indexEnd = (int)(normalizedTimeEnd * handlers.Count);
+			for (int index = indexStart; index < indexEnd; ++index )
 			{
-				handlers[distance].status = status;
+				handlers[index].status = status;
 			}
 		}
 
