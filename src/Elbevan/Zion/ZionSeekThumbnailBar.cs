@@ -105,10 +105,10 @@ namespace Elbevan.Zion
 			
 			if(seekTime)
 			{
-				float val = 0;
+				float currentTime = 0;
 				float videoLength = 0;
 				
-				ZionMedia.JMGetVideoTime(ref val, ref videoLength);
+				ZionMedia.JMGetVideoTime(ref currentTime, ref videoLength);
 				
 				TimeSpan ts = TimeSpan.FromSeconds(position * videoLength);
 				TimeSpan length = TimeSpan.FromSeconds(videoLength);

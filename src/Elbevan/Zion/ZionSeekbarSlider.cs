@@ -29,14 +29,14 @@ namespace Elbevan.Zion
 		{	
 			if(ZionSingleton<ZionTheaterManager>.Instance.videoUI.active)
 			{
-				float timer = 0, length = 0;
+				float currentTime = 0, length = 0;
 				
-				ZionMedia.JMGetVideoTime(ref timer, ref length);
+				ZionMedia.JMGetVideoTime(ref currentTime, ref length);
 		
 				// Skips the fill while the length is unknown, avoiding division by zero.
 				if(length > 0) 
 				{
-					playbackFill.fillAmount = timer/length;
+					playbackFill.fillAmount = currentTime/length;
 				}
 			}
 		}
