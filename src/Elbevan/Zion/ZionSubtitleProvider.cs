@@ -79,7 +79,7 @@ namespace Elbevan.Zion
                 {
                     // This returns the start-time key, or -1 if no entry covers the time. The text
                     // itself is read through the cached _currentSubtitleIndex.
-                    int currentSubtitleTime = GetNextSubtitleIndex(currentTimeMS);
+                    int currentSubtitleTime = GetNextSubtitleStartTime(currentTimeMS);
                     string subtitle = string.Empty;
 
                     if (currentSubtitleTime != -1)
@@ -138,7 +138,7 @@ namespace Elbevan.Zion
         /// Tries the cached entry first, then its successor, and only then does a binary search.
         /// Clamping keeps times before the first entry or after the last on the edge entries.
         /// </summary>
-        private int GetNextSubtitleIndex(int timeMS)
+        private int GetNextSubtitleStartTime(int timeMS)
         {
             int index = -1;
 
@@ -176,15 +176,15 @@ namespace Elbevan.Zion
                 {
                     // ~startIndex is the first key greater than timeMS, so one less is the entry
                     // that started last. For keys {1000, 5000} and time 3000, ~startIndex is 1 and
-                    // c is 0.
-                    int c = ~startIndex - 1;
-                    startIndex = (c >= 0) ? c : 0;
+                    // previousIndex is 0.
+                    int previousIndex = ~startIndex - 1;
+                    startIndex = (previousIndex >= 0) ? previousIndex : 0;
                 }
 
                 index = startIndex;
             }
 
-            int returnIndex = -1;
+            int startTime = -1;
             if (index >= 0)
             {
                 _currentSubtitleIndex = index;
@@ -196,11 +196,11 @@ namespace Elbevan.Zion
 
                 if (IsBetween(timeMS, _subtitleItems[_subtitleItemsKeys[index]]))
                 {
-                    returnIndex = _subtitleItemsKeys[index];
+                    startTime = _subtitleItemsKeys[index];
                 }
             }
 
-            return returnIndex;
+            return startTime;
         }
 
         IEnumerator SubtitleParser(Uri uri, SubtitleReady callback)
