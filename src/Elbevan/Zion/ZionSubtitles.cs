@@ -20,14 +20,14 @@ internal class ZionSubtitles : MonoBehaviour
 
     private float lazySoft = 0.15f;
 
-    private GameObject GetCameraPosition()
+    private GameObject GetCenterCamera()
     {
         return ZionSingleton<ZionDeviceManager>.Instance.GetCurrentDevice().GetCenterCameraGameObject();
     }
 
     private void MoveLatLong(Vector3 newPos)
     {
-        Vector3 camPos = GetCameraPosition().transform.position;
+        Vector3 camPos = GetCenterCamera().transform.position;
         gameObject.transform.position = camPos + new Vector3(0, 0, standardDepth);
         gameObject.transform.rotation = Quaternion.identity;
 
@@ -54,7 +54,7 @@ internal class ZionSubtitles : MonoBehaviour
     {
         
 
-        Vector3 camWorldPos = GetCameraPosition().transform.position;
+        Vector3 camWorldPos = GetCenterCamera().transform.position;
         //get the vector to move, north is negative z --worldspace
         Vector3 moveVector = camWorldPos - gameObject.transform.position;
 
@@ -73,7 +73,7 @@ internal class ZionSubtitles : MonoBehaviour
         Vector3 newTextPos = new Vector3(yaw, pitch + 90f, moveVector.magnitude);
 
 
-        Vector3 cameraAngles = GetCameraPosition().transform.rotation.eulerAngles;
+        Vector3 cameraAngles = GetCenterCamera().transform.rotation.eulerAngles;
 
         //the text yaw is flipped 180 from the normal world space (there forward is negative Z
         float yawError = Mathf.DeltaAngle(yaw + 180, cameraAngles.y);
