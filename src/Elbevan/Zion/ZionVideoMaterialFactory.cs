@@ -65,8 +65,7 @@ namespace Elbevan.Zion
             fTexMat.height = textureHeight;
             fTexMat.flag = flag;
 
-            Shader shader = ZionVideoShaderFactory.GetShader(flag);
-            mat.shader = shader;
+            mat.shader = ZionVideoShaderFactory.GetShader(flag);
 
             fTexMat.textures = new Texture2D[1];
             fTexMat.textures[0] = tex;
@@ -153,15 +152,15 @@ namespace Elbevan.Zion
                 _materialMap.Add(flag, new Dictionary<VideoFrameSize, FrameTextureAndMaterial>());
             }
 
-            Dictionary<VideoFrameSize, FrameTextureAndMaterial> dict = _materialMap[flag];
+            Dictionary<VideoFrameSize, FrameTextureAndMaterial> sizeMap = _materialMap[flag];
             FrameTextureAndMaterial fTexMat = new FrameTextureAndMaterial();
 
             VideoFrameSize frameSize = new VideoFrameSize(textureWidth, textureHeight);
             // Later calls with the same flag and size share these textures, so every material
             // using them shows the same frame.
-            if (dict.ContainsKey(frameSize))
+            if (sizeMap.ContainsKey(frameSize))
             {
-                fTexMat = dict[frameSize];
+                fTexMat = sizeMap[frameSize];
             }
             else
             {
@@ -215,12 +214,11 @@ namespace Elbevan.Zion
                     }
                 }
 
-                dict.Add(frameSize, fTexMat);
+                sizeMap.Add(frameSize, fTexMat);
             }
 
             // update material with appropriate shader
-            Shader shader = ZionVideoShaderFactory.GetShader(flag);
-            mat.shader = shader;
+            mat.shader = ZionVideoShaderFactory.GetShader(flag);
 
             // The _I420_U, _I420_V and _NV12_UV names must match the properties of the shaders
             // chosen for those flags.
