@@ -59,8 +59,7 @@ namespace SubtitlesParser.Classes
         {
             // The fraction is the ticks within the second, padded to seven digits. For example,
             // 1500 ms gives 0:00:00:01.5000000.
-            string sFraction = String.Format("{0}:{1:00}:{2:00}:{3:00}.{4:0000000}", t.Days, t.Hours, t.Minutes, t.Seconds, t.Ticks % 10000000);
-            return sFraction;
+            return String.Format("{0}:{1:00}:{2:00}:{3:00}.{4:0000000}", t.Days, t.Hours, t.Minutes, t.Seconds, t.Ticks % 10000000);
         }
 
 
@@ -69,8 +68,7 @@ namespace SubtitlesParser.Classes
             // StartTime and EndTime are in milliseconds, so they go in the milliseconds argument.
             var startSpan = new TimeSpan(0, 0, 0, 0, StartTime);
             var stopSpan = new TimeSpan(0, 0, 0, 0, EndTime);
-            string result = String.Format("{0} --> {1}: {2}", TimeSpanToString(startSpan), TimeSpanToString(stopSpan), string.Join(Environment.NewLine, Lines.ToArray()));
-            return result;
+            return String.Format("{0} --> {1}: {2}", TimeSpanToString(startSpan), TimeSpanToString(stopSpan), string.Join(Environment.NewLine, Lines.ToArray()));
         }
 
 
