@@ -10,33 +10,33 @@ namespace Elbevan.Zion
 		public Sprite volMute, volLow, volMid, volHigh;
 		public bool showDolby;
 
-		public void UpdateIcon(float val)
+		public void UpdateIcon(float level)
 		{
 			// Only an exact zero shows mute; a negative value matches no branch and the sprite
 			// stays unchanged.
-			if(val == 0)
+			if(level == 0)
 			{
 				icon.sprite = volMute;
 			}
-			else if(val > 0 && val <= 0.33f)
+			else if(level > 0 && level <= 0.33f)
 			{
 				icon.sprite = volLow;
 			}
-			else if(val > 0.33f && val <= 0.66f)
+			else if(level > 0.33f && level <= 0.66f)
 			{
 				icon.sprite = volMid;
 			}
-			else if(val > 0.66f)
+			else if(level > 0.66f)
 			{
 				icon.sprite = volHigh;
 			}
 		}
 
-		public void ShowDolby(bool val)
+		public void ShowDolby(bool show)
 		{
-			showDolby = val;
+			showDolby = show;
 
-			if(val == true)
+			if(show == true)
 			{
 				// The icon shifts left to make room for the Dolby mark.
 				icon.rectTransform.anchoredPosition = new Vector2(-0.2f, 0);

@@ -16,22 +16,22 @@ namespace Elbevan.Zion
 		public Sprite volHigh;
 		public float targetVolume, maxVolume;
 
-		public void UpdateIcon(float val)
+		public void UpdateIcon(float level)
 		{
 			// Bands: up to 0.1 is mute, up to 0.4 low, up to 0.7 mid, above that high.
-			if(val <= 0.1f)
+			if(level <= 0.1f)
 			{
 				icon.sprite = volMute;
 			} 
-			else if(val > 0.1f && val <= 0.4f)
+			else if(level > 0.1f && level <= 0.4f)
 			{
 				icon.sprite = volLow;
 			}
-			else if(val > 0.4f && val <= 0.7f)
+			else if(level > 0.4f && level <= 0.7f)
 			{
 				icon.sprite = volMid;
 			}
-			else if(val > 0.7f)
+			else if(level > 0.7f)
 			{
 				icon.sprite = volHigh;
 			}
