@@ -37,12 +37,12 @@ namespace Elbevan.Zion
 			return (gazeTimeoutOverride==0 ? 2.0f : gazeTimeoutOverride);
 		}
 		
-		public void UpdateGaze(float val)
+		public void UpdateGaze(float fill)
 		{
 			// The canvas shows only while the fill is above zero, so clearing the fill also hides
 			// it.
-			canvas.enabled = (val > 0.0f);
-			gazeIcon.fillAmount = val;
+			canvas.enabled = (fill > 0.0f);
+			gazeIcon.fillAmount = fill;
 		}
 
 		public  void OnPointerEnter( PointerEventData data ) {

@@ -92,10 +92,10 @@ namespace Elbevan.Zion
 			parent.SetActive(val);
 		}
 		
-		public void UpdateVolume(float val)
+		public void UpdateVolume(float level)
 		{
 			// Snaps values up to 0.01 to zero, matching the mute threshold on click.
-			var vol = val <= 0.01f ? 0f : val;
+			var vol = level <= 0.01f ? 0f : level;
 			parentSlider.value = vol;
 			volumeFill.fillAmount = vol;
 		}
