@@ -72,20 +72,20 @@ namespace Elbevan.Zion
 			set{  
 				this._status = value;  
 				// Without a MeshRenderer the status is stored but nothing changes visually.
-				MeshRenderer fon2DRenderer = this.gameObject.GetComponent<MeshRenderer>();
-				if (fon2DRenderer != null)
+				MeshRenderer meshRenderer = this.gameObject.GetComponent<MeshRenderer>();
+				if (meshRenderer != null)
 				{
 					if (_status == Status.Pressed)
 					{
-						fon2DRenderer.material.color = pressed;
+						meshRenderer.material.color = pressed;
 					}
 					else if (_status == Status.Hilighted)
 					{
-						fon2DRenderer.material.color = hilighted;
+						meshRenderer.material.color = hilighted;
 					}
 					else
 					{
-						fon2DRenderer.material.color = normal;
+						meshRenderer.material.color = normal;
 					}
 				}
 			} 
